@@ -1,0 +1,13 @@
+namespace EmergepayIntegration.Interfaces
+{
+    /// <summary>
+    /// The ITransactionRequest interface.
+    /// </summary>
+    public interface ITransactionRequest
+    {
+       /// <summary>
+       /// Gets or sets the Transaction Data.
+       /// </summary>
+        object transactionData { get; set; }
+    }
+}
