@@ -23,10 +23,10 @@ namespace Utilities
                 Directory.GetDirectories(Strings.UpdaterDirectory)
                     .Where(
                         directory =>
-                            File.Exists(string.Format("{0}{1}\\{2}", Strings.UpdaterDirectory, directory.Split('\\').Last(),
+                            File.Exists(string.Format("{0}{1}\\{2}", Strings.UpdaterDirectory, Path.GetFileName(directory),
                                 "Computer.txt"))).ToList();
 
-            return directories.Select(d => d.Split('\\').Last()).ToList();
+            return directories.Select(d => Path.GetFileName(d)).ToList();
         }
 
         /// <summary>

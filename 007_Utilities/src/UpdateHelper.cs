@@ -103,7 +103,7 @@ namespace Utilities
             for (var i = 0; i < files.Length; i++)
             {
                 var file = files[i];
-                var update = updates.FirstOrDefault(u => u.DownloadUrl.Split('/').Last().Equals(file.Split('\\').Last()));
+                var update = updates.FirstOrDefault(u => u.DownloadUrl.Split('/').Last().Equals(Path.GetFileName(file)));
                 if (update == null)
                 {
                     Log.WriteLog(string.Format("Unable to match update with file {0}", file));

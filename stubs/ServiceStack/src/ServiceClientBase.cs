@@ -65,16 +65,15 @@ namespace ServiceStack
             }
             catch (WebException e) when (e.Response is HttpWebResponse error)
             {
-                string text;
-                using (error)
-                using (var reader = new StreamReader(error.GetResponseStream(), Encoding.UTF8))
-                    text = reader.ReadToEnd();
-                throw new WebServiceException(error.StatusDescription)
+                var failure = new WebServiceException(error.StatusDescription)
                 {
                     StatusCode = (int)error.StatusCode,
-                    StatusDescription = error.StatusDescription,
-                    ResponseBody = text
+                    StatusDescription = error.StatusDescription
                 };
+                using (error)
+                using (var reader = new StreamReader(error.GetResponseStream(), Encoding.UTF8))
+                    failure.ResponseBody = reader.ReadToEnd();
+                throw failure;
             }
             return string.IsNullOrWhiteSpace(json) ? default(TResponse) : JsonConvert.DeserializeObject<TResponse>(json);
         }

@@ -1,0 +1,8 @@
+namespace Messaging
+{
+    /// <summary>A notice to show the user.</summary>
+    public class ShowMessage
+    {
+        public string Message { get; set; }
+    }
+}
