@@ -25,6 +25,8 @@ namespace EmergepayIntegration
         private const string DEV_ENDPOINT_URL = "https://dev-api.payments.example/virtualterminal/v1/orgs";
         private const string STAGING_ENDPOINT_URL = "https://api.emergepay-sandbox.mivono.com/virtualterminal/v1/orgs";
         private const string PROD_ENDPOINT_URL = "https://api.emergepay.mivono.com/virtualterminal/v1/orgs";
+        // The Localhostapi endpoint reaches a local gateway; tests point it at their own 127.0.0.1 port.
+        public static string LocalEndpointUrl { get; set; } = "http://127.0.0.1:8812/virtualterminal/v1/orgs";
 
         public Emergepay(IEasyIntegrator easyIntegrator, ITslClass tslClass = null)
         {
@@ -61,6 +63,10 @@ namespace EmergepayIntegration
 
                 case eReportingEndpoint.SoftwareTest:
                     EndPointUrl = STAGING_ENDPOINT_URL;
+                    break;
+
+                case eReportingEndpoint.Localhostapi:
+                    EndPointUrl = LocalEndpointUrl;
                     break;
             }
         }
