@@ -9,6 +9,8 @@ namespace Messaging
         Always = 0,
         Critical = 1,
         Error = 2,
+        // HardwareLibrary spells this level in lower case.
+        error = Error,
         Exceptions = 3,
         BASIC = 4,
         Minimal = 5,

@@ -1,0 +1,45 @@
+using System;
+
+namespace ZalraVex.Interface
+{
+    /// <summary>The result of the request, returned to the POS (HardwareLibrary.ResultsFields).</summary>
+    public interface IResultsFields
+    {
+        bool ResultStatus { get; set; }
+        string ResultMessage { get; set; }
+        string TransactionType { get; set; }
+        string UniqueTransID { get; set; }
+        string ApprovalNumberResult { get; set; }
+        decimal AmountProcessed { get; set; }
+        decimal AmountBalance { get; set; }
+        decimal AmountTipped { get; set; }
+        string AccountCardType { get; set; }
+        string AccountExpiryDate { get; set; }
+        string AccountEntryMethod { get; set; }
+        string AccountHash { get; set; }
+        string MaskedAccount { get; set; }
+        string BillingName { get; set; }
+        string BatchNumber { get; set; }
+        string AVSResponseCode { get; set; }
+        string AVSResponseText { get; set; }
+        string CVVResponseCode { get; set; }
+        string CVVResponseText { get; set; }
+        string CardNickname { get; set; }
+        string LocationID { get; set; }
+        bool TokenSaved { get; set; }
+        string Signature { get; set; }
+        string Receipt { get; set; }
+        string Route { get; set; }
+        bool DuplicateTransaction { get; set; }
+        DateTime ComputerDateTime { get; set; }
+        DateTime TerminalDateTime { get; set; }
+        int ComputerTimeZoneOffset { get; set; }
+        IReceiptFields receiptFields { get; set; }
+
+        /// <summary>A copy with the account masked, for reporting.</summary>
+        IResultsFields safeClone(IEasyIntegrator easyIntegrator);
+        /// <summary>Cuts the free-text fields to the lengths the reporting service stores.</summary>
+        void ValidateLength();
+        void Clear();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Messaging.Messages
+{
+    /// <summary>Sent when a transaction has finished.</summary>
+    public class TransactionComplete
+    {
+    }
+}
