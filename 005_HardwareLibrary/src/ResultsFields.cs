@@ -1,0 +1,107 @@
+using System;
+using ZalraVex.Interface;
+
+namespace HardwareLibrary
+{
+    /// <summary>The result of the request, returned to the POS and reported to TSL.</summary>
+    public class ResultsFields : IResultsFields
+    {
+        /// <summary>The longest free text the reporting service keeps in one field.</summary>
+        private const int MAX_TEXT_LENGTH = 255;
+
+        private readonly IEasyIntegrator _easyIntegrator;
+
+        public bool ResultStatus { get; set; }
+        public string ResultMessage { get; set; }
+        public string TransactionType { get; set; }
+        public string UniqueTransID { get; set; }
+        public string ApprovalNumberResult { get; set; }
+        public decimal AmountProcessed { get; set; }
+        public decimal AmountBalance { get; set; }
+        public decimal AmountTipped { get; set; }
+        public string AccountCardType { get; set; }
+        public string AccountExpiryDate { get; set; }
+        public string AccountEntryMethod { get; set; }
+        public string AccountHash { get; set; }
+        public string MaskedAccount { get; set; }
+        public string BillingName { get; set; }
+        public string BatchNumber { get; set; }
+        public string AVSResponseCode { get; set; }
+        public string AVSResponseText { get; set; }
+        public string CVVResponseCode { get; set; }
+        public string CVVResponseText { get; set; }
+        public string CardNickname { get; set; }
+        public string LocationID { get; set; }
+        public bool TokenSaved { get; set; }
+        public string Signature { get; set; }
+        public string Receipt { get; set; }
+        public string Route { get; set; }
+        public bool DuplicateTransaction { get; set; }
+        public DateTime ComputerDateTime { get; set; }
+        public DateTime TerminalDateTime { get; set; }
+        public int ComputerTimeZoneOffset { get; set; }
+        public IReceiptFields receiptFields { get; set; }
+
+        public ResultsFields(IEasyIntegrator easyIntegrator)
+        {
+            _easyIntegrator = easyIntegrator;
+            Clear();
+        }
+
+        /// <summary>A copy whose account number is masked; the receipt is shared.</summary>
+        public IResultsFields safeClone(IEasyIntegrator easyIntegrator)
+        {
+            var clone = (ResultsFields)MemberwiseClone();
+            clone.MaskedAccount = MaskedAccount.MaskAccountNumber();
+            return clone;
+        }
+
+        public void ValidateLength()
+        {
+            ResultMessage = Cut(ResultMessage);
+            BillingName = Cut(BillingName);
+            AVSResponseText = Cut(AVSResponseText);
+            CVVResponseText = Cut(CVVResponseText);
+            CardNickname = Cut(CardNickname);
+        }
+
+        private static string Cut(string value)
+        {
+            return value != null && value.Length > MAX_TEXT_LENGTH ? value.Substring(0, MAX_TEXT_LENGTH) : value;
+        }
+
+        public void Clear()
+        {
+            ResultStatus = false;
+            ResultMessage = "";
+            TransactionType = "";
+            UniqueTransID = "";
+            ApprovalNumberResult = "";
+            AmountProcessed = 0m;
+            AmountBalance = 0m;
+            AmountTipped = 0m;
+            AccountCardType = "";
+            AccountExpiryDate = "";
+            AccountEntryMethod = "";
+            AccountHash = "";
+            MaskedAccount = "";
+            BillingName = "";
+            BatchNumber = "";
+            AVSResponseCode = "";
+            AVSResponseText = "";
+            CVVResponseCode = "";
+            CVVResponseText = "";
+            CardNickname = "";
+            LocationID = "";
+            TokenSaved = false;
+            Signature = "";
+            Receipt = "";
+            Route = "";
+            DuplicateTransaction = false;
+            ComputerDateTime = DateTime.MinValue;
+            TerminalDateTime = DateTime.MinValue;
+            ComputerTimeZoneOffset = 0;
+            receiptFields = new ReceiptFields();
+        }
+    }
+}
