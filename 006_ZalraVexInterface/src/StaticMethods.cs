@@ -177,5 +177,217 @@ namespace ZalraVex.Interface
         }
 
         #endregion
+
+        #region Driver helpers
+
+        /// <summary>The attribute's text; defaultValue when the element or the attribute is missing or blank.</summary>
+        public static string GetField(this XmlElement element, string name, string defaultValue)
+        {
+            var value = GetField(element, name);
+            return string.IsNullOrWhiteSpace(value) ? defaultValue : value;
+        }
+
+        /// <summary>The attribute as a number; 0 when it is missing or does not parse.</summary>
+        public static int GetIntField(this XmlElement element, string name)
+        {
+            return GetIntField(element, name, 0);
+        }
+
+        /// <summary>The attribute as an amount (ParseDecimal); 0 when it is missing or does not parse.</summary>
+        public static decimal GetDecimalField(this XmlElement element, string name)
+        {
+            return ParseDecimal(GetField(element, name));
+        }
+
+        /// <summary>Writes the attribute (null as ""); nothing happens without an element.</summary>
+        public static void SetAttribute(XmlElement element, string name, string value)
+        {
+            element?.SetAttribute(name, value ?? "");
+        }
+
+        /// <summary>A number such as "12.50" or "-3"; 0 when it does not parse.</summary>
+        public static decimal ParseDecimal(string value)
+        {
+            return decimal.TryParse(value, NumberStyles.Number, CultureInfo.InvariantCulture, out var result) ? result : 0m;
+        }
+
+        /// <summary>An amount with two decimals and no currency sign, for example "1012.50".</summary>
+        public static string FormatAsAmount(this decimal amount)
+        {
+            return amount.ToString("0.00", CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>The last count characters (all of a shorter text; "" for null).</summary>
+        public static string Last(this string value, int count)
+        {
+            if (string.IsNullOrEmpty(value)) return "";
+            return value.Length <= count ? value : value.Substring(value.Length - count);
+        }
+
+        /// <summary>The last four characters, for example the visible digits of a masked account.</summary>
+        public static string LastFourCharacters(this string value)
+        {
+            return Last(value, 4);
+        }
+
+        /// <summary>The digits of value, cut or right-padded with zeros to length (for example a ZIP code).</summary>
+        public static string GetDigitsWithPadding(this string value, int length)
+        {
+            var digits = new string((value ?? "").Where(char.IsDigit).ToArray());
+            return digits.Length >= length ? digits.Substring(0, length) : digits.PadRight(length, '0');
+        }
+
+        /// <summary>The first run of digits in value, at most maxLength of them (for example the house number of a street address).</summary>
+        public static string GetFirstContiguousDigitsFromString(this string value, int maxLength)
+        {
+            var digits = new string((value ?? "").SkipWhile(c => !char.IsDigit(c)).TakeWhile(char.IsDigit).ToArray());
+            return digits.Length > maxLength ? digits.Substring(0, maxLength) : digits;
+        }
+
+        /// <summary>
+        /// True when a device signature holds strokes: it is not blank and, after its device
+        /// prefix (for example "MT30:" or "CLOVER:"), the data is not empty.
+        /// </summary>
+        public static bool IsValidSignature(this string signature)
+        {
+            if (string.IsNullOrWhiteSpace(signature)) return false;
+            var data = signature.Substring(signature.IndexOf(':') + 1);
+            return !string.IsNullOrWhiteSpace(data);
+        }
+
+        /// <summary>The cardholder verification method a device reports (EMV CVM code) in words; "" for none reported.</summary>
+        public static string GetFriendlyCVM(this int cvm)
+        {
+            switch (cvm)
+            {
+                case 0: return "Failed CVM";
+                case 1: return "Offline PIN";
+                case 2: return "Online PIN";
+                case 3: return "Offline PIN and Signature";
+                case 4: return "Enciphered Offline PIN";
+                case 5: return "Enciphered Offline PIN and Signature";
+                case 6: return "Signature";
+                case 7: return "No CVM";
+                default: return "";
+            }
+        }
+
+        /// <summary>The elements of a device's extended data (a run of "&lt;Tag&gt;value&lt;/Tag&gt;"), by tag name.</summary>
+        private static System.Collections.Generic.Dictionary<string, string> ExtDataTags(string extData)
+        {
+            var tags = new System.Collections.Generic.Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            if (string.IsNullOrWhiteSpace(extData)) return tags;
+            try
+            {
+                var doc = new XmlDocument { XmlResolver = null };
+                doc.LoadXml("<ExtData>" + extData + "</ExtData>");
+                foreach (var element in doc.DocumentElement.ChildNodes.OfType<XmlElement>())
+                    tags[element.Name] = element.InnerText;
+            }
+            catch (XmlException)
+            {
+            }
+            return tags;
+        }
+
+        /// <summary>
+        /// Reads a device's extended data. Each field comes from the tag of its name, the name on
+        /// the card from PLNameOnCard; missing numbers are 0, a missing CVM is -1.
+        /// </summary>
+        public static DTO.ExtData ParseExtData(this string extData)
+        {
+            var tags = ExtDataTags(extData);
+            string Text(string tag) => tags.TryGetValue(tag, out var value) ? value : "";
+            return new DTO.ExtData
+            {
+                AppName = Text("AppName"),
+                AppVersion = Text("AppVersion"),
+                SN = Text("SN"),
+                BillingName = Text("PLNameOnCard"),
+                SignatureStatusNum = Text("SignatureStatusNum"),
+                CardBin = Text("CardBin"),
+                EDCType = Text("EDCType"),
+                Token = Text("Token"),
+                BatchNum = Text("BatchNum"),
+                GlobalUID = Text("GlobalUID"),
+                ExpDate = Text("ExpDate"),
+                AID = Text("AID"),
+                TVR = Text("TVR"),
+                TSI = Text("TSI"),
+                CVM = ParseInt(Text("CVM"), -1),
+                ProgramType = ParseInt(Text("ProgramType"), 0),
+                EntryMethod = ParseInt(Text("EntryMethod"), 0),
+                TipAmount = ParseDecimal(Text("TipAmount")),
+                CashBackAmount = ParseDecimal(Text("CashBackAmount")),
+                AmountDue = ParseDecimal(Text("AmountDue"))
+            };
+        }
+
+        /// <summary>The extended data with tag set to value: replaced where the tag is present, else added at the end.</summary>
+        public static string ModifyExtData(string extData, string tag, string value)
+        {
+            extData = extData ?? "";
+            var element = "<" + tag + ">" + System.Security.SecurityElement.Escape(value ?? "") + "</" + tag + ">";
+            var pattern = "<" + System.Text.RegularExpressions.Regex.Escape(tag) + ">.*?</" + System.Text.RegularExpressions.Regex.Escape(tag) + ">";
+            var regex = new System.Text.RegularExpressions.Regex(pattern, System.Text.RegularExpressions.RegexOptions.Singleline);
+            return regex.IsMatch(extData) ? regex.Replace(extData, element.Replace("$", "$$"), 1) : extData + element;
+        }
+
+        /// <summary>
+        /// Pings the device's address and logs the result with the address's line of the ARP
+        /// table (whether the computer still knows the device's network card). With alert, the
+        /// result is shown as well.
+        /// </summary>
+        public static void LogPingAndArpResults(IEasyIntegrator easyIntegrator, string ip, bool alert)
+        {
+            if (string.IsNullOrWhiteSpace(ip)) return;
+            string ping;
+            try
+            {
+                using (var pinger = new System.Net.NetworkInformation.Ping())
+                {
+                    var reply = pinger.Send(ip.Trim(), 1000);
+                    ping = $"Ping {ip}: {reply.Status}" + (reply.Status == System.Net.NetworkInformation.IPStatus.Success ? $" ({reply.RoundtripTime} ms)" : "");
+                }
+            }
+            catch (Exception e)
+            {
+                ping = $"Ping {ip}: {e.GetBaseException().Message}";
+            }
+
+            string arp;
+            try
+            {
+                var info = new System.Diagnostics.ProcessStartInfo("arp", "-a " + ip.Trim())
+                {
+                    UseShellExecute = false,
+                    RedirectStandardOutput = true,
+                    CreateNoWindow = true
+                };
+                using (var process = System.Diagnostics.Process.Start(info))
+                {
+                    var output = process.StandardOutput.ReadToEnd();
+                    process.WaitForExit(5000);
+                    var line = output.Split('\n').Select(l => l.Trim()).FirstOrDefault(l => l.Contains(ip.Trim()));
+                    arp = $"ARP {ip}: " + (string.IsNullOrEmpty(line) ? "no entry" : line);
+                }
+            }
+            catch (Exception e)
+            {
+                arp = $"ARP {ip}: {e.GetBaseException().Message}";
+            }
+
+            easyIntegrator?.Log?.log(ping + Environment.NewLine + arp, Messaging.Verbosity.Always);
+            if (alert)
+                Messaging.MessageBus.Send(new Messaging.Messages.ShowAlertMessage { Message = ping, Message2 = arp });
+        }
+
+        /// <summary>True for the Clover driver (by the name it reports).</summary>
+        public static bool IsClover(this IDevice device)
+        {
+            return device != null && string.Equals(device.DeviceName, "Clover", StringComparison.OrdinalIgnoreCase);
+        }
+
+        #endregion
     }
 }

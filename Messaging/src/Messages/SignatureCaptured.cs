@@ -4,5 +4,7 @@ namespace Messaging.Messages
     public class SignatureCaptured
     {
         public string Signature { get; set; }
+        /// <summary>The device's own request to have the signature accepted or rejected (Clover), handed back to the device as is.</summary>
+        public object VerifySignatureRequest { get; set; }
     }
 }
