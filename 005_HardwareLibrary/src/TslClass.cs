@@ -72,6 +72,8 @@ namespace HardwareLibrary
         public string Route { get; set; }
 
         private string BaseUrl { get; set; }
+        // The Localhostapi endpoint reaches a local reporting service; tests point it at their own port.
+        public static string LocalhostApiUrl { get; set; } = "http://localhost:8811";
 
         private void setBaseURL()
         {
@@ -84,7 +86,7 @@ namespace HardwareLibrary
                     BaseUrl = "https://api-preview.payments.example";
                     break;
                 case eReportingEndpoint.Localhostapi:
-                    BaseUrl = "http://localhost:8811";
+                    BaseUrl = LocalhostApiUrl;
                     break;
                 case eReportingEndpoint.Dev:
                     BaseUrl = "https://api-dev.payments.example";
@@ -581,9 +583,7 @@ namespace HardwareLibrary
                         reportUrl = "https://api-preview.payments.example/Locations/" + locationId + "/Reports/" + _easyIntegrator.TransFields.ReportName;
                         break;
                     case eReportingEndpoint.Localhostapi:
-                        // This URL is built on its own, not from BaseUrl, so for the local
-                        // endpoint it uses https on the default port, unlike the 8811 base URL.
-                        reportUrl = "https://localhost/Locations/" + locationId + "/Reports/" + _easyIntegrator.TransFields.ReportName;
+                        reportUrl = BaseUrl + "/Locations/" + locationId + "/Reports/" + _easyIntegrator.TransFields.ReportName;
                         break;
                     case eReportingEndpoint.Dev:
                         reportUrl = "https://api-dev.payments.example/Locations/" + locationId + "/Reports/" + _easyIntegrator.TransFields.ReportName;

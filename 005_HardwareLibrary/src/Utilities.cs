@@ -791,8 +791,7 @@ namespace HardwareLibrary
 
         /// <summary>
         /// Packs one row into 1 bit per pixel, MSB first, with a pixel set where red is 0. Each
-        /// byte is stored when the next 8-pixel block starts, so the first slot gets a leftover
-        /// seed bit and the final block is never stored.
+        /// byte is stored when its 8-pixel block (or the row) ends.
         /// </summary>
         private static byte[] getLine(Bitmap bitmap, int row)
         {
@@ -806,23 +805,20 @@ namespace HardwareLibrary
             var data = new byte[imageWidth];
 
             byte octet = 0;
-            var testValue = 1;
+            var testValue = 0x80;
             var pointer = 0;
-            if (bitmap.GetPixel(0, row).R == 0)
-                octet += (byte) testValue;
             for (var x = 0; x < bitmap.Width; x++)
             {
-                if (x%8 == 0)
+                if (bitmap.GetPixel(x, row).R == 0)
+                    octet += (byte) testValue;
+                testValue /= 2;
+                if (x%8 == 7 || x == bitmap.Width - 1)
                 {
                     data[pointer] = octet;
                     octet = 0;
                     testValue = 0x80;
                     pointer++;
                 }
-                else
-                    testValue /= 2;
-                if (bitmap.GetPixel(x, row).R == 0)
-                    octet += (byte) testValue;
             }
             return data;
         }
@@ -976,11 +972,11 @@ namespace HardwareLibrary
         {
             get
             {
-                return _signatureReduction;
+                return m_SignatureReduction;
             }
             set
             {
-                _signatureReduction = value;
+                m_SignatureReduction = value;
             }
         }
 

@@ -1,0 +1,52 @@
+using System;
+using System.IO;
+using VtsService;
+using Xunit;
+using ZalraVex.Interface;
+
+namespace HardwareLibrary.Tests
+{
+    // The location and computer ids through VTS (the stand-in) and the updater's Computer.txt.
+    public class LocationTests : IDisposable
+    {
+        const string Loc = "loc-vts";
+        readonly VtsServiceHost _vts = new VtsServiceHost();
+        readonly string _locationFolder = Path.Combine(global::Utilities.Strings.UpdaterDirectory, Loc);
+
+        public LocationTests()
+        {
+            var port = Hub.FreePort();
+            _vts.Start(port);
+            _vts.AddLocation(Loc, "Store 9", sourceKey: "SK-9");
+            StaticMethods.VtsLocalhostApiUrl = "http://127.0.0.1:" + port;
+            if (Directory.Exists(_locationFolder)) Directory.Delete(_locationFolder, true);
+        }
+
+        public void Dispose()
+        {
+            _vts.Stop();
+            if (Directory.Exists(_locationFolder)) Directory.Delete(_locationFolder, true);
+        }
+
+        [Fact]
+        public void Location_is_found_by_source_key_and_the_computer_registered_once()
+        {
+            var ei = Hub.Ei;
+            Assert.True(ei.LoadSetup(Hub.Setup("Processor=\"MivoNo.net\" ReportingEndpoint=\"Localhostapi\" UserName=\"" + Hatzfana.hatzfen("SK-9") + "\"")));
+            Assert.Equal("", ei.ConfigFields.LocationId);
+
+            var locationId = ei.GetLocationId(false);
+            Assert.Equal(Loc, locationId);
+            var computerId = ei.GetComputerId(locationId);
+            Assert.False(string.IsNullOrEmpty(computerId));
+            Assert.Equal(computerId, ei.GetComputerId(locationId));
+            Assert.Equal(computerId, ei.ConfigFields.ComputerId);
+            Assert.Equal(computerId, global::Utilities.FileHelper.GetComputerId(Loc));
+
+            ei.SetLocationId(locationId);
+            Assert.True(ei.ValidateComputerId());
+            ei.SetLocationId("loc-other");
+            Assert.False(ei.ValidateComputerId());
+        }
+    }
+}
