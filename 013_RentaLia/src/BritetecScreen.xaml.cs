@@ -6,7 +6,7 @@ using System.Windows.Threading;
 using RentaLia.Interfaces;
 using Messaging.Messages;
 using ZalraVex.Interface;
-using Messaging = Messaging;
+using Messaging;
 using WindowsHelper = ZalraVex.Interface.WindowsHelper;
 
 

@@ -5,7 +5,6 @@ using System.Windows.Media;
 using ZalraVex.Interface;
 using RentaLia.Interfaces;
 using Microsoft.Expression.Interactivity.Core;
-using Version = BritetecHAL.Version;
 
 namespace RentaLia.DesignHelpers
 {

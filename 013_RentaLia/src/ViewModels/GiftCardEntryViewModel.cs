@@ -20,7 +20,7 @@ namespace RentaLia.ViewModels
         {
             // Only edits to CardData clear the swipe-handled flag, so typing a card number by hand
             // lets a later swipe be taken again.
-            if (propertyName == nameof(CardData))
+            if (propertyName == nameof(CardEntryModel.CardData))
             {
                 this._swipeHandled = false;
             }

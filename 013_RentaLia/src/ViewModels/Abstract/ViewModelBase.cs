@@ -1,4 +1,7 @@
 using System;
+using System.ComponentModel;
+using System.Linq.Expressions;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using RentaLia.Interfaces;
@@ -9,9 +12,14 @@ using PropertyChanged;
 namespace RentaLia.ViewModels.Abstract
 {
     [AddINotifyPropertyChangedInterface]
-    public abstract class ViewModelBase : IViewModel
+    public abstract class ViewModelBase : IViewModel, INotifyPropertyChanged
     {
         protected readonly Dispatcher Dispatcher;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+        protected void OnPropertyChanged([CallerMemberName] string propertyName = null) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        protected void RaisePropertyChanged(string propertyName) => OnPropertyChanged(propertyName);
+        protected void RaisePropertyChanged<T>(Expression<Func<T>> property) => OnPropertyChanged(((MemberExpression)property.Body).Member.Name);
 
         protected ViewModelBase(Dispatcher dispatcher)
         {
