@@ -665,5 +665,12 @@ namespace RentaLia
         }
 
         internal static string ihr(string val1, string val2) => string.IsNullOrWhiteSpace(val1) ? val2 : val1;
+
+        /// <summary>Command names the listener tests before dispatching a request.</summary>
+        public static class eStrCommand
+        {
+            public const string Setup = "Setup";
+            public const string Stop = "Stop";
+        }
     }
 }
