@@ -76,7 +76,7 @@ namespace RentaLia
                 {
                     // The executable is launched only after its code signature check passes;
                     // otherwise only a log entry is written.
-                    if (CheckAuthentiCode.isExeSignedByPPP(location))
+                    if (CheckAuthentiCode.isExeSignedByZENDENIA(location))
                     {
                         Process.Start(location);
                     }
