@@ -1,33 +1,40 @@
 using System;
 using System.Threading;
+using Messaging;
+using Messaging.Messages;
 
 namespace RentaLia.Interfaces.Utilities
 {
-    /// <summary>Runs work that needs a single-threaded apartment (WPF windows) on one.</summary>
+    /// <summary>Runs UI work, which needs a single-threaded apartment, from any thread.</summary>
     public static class ThreadGuard
     {
         /// <summary>
-        /// Runs the action on the calling thread when it is already STA; otherwise on a new STA
-        /// thread, waiting for it to finish. An exception thrown by the action is rethrown here.
+        /// Runs the action on this thread when it is STA, else on a new STA thread, and returns
+        /// when it has finished. A failure of the action is logged, not thrown.
         /// </summary>
         public static void RunSta(Action action)
         {
             if (Thread.CurrentThread.GetApartmentState() == ApartmentState.STA)
             {
-                action();
+                Guarded(action);
                 return;
             }
-
-            Exception error = null;
-            var thread = new Thread(() =>
-            {
-                try { action(); }
-                catch (Exception e) { error = e; }
-            });
+            var thread = new Thread(() => Guarded(action));
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
             thread.Join();
-            if (error != null) throw new InvalidOperationException("The STA action failed: " + error.Message, error);
+        }
+
+        private static void Guarded(Action action)
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception e)
+            {
+                MessageBus.Send(new LogMessage { Text = "Exception in ThreadGuard.RunSta : " + e });
+            }
         }
     }
 }

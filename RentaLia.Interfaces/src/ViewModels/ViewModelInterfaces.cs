@@ -29,25 +29,6 @@ namespace RentaLia.Interfaces
         bool VirtualKeyboardToggled { get; set; }
     }
 
-    /// <summary>The view model of a dialog (BritetecDialog): title, icon, content and up to three buttons.</summary>
-    public interface IBritetecDialogViewModel : IWindowedViewModel
-    {
-        bool? DialogResult { get; }
-        string Icon { get; }
-        string Title { get; }
-        bool IsWarning { get; }
-        object ContentControl { get; }
-        IView ContextControl { get; }
-        string VersionInfo { get; }
-        string ProgressButtonLabel { get; }
-        ICommand ProgressButtonCommand { get; }
-        string ActionButtonLabel { get; }
-        ICommand ActionButtonCommand { get; }
-        string RegressButtonLabel { get; }
-        ICommand RegressButtonCommand { get; }
-        string DialogOptionInfo { get; }
-    }
-
     // Transaction screens: each is a screen view model the factories hand to BritetecScreen.
     public interface ICardScreenViewModel : IBritetecScreenViewModel { }
     public interface IDebitSaleViewModel : IBritetecScreenViewModel { }
@@ -97,13 +78,6 @@ namespace RentaLia.Interfaces
     public interface ISavedPaymentMethodsGridViewModel : IViewModel { }
 
     // Dialogs.
-    public interface IAlertMessageViewModel : IBritetecDialogViewModel
-    {
-        string Message { get; set; }
-        string Message2 { get; set; }
-        SolidColorBrush Message2Color { get; set; }
-    }
-
     /// <summary>A dialog whose content is a message text.</summary>
     public interface IDialogMessageViewModel : IBritetecDialogViewModel
     {

@@ -27,20 +27,6 @@ namespace RentaLia.Interfaces
     public interface IUpdateExpirationDateControl : IView { }
     public interface IUpdatePaymentNameControl : IView { }
 
-    /// <summary>
-    /// The transaction window. ShowDialog and DialogResult report the view model's result.
-    /// </summary>
-    public interface IBritetecScreen : IDisposable
-    {
-        bool? ShowDialog();
-        bool? DialogResult { get; }
-        void Close();
-        Dispatcher Dispatcher { get; }
-        bool Activate();
-        double Top { get; }
-        double Left { get; }
-    }
-
     /// <summary>The EMV transaction window.</summary>
     public interface IProcessEMV : IDisposable
     {
@@ -59,11 +45,4 @@ namespace RentaLia.Interfaces
         bool? ShowDialog();
     }
 
-    /// <summary>The dialog window; SetViewModel gives it its content.</summary>
-    public interface IBritetecDialog : IDisposable
-    {
-        TViewModel SetViewModel<TViewModel>() where TViewModel : class, IBritetecDialogViewModel;
-        bool? ShowDialog();
-        event DialogLoaded DialogLoaded;
-    }
 }

@@ -2,10 +2,7 @@ using System.Windows.Forms;
 
 namespace ZalraVex.Interface
 {
-    /// <summary>
-    /// A Yes/No question window. ShowDialog returns true for Yes; noAsDefaultButton makes No the
-    /// default button.
-    /// </summary>
+    /// <summary>The Yes/No question window; ShowDialog gives true for Yes.</summary>
     public interface IBritetecQuestion
     {
         void SetParams(string message, string title, MessageBoxIcon icon, bool noAsDefaultButton);
