@@ -30,6 +30,8 @@ namespace RentaLia.Interfaces
     }
 
     // Transaction screens: each is a screen view model the factories hand to BritetecScreen.
+    public interface ICardScreenBaseViewModel : IBritetecScreenViewModel { }
+    public interface IAchScreenViewModel : IBritetecScreenViewModel { }
     public interface ICardScreenViewModel : IBritetecScreenViewModel { }
     public interface IDebitSaleViewModel : IBritetecScreenViewModel { }
     public interface IDebitReturnViewModel : IBritetecScreenViewModel { }

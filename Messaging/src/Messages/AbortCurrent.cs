@@ -1,0 +1,6 @@
+namespace Messaging.Messages
+{
+    /// <summary>The device should abort the current request without a result.</summary>
+    public class AbortCurrent
+    {}
+}

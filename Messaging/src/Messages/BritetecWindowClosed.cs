@@ -1,0 +1,6 @@
+namespace Messaging.Messages
+{
+    /// <summary>A transaction screen has closed.</summary>
+    public class BritetecWindowClosed
+    {}
+}

@@ -1,0 +1,6 @@
+namespace Messaging.Messages
+{
+    /// <summary>The running transaction should be cancelled.</summary>
+    public class CancelTransaction
+    {}
+}

@@ -1,0 +1,6 @@
+namespace Messaging.Messages
+{
+    /// <summary>Open alert dialogs should close.</summary>
+    public class CloseAlertWindow
+    {}
+}

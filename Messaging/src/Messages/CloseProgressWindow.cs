@@ -1,0 +1,6 @@
+namespace Messaging.Messages
+{
+    /// <summary>The Processing dialog should close.</summary>
+    public class CloseProgressWindow
+    {}
+}

@@ -1,0 +1,34 @@
+namespace Messaging.Messages
+{
+    /// <summary>A Clover device's transaction result; amounts are in cents.</summary>
+    public class CloverPaymentResponse
+    {
+        public string CardType { get; set; }
+        public string Last4DigitsAccountNumber { get; set; }
+        public string ApprovedAmount { get; set; }
+        public string AuthCode { get; set; }
+        public string AvsResponse { get; set; }
+        public string CvResponse { get; set; }
+        public string ResultTxt { get; set; }
+        public string Message { get; set; }
+        public string BillingName { get; set; }
+        public string Token { get; set; }
+        public string RefNum { get; set; }
+        public string SerialNumber { get; set; }
+        public string AccountExpiryDate { get; set; }
+        public string Signature { get; set; }
+        public string DeviceBatchNumber { get; set; }
+        public string IPAddress { get; set; }
+        public string TipAmount { get; set; }
+        public string First6DigitsAccountNumber { get; set; }
+        public string CloverPaymentID { get; set; }
+        public string AID { get; set; }
+        public string CVM { get; set; }
+        public long CashbackAmount { get; set; }
+        public long AmountDue { get; set; }
+        public bool TokenSaved { get; set; }
+        public bool DuplicateTransaction { get; set; }
+        public bool IsTokenTransaction { get; set; }
+        public int EntryMethod { get; set; }
+    }
+}

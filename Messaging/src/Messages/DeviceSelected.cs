@@ -1,0 +1,6 @@
+namespace Messaging.Messages
+{
+    /// <summary>A different PIN pad was selected in Setup.</summary>
+    public class DeviceSelected
+    {}
+}

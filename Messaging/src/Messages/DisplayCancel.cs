@@ -1,0 +1,6 @@
+namespace Messaging.Messages
+{
+    /// <summary>The screen should show its Cancel button.</summary>
+    public class DisplayCancel
+    {}
+}

@@ -1,0 +1,6 @@
+namespace Messaging.Messages
+{
+    /// <summary>The next signature request should be skipped.</summary>
+    public class IgnoreSignatureOnce
+    {}
+}

@@ -1,0 +1,20 @@
+namespace Messaging.Messages
+{
+    /// <summary>An MP200 terminal's transaction result; amounts are in cents.</summary>
+    public class Mp200PaymentResponse
+    {
+        public string CardType { get; set; }
+        public string MaskedAccountNum { get; set; }
+        public string AuthAmount { get; set; }
+        public string AuthCode { get; set; }
+        public string AvsResponseCode { get; set; }
+        public string AvsResponseText { get; set; }
+        public string CvResponseCode { get; set; }
+        public string CvResponseText { get; set; }
+        public string ResultText { get; set; }
+        public string CardEntryMode { get; set; }
+        public string RefNum { get; set; }
+        public string TipAmount { get; set; }
+        public bool ResultStatus { get; set; }
+    }
+}

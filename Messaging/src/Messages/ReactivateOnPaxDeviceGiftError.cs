@@ -1,0 +1,6 @@
+namespace Messaging.Messages
+{
+    /// <summary>The PAX device should start the gift transaction again after an error.</summary>
+    public class ReactivateOnPaxDeviceGiftError
+    {}
+}

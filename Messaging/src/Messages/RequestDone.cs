@@ -1,0 +1,6 @@
+namespace Messaging.Messages
+{
+    /// <summary>A POS request has been answered.</summary>
+    public class RequestDone
+    {}
+}

@@ -1,0 +1,8 @@
+namespace Messaging.Messages
+{
+    /// <summary>The card holder's name is known.</summary>
+    public class UpdateBillingName
+    {
+        public string BillingName { get; set; }
+    }
+}

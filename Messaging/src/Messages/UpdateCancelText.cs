@@ -1,0 +1,8 @@
+namespace Messaging.Messages
+{
+    /// <summary>New caption of the Cancel button.</summary>
+    public class UpdateCancelText
+    {
+        public string CancelText { get; set; }
+    }
+}
