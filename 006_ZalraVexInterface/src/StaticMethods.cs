@@ -62,7 +62,7 @@ namespace ZalraVex.Interface
         #region Parsing
 
         /// <summary>True for "true", "yes", "y" and "1", in any case.</summary>
-        public static bool IsTrue(string value)
+        public static bool IsTrue(this string value)
         {
             if (string.IsNullOrWhiteSpace(value)) return false;
             switch (value.Trim().ToLowerInvariant())
@@ -83,7 +83,7 @@ namespace ZalraVex.Interface
         }
 
         /// <summary>An amount such as "12.50" or "$1,012.50"; 0 when it does not parse.</summary>
-        public static decimal ParseAmount(string value)
+        public static decimal ParseAmount(this string value)
         {
             return decimal.TryParse(value, NumberStyles.Currency, CultureInfo.InvariantCulture, out var result) ? result : 0m;
         }
