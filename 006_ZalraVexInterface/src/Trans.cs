@@ -3,7 +3,7 @@ using System;
 namespace ZalraVex.Interface
 {
     /// <summary>Kinds of transaction, told from the TransType the POS sends (for example "GiftRedeem").</summary>
-    public static class Trans
+    public static partial class Trans
     {
         public static bool isGift(string transType)
         {
@@ -19,7 +19,7 @@ namespace ZalraVex.Interface
             return isGift(transType);
         }
 
-        public static bool isDebit(string transType)
+        public static bool isDebit(this string transType)
         {
             return transType != null && transType.StartsWith("Debit", StringComparison.OrdinalIgnoreCase);
         }
