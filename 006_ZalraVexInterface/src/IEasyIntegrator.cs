@@ -7,7 +7,7 @@ namespace ZalraVex.Interface
     /// singleton). It holds the setup document and the field objects of the current request, the
     /// log, the device in use, and the location and computer ids.
     /// </summary>
-    public interface IEasyIntegrator
+    public partial interface IEasyIntegrator
     {
         IConfigFields ConfigFields { get; }
         ICommunicationFields CommunicationFields { get; }

@@ -8,4 +8,7 @@ namespace RentaLia.Interfaces
 
     /// <summary>A dialog window has been loaded.</summary>
     public delegate void DialogLoaded(object sender);
+
+    /// <summary>A screen view model asks its window to move keyboard focus to the next field.</summary>
+    public delegate void MoveNextFocus();
 }

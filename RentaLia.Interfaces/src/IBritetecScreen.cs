@@ -10,7 +10,7 @@ namespace RentaLia.Interfaces
         void Close();
         bool Activate();
         Dispatcher Dispatcher { get; }
-        double Top { get; set; }
-        double Left { get; set; }
+        double Top { get; }
+        double Left { get; }
     }
 }
