@@ -32,6 +32,9 @@ namespace HardwareLibrary
         public IDevice TheDevice { get; set; }
         public IsnDevice SerialNumberDeviceInfo { get; private set; }
         public string Swipe { get; set; }
+        public SelectedPINPad TheSelectedPinPad { get; set; }
+        public bool AllowSoftwareCancel { get; set; }
+        public bool SilentDevice { get; set; }
 
         public EasyIntegrator()
         {

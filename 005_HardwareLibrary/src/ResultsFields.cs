@@ -41,6 +41,15 @@ namespace HardwareLibrary
         public DateTime TerminalDateTime { get; set; }
         public int ComputerTimeZoneOffset { get; set; }
         public IReceiptFields receiptFields { get; set; }
+        public string DeviceIPAddress { get; set; }
+        public string DeviceBatchNumber { get; set; }
+        public string MerchantId { get; set; }
+        public decimal AmountCashBack { get; set; }
+        public string AID { get; set; }
+        public string TVR { get; set; }
+        public string TSI { get; set; }
+        public string CVMCode { get; set; }
+        public string CardHolderVerificationMethod { get; set; }
 
         public ResultsFields(IEasyIntegrator easyIntegrator)
         {
@@ -102,6 +111,21 @@ namespace HardwareLibrary
             TerminalDateTime = DateTime.MinValue;
             ComputerTimeZoneOffset = 0;
             receiptFields = new ReceiptFields();
+            DeviceIPAddress = "";
+            DeviceBatchNumber = "";
+            MerchantId = "";
+            AmountCashBack = 0m;
+            AID = "";
+            TVR = "";
+            TSI = "";
+            CVMCode = "";
+            CardHolderVerificationMethod = "";
+        }
+
+        public void setException(string message)
+        {
+            ResultStatus = false;
+            ResultMessage = message;
         }
     }
 }

@@ -44,6 +44,13 @@ namespace ZalraVex.Interface
         /// <summary>Clears the fields of the finished request.</summary>
         void Clear();
 
+        /// <summary>The pad chosen in the setup's Devices element.</summary>
+        SelectedPINPad TheSelectedPinPad { get; set; }
+        /// <summary>True while the device is at a point where the cashier's Cancel can stop it.</summary>
+        bool AllowSoftwareCancel { get; set; }
+        /// <summary>The device shows no prompts of its own (customer-vault requests).</summary>
+        bool SilentDevice { get; set; }
+
         void PrepareCcRequest(string transType);
         string GetXmlRequest(string transType);
         bool GetSignatureAfterTransaction(ref bool isProcessing);

@@ -35,11 +35,22 @@ namespace ZalraVex.Interface
         DateTime TerminalDateTime { get; set; }
         int ComputerTimeZoneOffset { get; set; }
         IReceiptFields receiptFields { get; set; }
+        string DeviceIPAddress { get; set; }
+        string DeviceBatchNumber { get; set; }
+        string MerchantId { get; set; }
+        decimal AmountCashBack { get; set; }
+        string AID { get; set; }
+        string TVR { get; set; }
+        string TSI { get; set; }
+        string CVMCode { get; set; }
+        string CardHolderVerificationMethod { get; set; }
 
         /// <summary>A copy with the account masked, for reporting.</summary>
         IResultsFields safeClone(IEasyIntegrator easyIntegrator);
         /// <summary>Cuts the free-text fields to the lengths the reporting service stores.</summary>
         void ValidateLength();
         void Clear();
+        /// <summary>Marks the request failed with the message.</summary>
+        void setException(string message);
     }
 }
