@@ -5,6 +5,8 @@ set -u
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
 dotnet build EIServer.sln -c Debug -nologo -v q || { echo "0 passed, 1 failed"; exit 1; }
+# Mono has no WPF: the drivers' WPF signatures resolve against tests/WpfSignatures (type names only).
+for d in tests/*.Tests/bin/Debug/net48; do cp tests/WpfSignatures/bin/Debug/net48/PresentationFramework.dll "$d/"; done
 runner="$(ls -d "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)"
 passed=0; failed=0
 for dll in tests/*.Tests/bin/Debug/net48/*.Tests.dll; do
