@@ -8,7 +8,7 @@ namespace ZalraVex.Clover
     using ZalraVex.Interface;
     using ZalraVex.Interface.DTO;
     using HardwareLibrary;
-    using IOC.Kernel;
+    using static IOC.Kernel;
     using Messaging;
     using Messaging.Messages;
     using System;
@@ -28,7 +28,8 @@ namespace ZalraVex.Clover
         /// DeviceConnector, and replies arrive on the listener callbacks, which set fields, flags
         /// or _actionHandle that the requesting method waits on. _actionHandle is static and
         /// auto-resetting and is shared by all instances. Status, reset and read-card replies each
-        /// set it, and each WaitOne consumes one signal.
+        /// set it, and each WaitOne consumes one signal; a waiting request clears it first, so a
+        /// reply nobody waited for does not end the wait.
         /// </summary>
         private static EventWaitHandle _actionHandle = new AutoResetEvent(false);
         private Thread _transThread = null;
@@ -257,6 +258,9 @@ namespace ZalraVex.Clover
                     _deviceState = CloverDeviceState.UNKNOWN;
                 }
 
+                // A signal left by a reply nobody waited for (DoTransaction's status request) is
+                // cleared, so the wait below is for this request's reply.
+                _actionHandle.Reset();
                 DeviceConnector?.RetrieveDeviceStatus(new RetrieveDeviceStatusRequest(true));
                 _actionHandle.WaitOne(DEVICE_REPLY_TIMEOUT_IN_MS);
 
@@ -557,7 +561,8 @@ namespace ZalraVex.Clover
             }
 
             // Device status is requested before every transaction. The reply updates _deviceState
-            // and sets the shared _actionHandle, but nothing waits for it here.
+            // and sets the shared _actionHandle, but nothing waits for it here (the next request
+            // that waits clears that signal first).
             DeviceConnector.RetrieveDeviceStatus(new RetrieveDeviceStatusRequest(true));
             // This is cleared so a skip from an earlier transaction does not drop this one's
             // signature.
@@ -1094,6 +1099,7 @@ namespace ZalraVex.Clover
                 IsForceSwipePinEntry = false
             };
 
+            _actionHandle.Reset();
             DeviceConnector.ReadCardData(readCardDataRequest);
             // This waits up to 10 s for OnReadCardDataResponse and returns true whether or not a
             // reply arrived.
@@ -1124,6 +1130,7 @@ namespace ZalraVex.Clover
                 _deviceState = CloverDeviceState.UNKNOWN;
             }
 
+            _actionHandle.Reset();
             DeviceConnector.ResetDevice();
             _actionHandle.WaitOne(DEVICE_REPLY_TIMEOUT_IN_MS);
 
@@ -1702,10 +1709,10 @@ namespace ZalraVex.Clover
                 return;
             }
 
-            // The confirm request carries the amount without tip, so the tip is taken off the last
-            // approved total before comparing. Example: a last approval of 2300 cents with a 300
-            // tip gives 2000, which matches a new 2000-cent payment on the same card.
-            var previousPaymentAmount = _lastPayment.Amount - _lastPayment.TipAmount;
+            // The confirm request carries the amount without tip, and so does the last payment's
+            // Amount (the payment's amount; its tip is kept apart). Example: a last approval of
+            // 2000 cents with a 300 tip matches a new 2000-cent payment on the same card.
+            var previousPaymentAmount = _lastPayment.Amount;
             // The confirmation dialog appears only when the type, last four digits, card type and
             // pre-tip amount all match the last response. Any other payment is accepted at once,
             // whatever challenges the device attached to it.
@@ -1791,7 +1798,9 @@ namespace ZalraVex.Clover
             StaticMethods.SetAttribute(_element, ISLOGGINGENABLED, IsLoggingEnabled.ToString());
             StaticMethods.SetAttribute(_element, LOGLENGTH, LogMessageLength.ToString());
             StaticMethods.SetAttribute(_element, PINGTIMEINSECONDS, PingTimeInSeconds.ToString());
-            StaticMethods.SetAttribute(_element, TIPMODE, SelectedTipMode.ToString());
+            // The tip mode is written as the number LoadSettings reads: 1 tip provided, 2 on
+            // terminal, 3 adjust after sale, 0 no tip (CloverTipMode's order plus one, NO_TIP last).
+            StaticMethods.SetAttribute(_element, TIPMODE, (((int)SelectedTipMode + 1) % 4).ToString());
             StaticMethods.SetAttribute(_element, SIGNATURELOCATION, SelectedSignatureLocation.ToString());
             StaticMethods.SetAttribute(_element, DISABLECASHBACK, DisableCashback.ToString());
             StaticMethods.SetAttribute(_element, DISABLERESTARTFAILEDTXN, DisableRestartFailedTxn.ToString());
@@ -1878,15 +1887,19 @@ namespace ZalraVex.Clover
                         break;
                 }
 
-                // Only "Screen" and "Paper", in exactly that case, are recognized; anything else
+                // "Screen" and "Paper", the settings panel's "OnScreen" and what Save writes
+                // ("ON_SCREEN", "ON_PAPER"), in exactly that case, are recognized; anything else
                 // means NONE.
                 switch (StaticMethods.GetField(_element, SIGNATURELOCATION))
                 {
                     case "Screen":
+                    case "OnScreen":
+                    case "ON_SCREEN":
                         SelectedSignatureLocation = DataEntryLocation.ON_SCREEN;
                         break;
 
                     case "Paper":
+                    case "ON_PAPER":
                         SelectedSignatureLocation = DataEntryLocation.ON_PAPER;
                         break;
 
@@ -2804,9 +2817,9 @@ namespace ZalraVex.Clover
         private void SendCloverPaymentResponse(string transType, BaseResponse response)
         {
             // A rejected duplicate (see ConfirmPayment) makes the device send one more response
-            // for the same payment. This drops exactly that one and clears the flag, so no
-            // approval or failure reaches the host for it, and _lastPayment keeps the values from
-            // the payment before.
+            // for the same payment. This drops exactly that one and clears the flag, so the
+            // device's failure does not reach the host (ReportResultsToTsl answers the host for
+            // it), and _lastPayment keeps the values from the payment before.
             if (_duplicateTransactionResult)
             {
                 _duplicateTransactionResult = false;
@@ -2869,7 +2882,8 @@ namespace ZalraVex.Clover
                                 // ApprovedAmount is the base plus the tip, with a null tip counted
                                 // as 0. Example: amount 2000 and tip 300 give "2300". AmountDue is
                                 // set only on a partial approval: a requested total of 50.00
-                                // (5000) approved for 3000 gives 2000, and a full approval gives
+                                // (5000, tip included) approved for 3000 (base plus tip) gives
+                                // 2000, and a full approval gives
                                 // 0. For CreditForce, AuthCode is the voice-authorization number
                                 // typed in, not the card's auth code.
                                 MessageBus.Send(new CloverPaymentResponse()
@@ -2906,7 +2920,7 @@ namespace ZalraVex.Clover
                                     DeviceBatchNumber = saleResponse.Payment.transactionInfo?.batchNumber,
                                     IPAddress = IpAddress,
                                     Signature = SkipSignature ? string.Empty : ParseSignature(saleResponse.Signature),
-                                    AmountDue = saleResponse.Payment.amount < _easyIntegrator.TransFields.AmountTotal * 100 ? ((_easyIntegrator.TransFields.AmountTotal * 100) - saleResponse.Payment.amount) : 0,
+                                    AmountDue = saleResponse.Payment.amount + (saleResponse.Payment.tipAmount ?? 0) < _easyIntegrator.TransFields.AmountTotal * 100 ? ((_easyIntegrator.TransFields.AmountTotal * 100) - saleResponse.Payment.amount - (saleResponse.Payment.tipAmount ?? 0)) : 0,
                                     AccountExpiryDate = ParseCardExpirationDate(saleResponse.Payment.cardTransaction),
                                     SerialNumber = SerialNumber,
                                     AID = emvData?.ApplicationIdentifier,
@@ -2955,7 +2969,8 @@ namespace ZalraVex.Clover
 
                                 MessageBus.Send(new CloverPaymentResponse()
                                 {
-                                    ApprovedAmount = capturePreAuthResponse.Amount.ToString(),
+                                    // The base plus the tip, as for a sale (DoCapture sends them apart).
+                                    ApprovedAmount = (capturePreAuthResponse.Amount + (capturePreAuthResponse.TipAmount ?? 0)).ToString(),
                                     TipAmount = capturePreAuthResponse.TipAmount.ToString(),
                                     CashbackAmount = _retrievedPayment.cashbackAmount,
                                     AuthCode = _retrievedPayment.cardTransaction.authCode,

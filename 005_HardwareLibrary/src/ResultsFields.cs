@@ -120,6 +120,8 @@ namespace HardwareLibrary
             TSI = "";
             CVMCode = "";
             CardHolderVerificationMethod = "";
+            First6Digits = "";
+            CloverPaymentID = "";
         }
 
         public void setException(string message)
@@ -127,5 +129,10 @@ namespace HardwareLibrary
             ResultStatus = false;
             ResultMessage = message;
         }
+
+        /// <summary>The card's first six digits, as the device reported them.</summary>
+        public string First6Digits { get; set; }
+        /// <summary>The Clover terminal's id of the payment (its external payment id), by which it is found again.</summary>
+        public string CloverPaymentID { get; set; }
     }
 }

@@ -25,10 +25,22 @@ namespace Messaging.Messages
         public string AID { get; set; }
         public string CVM { get; set; }
         public long CashbackAmount { get; set; }
-        public long AmountDue { get; set; }
+        /// <summary>Cents still to pay after a partial approval (0 when fully approved).</summary>
+        public decimal AmountDue { get; set; }
         public bool TokenSaved { get; set; }
         public bool DuplicateTransaction { get; set; }
         public bool IsTokenTransaction { get; set; }
         public int EntryMethod { get; set; }
+        public string ResultCode { get; set; }
+        public string Timestamp { get; set; }
+        public string HostCode { get; set; }
+        public string HostResponse { get; set; }
+        public string RemainingBalance { get; set; }
+        public string RequestedAmount { get; set; }
+        public string MerchantId { get; set; }
+        /// <summary>The EMV application label, the authorizing network and the routing indicator ("D" debit).</summary>
+        public string Appln { get; set; }
+        public string Authorizer { get; set; }
+        public string RoutingIndicator { get; set; }
     }
 }
