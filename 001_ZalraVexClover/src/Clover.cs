@@ -1920,9 +1920,9 @@ namespace ZalraVex.Clover
                 TransactionTimeoutInSeconds = StaticMethods.GetIntField(_element, TRANSACTIONTIMEOUT, 0);
                 // A missing or zero timeout becomes 60 s.
                 if (TransactionTimeoutInSeconds == 0) TransactionTimeoutInSeconds = 60;
-                // Convert.ToInt32 gives 0 for null. Non-numeric text throws and ends loading
-                // through the catch.
-                CardEntry = Convert.ToInt32(StaticMethods.GetField(_element, CARDENTRY));
+                // A missing value is read as null, which Convert.ToInt32 gives 0 for. Non-numeric
+                // text throws and ends loading through the catch.
+                CardEntry = Convert.ToInt32(StaticMethods.GetField(_element, CARDENTRY, null));
                 CardNotPresent = StaticMethods.GetBoolField(_element, CARDNOTPRESENT, false);
                 // A missing token method means TransArmor (1). GetToken is true only for the
                 // gateway method (2).

@@ -55,6 +55,13 @@ namespace ZalraVex.Clover.Tests
         }
 
         [Fact]
+        public void Settings_after_a_missing_card_entry_are_still_read()
+        {
+            _pos.Load(more: "TokenMethod=\"2\"");
+            Assert.True(((IEmv)_pos.Device).GetToken);
+        }
+
+        [Fact]
         public void Sale_with_a_tip_is_approved_in_full()
         {
             var r = _pos.Run("CreditSale", 25.00m, 3.00m);

@@ -63,14 +63,14 @@ namespace ZalraVex.Clover.Tests
 
         /// <summary>The setup the POS sends, with the Clover settings given, then a new driver
         /// instance on it (as the settings panel makes one after a save).</summary>
-        public IDevice Load(string tipMode = "1", string signatureLocation = "None", string posName = "EI tests")
+        public IDevice Load(string tipMode = "1", string signatureLocation = "None", string posName = "EI tests", string more = "CardEntry=\"15\"")
         {
             (Device as IDisposable)?.Dispose();
             Assert.True(Ei.LoadSetup(
                 "<Document Command=\"CreditSale\"><Params Processor=\"MivoNoGateway\" LocationId=\"loc-1\" ReportingEndpoint=\"Localhostapi\" />" +
                 "<Devices><Pinpads SelectedDevice=\"Clover\"><Clover SubType=\"Flex\" ConnectionType=\"IPAddress\" IPAddress=\"127.0.0.1\" " +
                 $"PortNumber=\"{TerminalPort}\" POSName=\"{posName}\" RemoteApplicationId=\"ei.tests\" TransactionTimeout=\"20\" " +
-                $"TipMode=\"{tipMode}\" SignatureLocation=\"{signatureLocation}\" SignatureThreshold=\"0\" CardEntry=\"15\" />" +
+                $"TipMode=\"{tipMode}\" SignatureLocation=\"{signatureLocation}\" SignatureThreshold=\"0\" {more} />" +
                 "</Pinpads></Devices></Document>"));
             Device = BritetecHal.LoadAssembly<IDevice>(Ei, "ZalraVex.Clover.dll", "ZalraVex.Clover.Clover");
             Ei.TheDevice = Device;
