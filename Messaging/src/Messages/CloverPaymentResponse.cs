@@ -30,5 +30,6 @@ namespace Messaging.Messages
         public bool DuplicateTransaction { get; set; }
         public bool IsTokenTransaction { get; set; }
         public int EntryMethod { get; set; }
+        public string Timestamp { get; set; }
     }
 }
