@@ -298,16 +298,16 @@ namespace EmergepayIntegration
             var transFields = _easyIntegrator.TransFields;
             // The gateway amount excludes the tip, which is sent separately as tipAmount. For
             // example, a total of 25.00 with a tip of 5.00 sends an amount of 20.00.
-            txnData.amount = (transFields.AmountTotal - transFields.AmountTip).ToString();
+            txnData.amount = (transFields.AmountTotal - transFields.AmountTip).ToString(System.Globalization.CultureInfo.InvariantCulture);
             if (ShouldAddTipAmountData())
-                txnData.tipAmount = transFields.AmountTip.ToString();
+                txnData.tipAmount = transFields.AmountTip.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
             if (ShouldAddLevel2Data(transFields.TransType))
             {
                 // With level 2 the tax is removed from the amount as well and sent as taxAmount.
                 // For example, a total of 25.00, a tip of 5.00 and tax of 1.50 give an amount of
                 // 18.50. The tip is subtracted even when no tipAmount is sent.
-                txnData.amount = (transFields.AmountTotal - transFields.AmountTip - transFields.Level2Tax).ToString();
+                txnData.amount = (transFields.AmountTotal - transFields.AmountTip - transFields.Level2Tax).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 AddLevel2Data(ref txnData);
             }
 
@@ -401,7 +401,7 @@ namespace EmergepayIntegration
         {
             var transFields = _easyIntegrator.TransFields;
 
-            txnData.taxAmount = transFields.Level2Tax.ToString();
+            txnData.taxAmount = transFields.Level2Tax.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
             // Forced sales send only the tax amount. The level2 block is skipped for them.
             if (_easyIntegrator.TransFields.TransType != "CreditForce" && _easyIntegrator.TransFields.TransType != "TokenizedCreditForce")
@@ -462,6 +462,7 @@ namespace EmergepayIntegration
             return _easyIntegrator.TransFields.TransType switch
             {
                 "CreditSale" => _easyIntegrator.TransFields.AmountTip > 0,
+                "CreditAuth" => _easyIntegrator.TransFields.AmountTip > 0,
                 "TokenizedCreditSale" => _easyIntegrator.TransFields.AmountTip > 0,
                 "TokenizedCreditAuth" => _easyIntegrator.TransFields.AmountTip > 0,
                 _ => false,
