@@ -34,5 +34,7 @@ namespace ZalraVex.Interface
         void Offline();
         /// <summary>The device's settings panel for the EI server's setup.</summary>
         UserControl GetUserControl();
+        /// <summary>Closes the open batch; the totals go to the hub's CloseBatchFields.</summary>
+        void CloseBatch();
     }
 }

@@ -16,5 +16,10 @@ namespace Messaging.Messages
         public string RefNum { get; set; }
         public string TipAmount { get; set; }
         public bool ResultStatus { get; set; }
+        public string IsDuplicate { get; set; }
+        public string ProcRefNum { get; set; }
+        public string TransactionKey { get; set; }
+        public string Timestamp { get; set; }
+        public string BatchNumber { get; set; }
     }
 }
