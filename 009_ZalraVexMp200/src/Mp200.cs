@@ -161,7 +161,7 @@ namespace ZalraVex.Mp200
                 TerminalName = StaticMethods.GetField(_elem, TERMINAL_NAME);
                 DeviceKey = StaticMethods.GetField(_elem, DEVICE_KEY);
                 // Defaults to 0 when the field is absent. The waits below multiply it by 1000 to
-                // get milliseconds, so 30 becomes 30000 ms.
+                // get milliseconds, so 30 becomes 30000 ms; 0 sets no limit of their own.
                 TransactionTimeout = StaticMethods.GetIntField(_elem, TRANSACTION_TIMEOUT, 0);
                 EmvEnabled = StaticMethods.GetBoolField(_elem, EMV);
                 DebitMsrEnabled = StaticMethods.GetBoolField(_elem, DEBIT_MSR);
@@ -213,7 +213,7 @@ namespace ZalraVex.Mp200
             _deviceLoadComplete = new AutoResetEvent(false);
             _client.LoadDeviceByKey(DeviceKey, DeviceLoadedByKey, LoadDeviceByKeyException);
             // WaitOne returns false if neither callback fires within TransactionTimeout seconds.
-            var didReturn = _deviceLoadComplete.WaitOne(TransactionTimeout * 1000);// check to see if timeout expired
+            var didReturn = _deviceLoadComplete.WaitOne(TransactionTimeout > 0 ? TransactionTimeout * 1000 : Timeout.Infinite);// check to see if timeout expired
 
             // Success needs both a signal in time and a non-null terminal. A late or failed load
             // counts as unavailable.
@@ -290,7 +290,7 @@ namespace ZalraVex.Mp200
                     break;
                 case "CreditReturn":
                 case "DebitReturn":
-                    SendCreditReturn();
+                    if (string.IsNullOrEmpty(_easyIntegrator.TransFields.AccountData)) RefundTransaction(); else SendCreditReturn();
                     break;
                 case "CreditAuth":
                     SendTransactionRequest(USAePayTransactionTypes.Auth);
@@ -354,7 +354,7 @@ namespace ZalraVex.Mp200
             };
             // A one-shot timer with period 0 fires once after TransactionTimeout seconds unless a
             // completion or cancel disposes it first.
-            _transactionTimeoutTimer = new Timer(TransactionTimedOut, null, TransactionTimeout * 1000, 0);
+            _transactionTimeoutTimer = new Timer(TransactionTimedOut, null, TransactionTimeout > 0 ? TransactionTimeout * 1000 : Timeout.Infinite, 0);
             // The returned request is kept so CancelCurrentTransaction can cancel it.
             _currentRequest = Terminal.StartTransaction(request, TransactionCompleted, TransactionStatusUpdated);
             MessageBus.Send(new UpdateProgressLabel {Text = "Processing on Terminal: Waiting for Customer", IsWaitingMessage = true});
@@ -395,6 +395,7 @@ namespace ZalraVex.Mp200
 
             // Any command other than Sale is sent as an authorization only.
             var transactionSuccess = transactionCommand == USAePayTransactionTypes.Sale ? _usaepay.Sale() : _usaepay.AuthOnly();
+            _gotResult = true;
 
             // Amounts are reported in cents, so 12.34 becomes 1234.
             var expectedAmount = _easyIntegrator.TransFields.AmountTotal* 100;
@@ -683,7 +684,7 @@ namespace ZalraVex.Mp200
             MessageBus.Send(new Mp200PaymentResponse
             {
                 AuthCode = _usaepay.AuthCode,
-                AuthAmount = (_usaepay.Amount * 100).ToString(),
+                AuthAmount = (_easyIntegrator.TransFields.AmountTotal * 100).ToString(),
                 AvsResponseText = _usaepay.AvsResult,
                 AvsResponseCode = _usaepay.AvsResultCode,
                 MaskedAccountNum = "************" + originalTransaction.MaskedAccount.LastFourCharacters(),
