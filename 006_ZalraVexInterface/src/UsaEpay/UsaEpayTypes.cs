@@ -84,6 +84,8 @@ namespace ZalraVex.Interface.UsaEpay
         public bool AmountSpecified { get; set; }
         public string Description { get; set; }
         public string Invoice { get; set; }
+        /// <summary>The original transaction's reference number, for a void, refund or capture.</summary>
+        public string RefNum { get; set; }
     }
 
     /// <summary>A charge of a saved customer.</summary>
