@@ -10,7 +10,7 @@ for d in tests/*.Tests/bin/Debug/net48; do cp tests/WpfSignatures/bin/Debug/net4
 runner="$(ls -d "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)"
 passed=0; failed=0
 for dll in tests/*.Tests/bin/Debug/net48/*.Tests.dll; do
-  out="$(mono "$runner" "$dll" -noshadow -noappdomain -parallel none 2>&1)"; echo "$out"
+  out="$(timeout -k 10 300 mono "$runner" "$dll" -noshadow -noappdomain -parallel none 2>&1)"; echo "$out"
   line="$(echo "$out" | grep -E '^\s*=== TEST EXECUTION SUMMARY ===' -A5 | grep -E 'Total: [0-9]+' | head -1)"
   if [ -z "$line" ]; then failed=$((failed+1)); continue; fi
   total=$(echo "$line" | sed -E 's/.*Total: ([0-9]+).*/\1/')
