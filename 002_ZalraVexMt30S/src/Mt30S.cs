@@ -1289,7 +1289,7 @@ namespace ZalraVex.Mt30S
                         if (originalTransReport == null)
                             originalTransReport = GetOriginalTransactionWithIpAddress(transRefNum, transSerial, _ip);
 
-                        var extData = StaticMethods.ParseExtData(originalTransReport.ExtData);
+                        var originalExtData = StaticMethods.ParseExtData(originalTransReport.ExtData);
 
                         MessageBus.Send(new PosLinkPaymentResponse()
                         {
@@ -1314,7 +1314,7 @@ namespace ZalraVex.Mt30S
                             Signature = _signature,
                             MerchantId = _mid,
                             IsTokenTransaction = true,
-                            TokenSaved = !string.IsNullOrEmpty(extData.Token),
+                            TokenSaved = !string.IsNullOrEmpty(originalExtData.Token),
                             IPAddress = _ip,
                             UseShortToken = UseShortToken
                         });

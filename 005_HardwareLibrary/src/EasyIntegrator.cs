@@ -172,6 +172,10 @@ namespace HardwareLibrary
             CloseBatchFields = new CloseBatchFields();
             ReportsFields = new ReportsFields();
             Swipe = "";
+            FormFields = new FormFields();
         }
+
+        public IPaxDupChecker PaxDupChecker { get; set; }
+        public IFormFields FormFields { get; private set; } = new FormFields();
     }
 }

@@ -48,7 +48,7 @@ namespace HardwareLibrary
         public string AID { get; set; }
         public string TVR { get; set; }
         public string TSI { get; set; }
-        public string CVMCode { get; set; }
+        public int CVMCode { get; set; }
         public string CardHolderVerificationMethod { get; set; }
 
         public ResultsFields(IEasyIntegrator easyIntegrator)
@@ -118,7 +118,7 @@ namespace HardwareLibrary
             AID = "";
             TVR = "";
             TSI = "";
-            CVMCode = "";
+            CVMCode = 0;
             CardHolderVerificationMethod = "";
         }
 

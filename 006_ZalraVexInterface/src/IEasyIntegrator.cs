@@ -54,5 +54,10 @@ namespace ZalraVex.Interface
         void PrepareCcRequest(string transType);
         string GetXmlRequest(string transType);
         bool GetSignatureAfterTransaction(ref bool isProcessing);
+
+        /// <summary>The running PAX transaction's duplicate check; the EI server completes and drops it after replying.</summary>
+        IPaxDupChecker PaxDupChecker { get; set; }
+        /// <summary>The form of the ShowForm command.</summary>
+        IFormFields FormFields { get; }
     }
 }

@@ -42,7 +42,7 @@ namespace ZalraVex.Interface
         string AID { get; set; }
         string TVR { get; set; }
         string TSI { get; set; }
-        string CVMCode { get; set; }
+        int CVMCode { get; set; }
         string CardHolderVerificationMethod { get; set; }
 
         /// <summary>A copy with the account masked, for reporting.</summary>

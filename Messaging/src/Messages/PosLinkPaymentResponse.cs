@@ -26,5 +26,11 @@ namespace Messaging.Messages
         public bool TokenSaved { get; set; }
         public bool DuplicateTransaction { get; set; }
         public bool IsTokenTransaction { get; set; }
+        public string ExtraBalance { get; set; }
+        public string HostCode { get; set; }
+        public string HostResponse { get; set; }
+        public string RawResponse { get; set; }
+        public string RemainingBalance { get; set; }
+        public string RequestedAmount { get; set; }
     }
 }

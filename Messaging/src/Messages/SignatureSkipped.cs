@@ -1,0 +1,7 @@
+namespace Messaging.Messages
+{
+    /// <summary>The signature was skipped.</summary>
+    public class SignatureSkipped
+    {
+    }
+}
