@@ -1500,6 +1500,7 @@ namespace ZalraVex.Mt30S
                 // approved, so recovery is tried.
                 if (result.Msg.ToLower().Contains(CONNECT_ERROR) || result.Msg.ToLower().Contains(COMM_ERROR) || result.Msg.ToLower().Contains(SEND_DATA_RECV_ACK_ERROR))
                 {
+                    ErrorDetected = true; // keeps the duplicate check, so the next transaction finds this one if it went through
                     MessageBus.Send(new PosLinkPaymentResponse()
                     {
                         ApprovedAmount = "0",
@@ -2256,7 +2257,7 @@ namespace ZalraVex.Mt30S
             // A "remove card" answer means the card is still in; after it is taken out the
             // signature prompt is sent once more.
             if (response == null || !OK_RESPONSE.Equals(response.ResultTxt))
-                if (_posLink.ManageResponse.ResultCode == "100003" && _posLink.ManageResponse.ResultTxt.Contains(REMOVE_CARD_RESPONSE))
+                if (_posLink.ManageResponse?.ResultCode == "100003" && _posLink.ManageResponse.ResultTxt.Contains(REMOVE_CARD_RESPONSE))
                 {
                     if (WaitForCardRemoval())
                         result = ProcessManageRequest(request, out response);
@@ -2412,8 +2413,7 @@ namespace ZalraVex.Mt30S
             var result = ProcessBatchRequest(request, out response);
             if (result.Code != ProcessTransResultCode.OK)
             {
-                // If the batch request fails, response can be null when this line reads it.
-                MessageBus.Send(new LogMessage() { Text = $"Error closing batch on device - {response.ResultTxt} {response.ResultCode}-PAX" });
+                MessageBus.Send(new LogMessage() { Text = $"Error closing batch on device - {response?.ResultTxt} {response?.ResultCode}-PAX" });
                 return;
             }
 
@@ -2762,7 +2762,7 @@ namespace ZalraVex.Mt30S
                 AVSResponseText = string.Empty,
                 CVVResponseCode = string.IsNullOrWhiteSpace(transaction.CvResponse) ? string.Empty : transaction.CvResponse,
                 CVVResponseText = CvsMapper.GetCvsMessage(transaction.CvResponse),
-                ResultStatus = transaction.ResultTxt.Equals($"{OK_RESPONSE}-PAX"),
+                ResultStatus = transaction.ResultTxt.Equals(OK_RESPONSE),
                 ResultMessage = string.IsNullOrWhiteSpace(transaction.Message) ? $"{dupResultMessage} - {transaction.ResultTxt}-PAX" : $"{dupResultMessage} - {transaction.Message}-PAX",
                 BillingName = extData.BillingName,
                 UniqueTransID = UseShortToken ? string.IsNullOrWhiteSpace(extData.Token) ? $"{_serialNumber} - {transaction.RefNum}" : $"PAX_{transaction.RefNum}|TA_{extData.Token}" : $"DT{transaction.AuthCode} - {transaction.RefNum}",

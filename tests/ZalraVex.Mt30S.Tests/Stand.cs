@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -63,10 +64,13 @@ namespace ZalraVex.Mt30S.Tests
         /// <summary>The setup the POS sends, with the MT30S element (a new terminal unless attributes name one).</summary>
         public static void Setup(string mt30s = null)
         {
-            mt30s = mt30s ?? $"CommType=\"TCP\" IP=\"127.0.0.1\" TCPPort=\"{Interlocked.Increment(ref _port)}\"";
+            mt30s = mt30s ?? $"CommType=\"TCP\" IP=\"127.0.0.1\" TCPPort=\"{NextPort()}\"";
             Assert.True(Ei.LoadSetup("<Document><Params Processor=\"MivoNoGateway\" LocationId=\"loc-mt30s\" ReportingEndpoint=\"Localhostapi\" />" +
                                      $"<Devices><Pinpads SelectedDevice=\"PAX MT30-S\"><MT30S {mt30s} /></Pinpads></Devices></Document>"));
         }
+
+        /// <summary>The TCP port of a terminal no test used yet.</summary>
+        public static int NextPort() => Interlocked.Increment(ref _port);
 
         /// <summary>Takes the setup and loads the driver the way the EI server does.</summary>
         public static IDevice Load(string mt30s = null)
@@ -87,24 +91,22 @@ namespace ZalraVex.Mt30S.Tests
             ei.TransFields.TransType = transType;
             ei.TransFields.AmountTotal = amount;
             fields?.Invoke(ei.TransFields);
-            var responses = new List<PosLinkPaymentResponse>();
-            var key = new object();
-            MessageBus.Receive<PosLinkPaymentResponse>(key, r => { lock (responses) responses.Add(r); });
             try
             {
-                device.DoTransaction();
-                Assert.True(TransactionThread(device)?.Join(30000) ?? true, "the transaction did not end");
+                return Sent<PosLinkPaymentResponse>(() =>
+                {
+                    device.DoTransaction();
+                    Assert.True(TransactionThread(device)?.Join(30000) ?? true, "the transaction did not end");
+                });
             }
             finally
             {
-                MessageBus.UnRegister(key);
                 if (ei.PaxDupChecker != null)
                 {
                     if (!((IPax)device).ErrorDetected) ei.PaxDupChecker.CompleteTransaction();
                     ei.PaxDupChecker = null;
                 }
             }
-            return responses;
         }
 
         static Thread TransactionThread(object device)
@@ -119,7 +121,24 @@ namespace ZalraVex.Mt30S.Tests
 
         /// <summary>A public driver member that no interface carries, called as its other callers would.</summary>
         public static object Call(object device, string method, params object[] args) =>
-            device.GetType().GetMethod(method, Array.ConvertAll(args, a => a?.GetType() ?? typeof(object))).Invoke(device, args);
+            device.GetType().GetMethods().Single(m => m.Name == method && m.GetParameters().Length == args.Length).Invoke(device, args);
+
+        /// <summary>The messages of type T sent while act runs.</summary>
+        public static List<T> Sent<T>(Action act)
+        {
+            var sent = new List<T>();
+            var key = new object();
+            MessageBus.Receive<T>(key, m => { lock (sent) sent.Add(m); });
+            try
+            {
+                act();
+            }
+            finally
+            {
+                MessageBus.UnRegister(key);
+            }
+            return sent;
+        }
 
         /// <summary>Reports the transaction's result to TSL as the EI server does after an approval; returns its TSL reference.</summary>
         public static string Report(string transType, PosLinkPaymentResponse response)
