@@ -147,7 +147,7 @@ namespace ZalraVex.Mt30S.Tests
             Run(device, TransTypes.CreditSale, 10m);
             Run(device, TransTypes.CreditSale, 2.50m);
             Ei.Clear();
-            Call(device, "CloseBatch");
+            device.CloseBatch();
             Assert.Equal(2, Ei.CloseBatchFields.CreditCount);
             Assert.Equal(12.50m, Ei.CloseBatchFields.CreditSettled);
             Assert.Equal("OK - BATCH 1 CLOSED-PAX", Ei.ResultsFields.ResultMessage);
@@ -211,7 +211,7 @@ namespace ZalraVex.Mt30S.Tests
         {
             var device = Load("CommType=\"UART\"");
             Ei.Clear();
-            Call(device, "CloseBatch");
+            device.CloseBatch();
             Assert.Equal(0, Ei.CloseBatchFields.CreditCount);
         }
     }
