@@ -11,6 +11,13 @@ namespace Messaging
             set { _value = value; ValueSet = true; }
         }
 
-        public bool ValueSet { get; private set; }
+        // Volatile: the sender may spin on ValueSet while another thread answers.
+        private volatile bool _valueSet;
+
+        public bool ValueSet
+        {
+            get { return _valueSet; }
+            private set { _valueSet = value; }
+        }
     }
 }
