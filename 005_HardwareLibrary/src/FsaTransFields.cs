@@ -1,3 +1,4 @@
+using System.Xml;
 using ZalraVex.Interface;
 
 namespace HardwareLibrary
@@ -17,6 +18,23 @@ namespace HardwareLibrary
         public FsaTransFields(IEasyIntegrator easyIntegrator)
         {
             _easyIntegrator = easyIntegrator;
+        }
+
+        /// <summary>
+        /// Reads the FSA/HSA amounts, attributes of the request's TransFields element named as
+        /// the fields; missing ones are 0.
+        /// </summary>
+        public void populateTransFields(XmlElement root)
+        {
+            Clear();
+            var element = root.GetElement("TransFields");
+            if (element == null) return;
+            HealthCareAmount = element.GetDecimalField(nameof(HealthCareAmount));
+            RxAmount = element.GetDecimalField(nameof(RxAmount));
+            VisionAmount = element.GetDecimalField(nameof(VisionAmount));
+            DentalAmount = element.GetDecimalField(nameof(DentalAmount));
+            ClinicalAmount = element.GetDecimalField(nameof(ClinicalAmount));
+            CopayAmount = element.GetDecimalField(nameof(CopayAmount));
         }
 
         public IFSATransFields SafeClone(IEasyIntegrator easyIntegrator)

@@ -9,6 +9,13 @@ namespace HardwareLibrary
     {
         public Dictionary<string, string> Fields { get; } = new Dictionary<string, string>();
 
+        public ReceiptFields Copy()
+        {
+            var copy = new ReceiptFields();
+            foreach (var field in Fields) copy.Fields[field.Key] = field.Value;
+            return copy;
+        }
+
         public void getReceiptFieldsAsXml(XmlElement receipt)
         {
             foreach (var field in Fields)

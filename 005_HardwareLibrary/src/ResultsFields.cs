@@ -48,8 +48,21 @@ namespace HardwareLibrary
         public string AID { get; set; }
         public string TVR { get; set; }
         public string TSI { get; set; }
-        public string CVMCode { get; set; }
+        public int CVMCode { get; set; }
         public string CardHolderVerificationMethod { get; set; }
+        public string AuthorizationMode { get; set; }
+        public string CurrencyIndicator { get; set; }
+        public string IAD { get; set; }
+        public string ARC { get; set; }
+        public string EMVOfflineData { get; set; }
+        public string Result { get; set; }
+        public decimal AmountBill { get; set; }
+        public decimal AmountFee { get; set; }
+        public string safeMaskedAccount { get; set; }
+        public string eiVersion { get; set; }
+        public string First6Digits { get; set; }
+        public string PaxGlobalUID { get; set; }
+        public string CloverPaymentID { get; set; }
 
         public ResultsFields(IEasyIntegrator easyIntegrator)
         {
@@ -118,14 +131,40 @@ namespace HardwareLibrary
             AID = "";
             TVR = "";
             TSI = "";
-            CVMCode = "";
+            CVMCode = 0;
             CardHolderVerificationMethod = "";
+            AuthorizationMode = "";
+            CurrencyIndicator = "";
+            IAD = "";
+            ARC = "";
+            EMVOfflineData = "";
+            Result = "";
+            AmountBill = 0m;
+            AmountFee = 0m;
+            safeMaskedAccount = "";
+            eiVersion = "";
+            First6Digits = "";
+            PaxGlobalUID = "";
+            CloverPaymentID = "";
         }
 
         public void setException(string message)
         {
             ResultStatus = false;
             ResultMessage = message;
+        }
+
+        public void setException(Exception exception)
+        {
+            setException(exception.Message);
+        }
+
+        /// <summary>A copy of every field, with its own receipt.</summary>
+        public IResultsFields clone2(IEasyIntegrator easyIntegrator)
+        {
+            var clone = (ResultsFields)MemberwiseClone();
+            if (receiptFields is ReceiptFields receipt) clone.receiptFields = receipt.Copy();
+            return clone;
         }
     }
 }

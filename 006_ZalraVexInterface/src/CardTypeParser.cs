@@ -70,15 +70,33 @@ namespace ZalraVex.Interface
         }
 
         /// <summary>The card type of the card brand the payment gateway names (for example "Visa" or "American Express"); XX for another.</summary>
-        public static string ParseUsaEpayCardType(this string gatewayCardType)
+        public static string ParseUsaEpayCardType(this string gatewayCardType) => ParseBrandName(gatewayCardType);
+
+        /// <summary>The card type of a Clover payment's brand (VISA, MC, AMEX, DISCOVER, JCB, CHINA_UNION_PAY; UNKNOWN); XX for another.</summary>
+        public static string ParseCloverCardType(string cloverCardType) => ParseBrandName(cloverCardType);
+
+        /// <summary>The card type of the brand a TransLink device names (for example "Visa" or "MasterCard"); XX for another.</summary>
+        public static string ParseTransLinkCardType(string transLinkCardType) => ParseBrandName(transLinkCardType);
+
+        /// <summary>
+        /// The card type of a VeriFone SoftPay response: by the brand it names, else by the card
+        /// number's first digits; XX when neither tells.
+        /// </summary>
+        public static string GetCardType(SoftPay.SoftPayResponse response)
         {
-            var name = (gatewayCardType ?? "").Trim().ToUpperInvariant();
+            var byName = ParseBrandName(response.CardType);
+            return byName != Unknown ? byName : GetCardType(response.CardAccountNumber, true);
+        }
+
+        private static string ParseBrandName(string brand)
+        {
+            var name = (brand ?? "").Trim().ToUpperInvariant();
             if (name.StartsWith("VISA") || name == "V") return "VS";
             if (name.StartsWith("MASTER") || name == "M" || name == "MC") return "MC";
             if (name.StartsWith("AMEX") || name.StartsWith("AMERICAN") || name == "A") return "AX";
             if (name.StartsWith("DISC") || name == "DS") return "DC";
             if (name.StartsWith("JCB") || name == "J") return "JC";
-            if (name.StartsWith("UNION") || name == "CUP") return "CU";
+            if (name.StartsWith("UNION") || name.StartsWith("CHINA") || name == "CUP") return "CU";
             return Unknown;
         }
     }

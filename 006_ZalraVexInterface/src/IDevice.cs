@@ -1,9 +1,10 @@
+using System;
 using System.Windows.Controls;
 
 namespace ZalraVex.Interface
 {
     /// <summary>A card device driver (ZalraVex.*.dll, loaded by BritetecHAL).</summary>
-    public interface IDevice
+    public interface IDevice : IDisposable
     {
         /// <summary>The id the current transaction is reported under.</summary>
         string UniqueTransId { get; set; }

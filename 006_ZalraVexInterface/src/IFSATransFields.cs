@@ -1,3 +1,5 @@
+using System.Xml;
+
 namespace ZalraVex.Interface
 {
     /// <summary>The FSA/HSA amounts of the requested transaction (HardwareLibrary.FsaTransFields).</summary>
@@ -10,6 +12,8 @@ namespace ZalraVex.Interface
         decimal ClinicalAmount { get; set; }
         decimal CopayAmount { get; set; }
 
+        /// <summary>Reads the request's FSATransFields element (a child of its root), when there is one.</summary>
+        void populateTransFields(XmlElement root);
         IFSATransFields SafeClone(IEasyIntegrator easyIntegrator);
         void Clear();
     }

@@ -42,8 +42,24 @@ namespace ZalraVex.Interface
         string AID { get; set; }
         string TVR { get; set; }
         string TSI { get; set; }
-        string CVMCode { get; set; }
+        int CVMCode { get; set; }
         string CardHolderVerificationMethod { get; set; }
+        string AuthorizationMode { get; set; }
+        string CurrencyIndicator { get; set; }
+        string IAD { get; set; }
+        string ARC { get; set; }
+        string EMVOfflineData { get; set; }
+        /// <summary>The processor's result code (TransLink).</summary>
+        string Result { get; set; }
+        decimal AmountBill { get; set; }
+        decimal AmountFee { get; set; }
+        /// <summary>The account as first six and last four digits, the rest masked.</summary>
+        string safeMaskedAccount { get; set; }
+        /// <summary>The EI server's version, asked for with the EIVersion command.</summary>
+        string eiVersion { get; set; }
+        string First6Digits { get; set; }
+        string PaxGlobalUID { get; set; }
+        string CloverPaymentID { get; set; }
 
         /// <summary>A copy with the account masked, for reporting.</summary>
         IResultsFields safeClone(IEasyIntegrator easyIntegrator);
@@ -52,5 +68,9 @@ namespace ZalraVex.Interface
         void Clear();
         /// <summary>Marks the request failed with the message.</summary>
         void setException(string message);
+        /// <summary>Marks the request failed with the exception's message.</summary>
+        void setException(Exception exception);
+        /// <summary>A full copy (the receipt copied too) for the integrator.</summary>
+        IResultsFields clone2(IEasyIntegrator easyIntegrator);
     }
 }

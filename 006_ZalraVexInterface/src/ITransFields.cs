@@ -1,3 +1,5 @@
+using System.Xml;
+
 namespace ZalraVex.Interface
 {
     /// <summary>The fields of the requested transaction (HardwareLibrary.TransFields).</summary>
@@ -34,6 +36,28 @@ namespace ZalraVex.Interface
         string fileName { get; set; }
         string text { get; set; }
         int signatureReduction { get; set; }
+        /// <summary>The card number read from AccountData (a swipe's track, or the keyed number).</summary>
+        string acct { get; set; }
+        /// <summary>The amount the POS asked for, when a partial amount replaced AmountTotal.</summary>
+        decimal originalAmount { get; set; }
+        /// <summary>No "Processing" dialog for this transaction.</summary>
+        bool dontShowProcessing { get; set; }
+
+        // Check (ACH) transactions.
+        string Routing { get; set; }
+        string ACHType { get; set; }
+        string ACHFormat { get; set; }
+        string CheckNumber { get; set; }
+        string DriversLicense { get; set; }
+        string DriversLicenseState { get; set; }
+        string Phone { get; set; }
+
+        /// <summary>Reads the request's TransFields element (a child of its root).</summary>
+        void populateTransFields(XmlElement root);
+        /// <summary>Reads a swipe (track 1 or 2) or a keyed number into acct, BillingName and AccountExpirationDate.</summary>
+        void processSwipe(string data);
+        /// <summary>Logs the fields, the card data masked.</summary>
+        void logIt(ILog log);
 
         /// <summary>A copy without the card data, for reporting.</summary>
         ITransFields safeClone(IEasyIntegrator easyIntegrator);

@@ -122,5 +122,18 @@ namespace ZalraVex.Interface
 
         /// <summary>A short id: the first eight hex digits of the GUID.</summary>
         public static string ShortId(this Guid guid) => guid.ToString("N").Substring(0, 8);
+
+        /// <summary>The card type of a vault payment method's CardType (the gateway's brand name or letter).</summary>
+        public static string CustomerCardType(string cardType) => CardTypeParser.ParseUsaEpayCardType(cardType);
+
+        /// <summary>
+        /// The reference of the earlier transaction the request names, as the commands use it:
+        /// trimmed, and "" where the POS sent none ("" or "0").
+        /// </summary>
+        public static string FixTransactionReference(IEasyIntegrator easyIntegrator, string command)
+        {
+            var reference = (easyIntegrator.TransFields.UniqueTransRef ?? string.Empty).Trim();
+            return reference == "0" ? string.Empty : reference;
+        }
     }
 }

@@ -35,6 +35,10 @@ namespace ZalraVex.Interface
 
     // Windows of the EI server, registered in the container.
     public interface ISetup { }
-    public interface IRecurringPayments { }
+    /// <summary>The recurring-billing editor of the current customer; ShowDialog is true when saved.</summary>
+    public interface IRecurringPayments : System.IDisposable
+    {
+        bool? ShowDialog();
+    }
     public interface IPinpadSplash { }
 }

@@ -16,7 +16,7 @@ namespace ZalraVex.Interface
         CustomerObject CustomerObject { get; }
         CustomerFields customerFields { get; set; }
         SecurityFields securityFields { get; }
-        /// <summary>True when the vault account is a test ("fake") account.</summary>
+        /// <summary>True when the last preAuth was approved without a transaction reference, so nothing real was authorised.</summary>
         bool IsFake { get; }
         string METHODTYPE_ACH { get; }
         string METHODTYPE_CREDITCARD { get; }

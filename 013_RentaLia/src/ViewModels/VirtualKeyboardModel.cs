@@ -406,7 +406,7 @@ namespace RentaLia.ViewModels
             {
                 return new RelayCommand(() =>
                     {
-                        IInputElement elementWithFocus = Keyboard.FocusedElement;
+                        System.Windows.IInputElement elementWithFocus = Keyboard.FocusedElement;
 
                         if (elementWithFocus != null)
                         {
