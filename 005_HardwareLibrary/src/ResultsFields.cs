@@ -50,6 +50,19 @@ namespace HardwareLibrary
         public string TSI { get; set; }
         public int CVMCode { get; set; }
         public string CardHolderVerificationMethod { get; set; }
+        public string AuthorizationMode { get; set; }
+        public string CurrencyIndicator { get; set; }
+        public string IAD { get; set; }
+        public string ARC { get; set; }
+        public string EMVOfflineData { get; set; }
+        public string Result { get; set; }
+        public decimal AmountBill { get; set; }
+        public decimal AmountFee { get; set; }
+        public string safeMaskedAccount { get; set; }
+        public string eiVersion { get; set; }
+        public string First6Digits { get; set; }
+        public string PaxGlobalUID { get; set; }
+        public string CloverPaymentID { get; set; }
 
         public ResultsFields(IEasyIntegrator easyIntegrator)
         {
@@ -120,7 +133,18 @@ namespace HardwareLibrary
             TSI = "";
             CVMCode = 0;
             CardHolderVerificationMethod = "";
+            AuthorizationMode = "";
+            CurrencyIndicator = "";
+            IAD = "";
+            ARC = "";
+            EMVOfflineData = "";
+            Result = "";
+            AmountBill = 0m;
+            AmountFee = 0m;
+            safeMaskedAccount = "";
+            eiVersion = "";
             First6Digits = "";
+            PaxGlobalUID = "";
             CloverPaymentID = "";
         }
 
@@ -130,9 +154,17 @@ namespace HardwareLibrary
             ResultMessage = message;
         }
 
-        /// <summary>The card's first six digits, as the device reported them.</summary>
-        public string First6Digits { get; set; }
-        /// <summary>The Clover terminal's id of the payment (its external payment id), by which it is found again.</summary>
-        public string CloverPaymentID { get; set; }
+        public void setException(Exception exception)
+        {
+            setException(exception.Message);
+        }
+
+        /// <summary>A copy of every field, with its own receipt.</summary>
+        public IResultsFields clone2(IEasyIntegrator easyIntegrator)
+        {
+            var clone = (ResultsFields)MemberwiseClone();
+            if (receiptFields is ReceiptFields receipt) clone.receiptFields = receipt.Copy();
+            return clone;
+        }
     }
 }
