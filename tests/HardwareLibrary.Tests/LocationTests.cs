@@ -48,5 +48,19 @@ namespace HardwareLibrary.Tests
             ei.SetLocationId("loc-other");
             Assert.False(ei.ValidateComputerId());
         }
+
+        [Fact]
+        public void Device_idle_image_is_downloaded_for_the_location_and_none_for_another_device()
+        {
+            using (var bitmap = new System.Drawing.Bitmap(4, 3))
+            using (var stream = new MemoryStream())
+            {
+                bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Bmp);
+                _vts.Store.Files[Loc + "/MT30S.bmp"] = stream.ToArray();
+            }
+            using (var image = VtsUpdate.GetMt30Image(Loc, "MT30S", eReportingEndpoint.Localhostapi))
+                Assert.Equal(4, image.Width);
+            Assert.Null(VtsUpdate.GetMt30Image(Loc, "S300", eReportingEndpoint.Localhostapi));
+        }
     }
 }
