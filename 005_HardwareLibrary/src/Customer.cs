@@ -14,13 +14,13 @@ namespace HardwareLibrary
     /// <summary>
     /// The customer vault (ICustomer) over the vault web service (IUsaEpayService). The POS's
     /// CustomerRef is the vault's customer number. The service is loaded from the Devices folder
-    /// (ZalraVex.UsaEpay.dll) the first time it is needed and connected with the setup's gateway
+    /// (UsaEpayService.dll) the first time it is needed and connected with the setup's gateway
     /// credentials; the POS commands report their outcome in the hub's ResultsFields.
     /// </summary>
     public class Customer : ICustomer
     {
-        public const string SERVICE_DLL = "ZalraVex.UsaEpay.dll";
-        public const string SERVICE_TYPE = "ZalraVex.UsaEpay.UsaEpayService";
+        public const string SERVICE_DLL = "UsaEpayService.dll";
+        public const string SERVICE_TYPE = "UsaEpayService.UsaEpayVault";
         /// <summary>The amount authorised to check a card before it is saved.</summary>
         private const decimal PRE_AUTH_AMOUNT = 0.05m;
         private const string AUTH_ONLY = "AuthOnly";
@@ -71,14 +71,14 @@ namespace HardwareLibrary
         }
 
         /// <summary>
-        /// True when the vault answers with these credentials (a lookup of customer "0", which
-        /// need not exist). Unless quietly, a failure is shown.
+        /// True when the vault takes the setup's credentials (Connect refuses unknown ones).
+        /// Unless quietly, a failure is shown.
         /// </summary>
         public bool TestAccount(bool quietly)
         {
             try
             {
-                Vault.getCustomer("0");
+                setConnectionParams(_easyIntegrator.CommunicationFields);
                 return true;
             }
             catch (Exception e)

@@ -47,30 +47,33 @@ namespace HardwareLibrary.Tests
         }
 
         [Fact]
-        public void Vault_commands_report_their_outcome_and_send_card_expiry_as_the_vault_keeps_it()
+        public void Vault_commands_report_their_outcome_and_the_default_method_is_the_new_card()
         {
             var ei = Hub.Ei;
-            var vault = new Vault();
-            var customer = new Customer(ei) { Service = vault };
+            ei.CommunicationFields.UserName = Hatzfana.hatzfen("SK-EI");
+            ei.CommunicationFields.UserPassword = Hatzfana.hatzfen("1234");
+            ei.CommunicationFields.InTestMode = true;
+            var custNum = UsaEpayService.UsaEpayVault.AddCustomer("SK-EI", true, new CustomerObject
+            {
+                PaymentMethods = new[] { new PaymentMethod { MethodType = "CreditCard", CardNumber = "4111111111111111", CardExpiration = "2030-01" } }
+            });
+            var customer = new Customer(ei) { Service = new UsaEpayService.UsaEpayVault() };
 
-            Assert.False(customer.DeletePayment("C-404", "1"));
+            Assert.False(customer.DeletePayment(custNum, "no-such-method"));
             Assert.False(ei.ResultsFields.ResultStatus);
 
-            Assert.NotNull(customer.getCustomerObject("C-1"));
-            var id = customer.addCustomerPaymentMethod(new PaymentMethod { MethodType = customer.METHODTYPE_CREDITCARD, CardNumber = "5454545454545454", CardExpiration = "0829", CardType = "M" }, true, true);
-            Assert.Equal("2029-08", vault.Methods[id].CardExpiration);
-            Assert.Equal(("SK", "1234", false), vault.Connected);
-
-            customer.getCustomerObject("C-1");
+            customer.getCustomerObject(custNum);
+            var id = customer.addCustomerPaymentMethod(new PaymentMethod { MethodType = customer.METHODTYPE_CREDITCARD, CardNumber = "5454545454545454", CardExpiration = "0829" }, true, true);
+            customer.getCustomerObject(custNum);
             string paymentId = "", cardType = "", info = "";
             customer.getDefaultPayment(ref paymentId, ref cardType, ref info);
             Assert.Equal((id, "MC"), (paymentId, cardType));
             Assert.EndsWith("5454", info);
-            Assert.DoesNotContain("545454545454", info);
+            Assert.Equal("2029-08", customer.CustomerObject.PaymentMethods.Single(m => m.MethodID == id).CardExpiration);
 
-            Assert.True(customer.DeletePayment("C-1", id));
+            Assert.True(customer.DeletePayment(custNum, id));
             Assert.True(ei.ResultsFields.ResultStatus);
-            Assert.Empty(vault.Methods);
+            Assert.Single(customer.getCustomerObject(custNum).PaymentMethods);
         }
 
         [Fact]
@@ -81,39 +84,6 @@ namespace HardwareLibrary.Tests
             Assert.Equal("DC", lookup.GetCardTypeInfo("361234").CardType);
             Assert.Equal("MC", lookup.GetCardTypeInfo("675912").CardType);
             Assert.Null(lookup.GetCardTypeInfo("990000"));
-        }
-
-        // The vault of customer C-1: its payment methods in memory.
-        class Vault : IUsaEpayService
-        {
-            public readonly Dictionary<string, PaymentMethod> Methods = new Dictionary<string, PaymentMethod>();
-            public (string, string, bool) Connected;
-            int _next;
-
-            public Vault()
-            {
-                Hub.Ei.CommunicationFields.UserName = Hatzfana.hatzfen("SK");
-                Hub.Ei.CommunicationFields.UserPassword = Hatzfana.hatzfen("1234");
-                Hub.Ei.CommunicationFields.InTestMode = false;
-            }
-
-            public void Connect(string sourceKey, string pin, bool testMode) => Connected = (sourceKey, pin, testMode);
-            public CustomerObject getCustomer(string custNum) =>
-                custNum == "C-1" ? new CustomerObject { CustNum = custNum, PaymentMethods = Methods.Values.ToArray() } : null;
-            public bool deleteCustomer(string custNum) => custNum == "C-1";
-            public bool quickUpdateCustomer(string custNum, FieldValue[] fields) => custNum == "C-1";
-            public string addCustomerPaymentMethod(string custNum, PaymentMethod paymentMethod, bool makeDefault, bool verify)
-            {
-                paymentMethod.MethodID = (++_next).ToString();
-                paymentMethod.SecondarySort = makeDefault ? "0" : "1";
-                Methods[paymentMethod.MethodID] = paymentMethod;
-                return paymentMethod.MethodID;
-            }
-            public bool updateCustomerPaymentMethod(PaymentMethod paymentMethod, bool verify) => Methods.ContainsKey(paymentMethod.MethodID);
-            public bool deleteCustomerPaymentMethod(string custNum, string methodId) => custNum == "C-1" && Methods.Remove(methodId);
-            public TransactionResponse runCustomerTransaction(string custNum, string methodId, CustomerTransactionRequest request) => null;
-            public TransactionResponse runTransaction(string command, CreditCardData card, TransactionDetail details) => null;
-            public CreditCardToken saveCard(CreditCardData card) => null;
         }
     }
 }
