@@ -10,9 +10,8 @@ namespace HardwareLibrary
 {
     /// <summary>
     /// The location's IP card devices (TransLink) and the one each computer uses, as the VTS
-    /// service of the reporting endpoint keeps them:
-    /// GET Location/{locationId}/IpDevices, GET Computer/{computerId}/IpDevice and
-    /// POST Computer/{computerId}/IpDevice { IpDeviceId }.
+    /// service of the reporting endpoint keeps them: GET IpDevicesByLocation?LocationId=,
+    /// GET IpDeviceByComputer?ComputerId= and POST IpDeviceByComputer { ComputerId, IpDeviceId }.
     /// </summary>
     public class IpDeviceRequests : IIpDeviceRequests
     {
@@ -26,21 +25,21 @@ namespace HardwareLibrary
         /// <summary>The location's devices; none when VTS cannot be reached.</summary>
         public IEnumerable<IpDevice> GetIpDevicesForLocation(string locationId)
         {
-            return Call(client => client.Get<IpDevicesResponse>("/Location/" + Uri.EscapeDataString(locationId) + "/IpDevices")?.IpDevices,
+            return Call(client => client.Get<IpDevicesResponse>("/IpDevicesByLocation?LocationId=" + Uri.EscapeDataString(locationId))?.IpDevices,
                         "GetIpDevicesForLocation") ?? Enumerable.Empty<IpDevice>();
         }
 
         /// <summary>The computer's device; null when it has none or VTS cannot be reached.</summary>
         public IpDevice GetIpDeviceForComputer(string computerId)
         {
-            return Call(client => client.Get<IpDeviceResponse>("/Computer/" + Uri.EscapeDataString(computerId) + "/IpDevice")?.IpDevice,
+            return Call(client => client.Get<IpDeviceResponse>("/IpDeviceByComputer?ComputerId=" + Uri.EscapeDataString(computerId))?.IpDevice,
                         "GetIpDeviceForComputer");
         }
 
         public void SetDeviceForComputer(string computerId, long deviceId)
         {
-            Call(client => client.Send<IpDeviceResponse>("POST", "/Computer/" + Uri.EscapeDataString(computerId) + "/IpDevice",
-                                                         new IpDeviceAssignment { IpDeviceId = deviceId }), "SetDeviceForComputer");
+            Call(client => client.Send<IpDeviceResponse>("POST", "/IpDeviceByComputer",
+                                                         new IpDeviceAssignment { ComputerId = computerId, IpDeviceId = deviceId }), "SetDeviceForComputer");
         }
 
         private T Call<T>(Func<JsonServiceClient, T> call, string name) where T : class
@@ -73,6 +72,7 @@ namespace HardwareLibrary
 
         private class IpDeviceAssignment
         {
+            public string ComputerId { get; set; }
             public long IpDeviceId { get; set; }
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using VtsService;
 using Xunit;
 using ZalraVex.Interface;
@@ -47,6 +48,21 @@ namespace HardwareLibrary.Tests
             Assert.True(ei.ValidateComputerId());
             ei.SetLocationId("loc-other");
             Assert.False(ei.ValidateComputerId());
+        }
+
+        [Fact]
+        public void Computer_is_given_one_of_the_locations_ip_devices()
+        {
+            Assert.True(Hub.Ei.LoadSetup(Hub.Setup("Processor=\"MivoNo.net\" ReportingEndpoint=\"Localhostapi\"")));
+            var computer = _vts.AddComputer(Loc, "PC-1");
+            _vts.AddIpDevice("loc-other", "Back office", "127.0.0.1", 9100);
+            var device = _vts.AddIpDevice(Loc, "Lane 1", "127.0.0.1", 9000);
+            var requests = new IpDeviceRequests(Hub.Ei);
+
+            Assert.Equal(new[] { "Lane 1" }, requests.GetIpDevicesForLocation(Loc).Select(d => d.Name));
+            Assert.Null(requests.GetIpDeviceForComputer(computer.ComputerId));
+            requests.SetDeviceForComputer(computer.ComputerId, device.ID);
+            Assert.Equal(9000, requests.GetIpDeviceForComputer(computer.ComputerId).Port);
         }
 
         [Fact]

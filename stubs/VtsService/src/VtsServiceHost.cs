@@ -52,6 +52,16 @@ namespace VtsService
             return computer;
         }
 
+        public StoredIpDevice AddIpDevice(string locationId, string name, string ipAddress, int port)
+        {
+            lock (Store.Sync)
+            {
+                var device = new StoredIpDevice { ID = Store.IpDevices.Count + 1, Name = name, IPAddress = ipAddress, Port = port, LocationId = locationId };
+                Store.IpDevices.Add(device);
+                return device;
+            }
+        }
+
         /// <summary>
         /// Publishes a new version of a software with its installer file. The hash is the file's SHA-1
         /// unless another is given (a damaged publication).
@@ -174,6 +184,15 @@ namespace VtsService
                         answer = LogAssemblies(context, body);
                         if (answer == null)
                             return;
+                        break;
+                    case "GET IpDevicesByLocation":
+                        answer = new { IpDevices = Store.IpDevices.Where(d => d.LocationId == query["LocationId"]).ToList() };
+                        break;
+                    case "GET IpDeviceByComputer":
+                    case "POST IpDeviceByComputer":
+                        var user = Store.Computers.FirstOrDefault(c => c.ComputerId == (body == null ? query["ComputerId"] : (string)body["ComputerId"]));
+                        if (user != null && body != null) user.IpDeviceId = (long)body["IpDeviceId"];
+                        answer = user == null ? null : new { IpDevice = Store.IpDevices.FirstOrDefault(d => d.ID == user.IpDeviceId) };
                         break;
                     case "POST GeneralTransactionLog":
                         Store.Exceptions.Add((JObject)body["Log"]);

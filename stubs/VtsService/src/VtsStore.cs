@@ -22,6 +22,18 @@ namespace VtsService
         public bool Frozen { get; set; }
         /// <summary>A quarantined computer's assembly reports are refused with 409.</summary>
         public bool Quarantined { get; set; }
+        /// <summary>The IP card device (TransLink) this computer uses; 0 for none.</summary>
+        public long IpDeviceId { get; set; }
+    }
+
+    /// <summary>An IP card device (TransLink) of a location.</summary>
+    public class StoredIpDevice
+    {
+        public long ID { get; set; }
+        public string Name { get; set; }
+        public string IPAddress { get; set; }
+        public int Port { get; set; }
+        public string LocationId { get; set; }
     }
 
     public class StoredVersion
@@ -48,6 +60,7 @@ namespace VtsService
         public List<StoredLocation> Locations { get; } = new List<StoredLocation>();
         public List<StoredComputer> Computers { get; } = new List<StoredComputer>();
         public List<StoredVersion> Versions { get; } = new List<StoredVersion>();
+        public List<StoredIpDevice> IpDevices { get; } = new List<StoredIpDevice>();
         /// <summary>Installer files by name, served under files/.</summary>
         public Dictionary<string, byte[]> Files { get; } = new Dictionary<string, byte[]>();
         public List<JObject> TransactionLogs { get; } = new List<JObject>();
