@@ -60,7 +60,9 @@ namespace HardwareLibrary
         public decimal AmountFee { get; set; }
         public string safeMaskedAccount { get; set; }
         public string eiVersion { get; set; }
+        public string First6Digits { get; set; }
         public string PaxGlobalUID { get; set; }
+        public string CloverPaymentID { get; set; }
 
         public ResultsFields(IEasyIntegrator easyIntegrator)
         {
@@ -164,10 +166,5 @@ namespace HardwareLibrary
             if (receiptFields is ReceiptFields receipt) clone.receiptFields = receipt.Copy();
             return clone;
         }
-
-        /// <summary>The card's first six digits, as the device reported them.</summary>
-        public string First6Digits { get; set; }
-        /// <summary>The Clover terminal's id of the payment (its external payment id), by which it is found again.</summary>
-        public string CloverPaymentID { get; set; }
     }
 }
