@@ -26,6 +26,8 @@ namespace ZalraVex.Interface
         bool RequestSignature();
         void SetCard(bool debitEnabled);
         bool DisplayText(string text);
+        /// <summary>Shows the hub's FormFields on the device; the button pressed goes to FormFields.Result.</summary>
+        bool ShowForm();
         /// <summary>Sends an idle-screen image (a zip) to the device.</summary>
         bool UpdateImage(string file);
         bool Reboot();

@@ -34,7 +34,11 @@ namespace ZalraVex.Interface
     public interface ICloverAdvancedControl : IDeviceControl { }
 
     // Windows of the EI server, registered in the container.
-    public interface ISetup { }
+    /// <summary>The Setup window; ShowDialog is true when the setup was saved or downloaded.</summary>
+    public interface ISetup
+    {
+        bool? ShowDialog();
+    }
     /// <summary>The recurring-billing editor of the current customer; ShowDialog is true when saved.</summary>
     public interface IRecurringPayments : System.IDisposable
     {
