@@ -30,8 +30,10 @@ namespace HardwareLibrary
         private IUsaEpayService _service;
         private bool _connected;
 
-        public string CustomerRef { get; set; } = "";
-        public string PaymentID { get; set; } = "";
+        /// <summary>The request's customer: its CustomerFields element's CustomerRef.</summary>
+        public string CustomerRef { get => customerFields.CustomerRef ?? ""; set => customerFields.CustomerRef = value; }
+        /// <summary>The request's payment method: its CustomerFields element's PaymentID.</summary>
+        public string PaymentID { get => customerFields.PaymentID ?? ""; set => customerFields.PaymentID = value; }
         public CustomerObject CustomerObject { get; private set; }
         public CustomerFields customerFields { get; set; } = new CustomerFields();
         public SecurityFields securityFields { get; } = new SecurityFields();
@@ -331,8 +333,8 @@ namespace HardwareLibrary
             return Run(() => getCustomerObject(customerRef) != null || Result(false, "Customer " + customerRef + " Not Found"));
         }
 
-        /// <summary>Opens the customer screen of the request's TransType and returns its answer.</summary>
-        private bool ShowScreen()
+        /// <summary>Opens the transaction screen of the request's TransType and returns its answer.</summary>
+        internal static bool ShowScreen()
         {
             var answer = false;
             MessageBus.Send(new CloseProgressWindow());
