@@ -6,16 +6,6 @@ namespace HardwareLibrary
     // with the transaction work; until then they refuse to run.
     public partial class EasyIntegrator
     {
-        public void PrepareCcRequest(string transType)
-        {
-            throw new NotImplementedException("EasyIntegrator.PrepareCcRequest: the transaction commands are not in this build yet.");
-        }
-
-        public string GetXmlRequest(string transType)
-        {
-            throw new NotImplementedException("EasyIntegrator.GetXmlRequest: the transaction commands are not in this build yet.");
-        }
-
         public bool GetSignatureAfterTransaction(ref bool isProcessing)
         {
             throw new NotImplementedException("EasyIntegrator.GetSignatureAfterTransaction: the transaction commands are not in this build yet.");
@@ -41,20 +31,12 @@ namespace HardwareLibrary
         public void DebitReturn() => throw new NotImplementedException("issue 10");
         public bool GenericVoid() => throw new NotImplementedException("issue 10");
         public void CloseBatch() => throw new NotImplementedException("issue 10");
-        public void AchSale() => throw new NotImplementedException("issue 10");
-        public void AchReturn() => throw new NotImplementedException("issue 10");
-        public void GiftAddValue() => throw new NotImplementedException("issue 10");
-        public void GiftBalance() => throw new NotImplementedException("issue 10");
-        public void GiftRedeem() => throw new NotImplementedException("issue 10");
-        public void GiftRedeemMax() => throw new NotImplementedException("issue 10");
         public void DisplayText(string text) => throw new NotImplementedException("issue 10");
         public bool ShowForm() => throw new NotImplementedException("issue 10");
         public void PrepareDevice() => throw new NotImplementedException("issue 10");
         public void PrepareDevices() => throw new NotImplementedException("issue 10");
         public bool ProcessIt(string accountData, string authCode, bool isVoiceAuth) => throw new NotImplementedException("issue 10");
         public bool ProcessItOnEmergePay() => throw new NotImplementedException("issue 10");
-        public void ProcessGift() => throw new NotImplementedException("issue 10");
-        public decimal GetGiftBalance() => throw new NotImplementedException("issue 10");
         public bool IsDuplicate() => throw new NotImplementedException("issue 10");
         public bool NeedSignature() => throw new NotImplementedException("issue 10");
         public bool AskManualImprint() => throw new NotImplementedException("issue 10");

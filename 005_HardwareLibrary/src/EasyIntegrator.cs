@@ -46,7 +46,7 @@ namespace HardwareLibrary
             FsaTransFields = new FsaTransFields(this);
             ResultsFields = new ResultsFields(this);
             CloseBatchFields = new CloseBatchFields();
-            ReportsFields = new ReportsFields();
+            ReportsFields = new ReportsFields(this);
             Utilities = new Utilities(this);
             SerialNumberDeviceInfo = new SnDevice();
             DocParams = StaticMethods.BuildParamsDocument(null);
@@ -170,7 +170,7 @@ namespace HardwareLibrary
             FsaTransFields.Clear();
             ResultsFields = new ResultsFields(this);
             CloseBatchFields = new CloseBatchFields();
-            ReportsFields = new ReportsFields();
+            ReportsFields = new ReportsFields(this);
             Swipe = "";
             FormFields = new FormFields();
         }

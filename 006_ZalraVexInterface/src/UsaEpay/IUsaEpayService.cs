@@ -15,6 +15,8 @@ namespace ZalraVex.Interface.UsaEpay
         bool deleteCustomerPaymentMethod(string custNum, string methodId);
         TransactionResponse runCustomerTransaction(string custNum, string methodId, CustomerTransactionRequest request);
         TransactionResponse runTransaction(string command, CreditCardData card, TransactionDetail details);
+        /// <summary>A check (ACH) transaction on the bank account given: command check:sale or check:credit.</summary>
+        TransactionResponse runCheckTransaction(string command, CheckData check, TransactionDetail details);
         CreditCardToken saveCard(CreditCardData card);
     }
 }

@@ -109,6 +109,22 @@ namespace ZalraVex.Interface.UsaEpay
         public string CardCodeResult { get; set; }
     }
 
+    /// <summary>
+    /// A bank account for a one-off check (ACH) transaction: AccountType "Checking" or "Savings",
+    /// RecordType the payment format (SEC code such as PPD or WEB).
+    /// </summary>
+    public class CheckData
+    {
+        public string Account { get; set; }
+        public string Routing { get; set; }
+        public string AccountType { get; set; }
+        public string RecordType { get; set; }
+        public string CheckNumber { get; set; }
+        public string DriversLicense { get; set; }
+        public string DriversLicenseState { get; set; }
+        public string AccountHolder { get; set; }
+    }
+
     /// <summary>Card data for a one-off transaction or for saving a card.</summary>
     public class CreditCardData
     {

@@ -70,7 +70,7 @@ namespace ServerlessGiftService
         private Reply Balance(string cardNumber)
         {
             if (cardNumber == "") return Reply.Refused(400, "cardNumber is required.");
-            if (!_balances.TryGetValue(cardNumber, out var balance)) return Reply.Refused(200, "Card not found.");
+            if (!_balances.TryGetValue(cardNumber, out var balance)) return Reply.Refused(200, "Invalid Card Number");
             return Reply.Approved("Balance inquiry", balance, 0m, "", "");
         }
 
@@ -80,7 +80,7 @@ namespace ServerlessGiftService
             if (cardNumber == "") return Reply.Refused(400, "cardNumber is required.");
             if (amount == null || amount <= 0m) return Reply.Refused(400, "amount must be a number above zero.");
             var known = _balances.TryGetValue(cardNumber, out var balance);
-            if (sign < 0 && !known) return Reply.Refused(200, "Card not found.");
+            if (sign < 0 && !known) return Reply.Refused(200, "Invalid Card Number");
             if (sign < 0 && balance < amount.Value) return Reply.Refused(200, "Insufficient funds.", balance);
             balance += sign * amount.Value;
             _balances[cardNumber] = balance;

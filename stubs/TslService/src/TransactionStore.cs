@@ -176,7 +176,8 @@ namespace TslService
         }
 
         /// <summary>
-        /// The "Transactions" report: every stored result, oldest first, in Text, Csv or Json. With a
+        /// The "Transactions" report: every stored result, oldest first, in Text, Csv or Json (the
+        /// "OpenBatch" report: only those of the open batch, no date range). With a
         /// date range, only results from startDate to endDate, both read as local times at
         /// TimeZoneOffset hours from UTC (local = UTC + offset). The store keeps no computer-to-
         /// location map, so the location id only heads the report. Returns null and an error
@@ -187,14 +188,15 @@ namespace TslService
         {
             contentType = null;
             error = null;
-            if (!string.Equals(reportName, "Transactions", StringComparison.OrdinalIgnoreCase))
+            var openBatch = string.Equals(reportName, "OpenBatch", StringComparison.OrdinalIgnoreCase);
+            if (!openBatch && !string.Equals(reportName, "Transactions", StringComparison.OrdinalIgnoreCase))
             {
-                error = $"Report '{reportName}' not found. Known reports: Transactions.";
+                error = $"Report '{reportName}' not found. Known reports: Transactions, OpenBatch.";
                 return null;
             }
 
             DateTime? from = null, to = null;
-            if (!string.IsNullOrWhiteSpace(startDate) || !string.IsNullOrWhiteSpace(endDate))
+            if (!openBatch && (!string.IsNullOrWhiteSpace(startDate) || !string.IsNullOrWhiteSpace(endDate)))
             {
                 int.TryParse(timeZoneOffset, NumberStyles.Integer, CultureInfo.InvariantCulture, out var offset);
                 if (!TryParseDate(startDate, out var start) || !TryParseDate(endDate, out var end))
@@ -208,14 +210,21 @@ namespace TslService
 
             List<StoredTransaction> rows;
             lock (_lock)
-                rows = _transactions.Where(t => t.Id != null && (from == null || (t.Date >= from && t.Date <= to)))
+            {
+                // The open batch: approved, unvoided sales, returns and the like since the last
+                // batch close this service was told of (the EI server begins a record for each).
+                var closed = _transactions.Where(t => IsClose(t.TransactionType)).Select(t => (DateTime?)t.InitialDate).Max();
+                rows = _transactions.Where(t => t.Id != null && (openBatch
+                        ? t.Approved && t.AdjustmentTypeId != 1 && !IsClose(t.TransactionType) && (t.TransactionType ?? "").IndexOf("Void", StringComparison.OrdinalIgnoreCase) < 0 && (closed == null || t.InitialDate > closed)
+                        : from == null || (t.Date >= from && t.Date <= to)))
                     .OrderBy(t => t.Date).ToList();
+            }
 
             switch ((format ?? "Text").ToLowerInvariant())
             {
                 case "text":
                     contentType = "text/plain; charset=utf-8";
-                    return TextReport(locationId, from, to, rows);
+                    return TextReport(openBatch ? "Open batch report" : "Transactions report", locationId, from, to, rows);
                 case "csv":
                     contentType = "text/csv; charset=utf-8";
                     return CsvReport(rows);
@@ -238,10 +247,12 @@ namespace TslService
                 || DateTime.TryParse(text, CultureInfo.CurrentCulture, DateTimeStyles.None, out date);
         }
 
-        private static string TextReport(string locationId, DateTime? from, DateTime? to, List<StoredTransaction> rows)
+        private static bool IsClose(string transactionType) => string.Equals(transactionType, "CloseBatch", StringComparison.OrdinalIgnoreCase);
+
+        private static string TextReport(string title, string locationId, DateTime? from, DateTime? to, List<StoredTransaction> rows)
         {
             var text = new StringBuilder();
-            text.AppendLine("Transactions report");
+            text.AppendLine(title);
             text.AppendLine($"Location: {locationId}");
             text.AppendLine(from == null ? "Dates: all" : $"Dates (UTC): {from:yyyy-MM-dd HH:mm:ss} to {to:yyyy-MM-dd HH:mm:ss}");
             foreach (var t in rows)

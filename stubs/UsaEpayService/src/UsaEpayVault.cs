@@ -157,6 +157,21 @@ namespace UsaEpayService
             }
         }
 
+        public TransactionResponse runCheckTransaction(string command, CheckData check, TransactionDetail details)
+        {
+            lock (Account.Gate)
+            {
+                var account = Connected();
+                var sent = Record(account, command, details ?? new TransactionDetail());
+                sent.Account = Cards.Mask(check?.Account);
+                var kind = Kind(command);
+                if (kind != "check:sale" && kind != "check:credit") return Answer(sent, "E", "Unknown check command " + command);
+                if (string.IsNullOrEmpty(check?.Account) || !check.Account.All(char.IsDigit)) return Answer(sent, "E", "Invalid account number");
+                if (!Cards.IsValidRouting(check.Routing)) return Answer(sent, "E", "Invalid routing number");
+                return Approve(sent);
+            }
+        }
+
         public CreditCardToken saveCard(CreditCardData card)
         {
             lock (Account.Gate)
