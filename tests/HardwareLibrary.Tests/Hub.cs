@@ -28,6 +28,8 @@ namespace HardwareLibrary.Tests
                     Kernel.Container.Register<IEasyIntegrator, EasyIntegrator>(Lifestyle.Singleton);
                     Kernel.Container.Register<IVtsClient, VtsClient>(Lifestyle.Transient);
                     Kernel.Container.Register<ITslClass, TSLClass>(Lifestyle.Transient);
+                    Kernel.Container.Register<ICustomer, Customer>(Lifestyle.Transient);
+                    Kernel.Container.Register<ServerlessGiftIntegration.IServerlessGift, ServerlessGiftIntegration.ServerlessGift>(Lifestyle.Transient);
                     Kernel.Container.GetInstance<eiserver.BRITETECUtils>();
                     return _ei = Kernel.Container.GetInstance<IEasyIntegrator>();
                 }
