@@ -28,7 +28,8 @@ namespace HardwareLibrary
 
         private readonly IEasyIntegrator _easyIntegrator;
         private IUsaEpayService _service;
-        private bool _connected;
+        /// <summary>The credentials and mode the service was connected with; null before Connect.</summary>
+        private string _connectedAs;
 
         /// <summary>The request's customer: its CustomerFields element's CustomerRef.</summary>
         public string CustomerRef { get => customerFields.CustomerRef ?? ""; set => customerFields.CustomerRef = value; }
@@ -50,15 +51,15 @@ namespace HardwareLibrary
         public IUsaEpayService Service
         {
             get => _service ?? (_service = BritetecHAL.BritetecHal.LoadService(SERVICE_DLL, SERVICE_TYPE));
-            set { _service = value; _connected = false; }
+            set { _service = value; _connectedAs = null; }
         }
 
-        /// <summary>The service, connected with the hub's credentials when nothing connected it yet.</summary>
+        /// <summary>The service, connected with the hub's credentials (again when the request's setup brings others).</summary>
         private IUsaEpayService Vault
         {
             get
             {
-                if (!_connected) setConnectionParams(_easyIntegrator.CommunicationFields);
+                if (_connectedAs != Account(_easyIntegrator.CommunicationFields)) setConnectionParams(_easyIntegrator.CommunicationFields);
                 return Service;
             }
         }
@@ -69,8 +70,10 @@ namespace HardwareLibrary
         public void setConnectionParams(ICommunicationFields communicationFields)
         {
             Service.Connect(Hatzfana.iHatzfen(communicationFields.UserName), Hatzfana.iHatzfen(communicationFields.UserPassword), communicationFields.InTestMode);
-            _connected = true;
+            _connectedAs = Account(communicationFields);
         }
+
+        private static string Account(ICommunicationFields fields) => fields.UserName + "|" + fields.UserPassword + "|" + fields.InTestMode;
 
         /// <summary>
         /// True when the vault takes the setup's credentials (Connect refuses unknown ones).
