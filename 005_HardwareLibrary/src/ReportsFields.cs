@@ -46,7 +46,6 @@ namespace HardwareLibrary
             var results = _easyIntegrator.ResultsFields;
             try
             {
-                if (string.IsNullOrWhiteSpace(fileName)) return Failed("Please specify file name.");
                 var transFields = _easyIntegrator.TransFields;
                 transFields.ReportName = reportName;
                 transFields.fromDate = fromDate;

@@ -213,7 +213,7 @@ namespace TslService
             {
                 // The open batch: approved, unvoided sales, returns and the like since the last
                 // batch close this service was told of (the EI server begins a record for each).
-                var closed = _transactions.Where(t => IsClose(t.TransactionType)).Select(t => (DateTime?)t.InitialDate).Max();
+                var closed = openBatch ? _transactions.Where(t => IsClose(t.TransactionType)).Select(t => (DateTime?)t.InitialDate).Max() : null;
                 rows = _transactions.Where(t => t.Id != null && (openBatch
                         ? t.Approved && t.AdjustmentTypeId != 1 && !IsClose(t.TransactionType) && (t.TransactionType ?? "").IndexOf("Void", StringComparison.OrdinalIgnoreCase) < 0 && (closed == null || t.InitialDate > closed)
                         : from == null || (t.Date >= from && t.Date <= to)))
