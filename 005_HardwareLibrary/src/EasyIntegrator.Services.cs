@@ -18,8 +18,6 @@ namespace HardwareLibrary
         private const string GATEWAY_APPROVED = "A";
 
         private IUsaEpayService _checkGateway;
-        /// <summary>The check PrepareCcRequest made ready; GetXmlRequest sends it.</summary>
-        private Func<string> _preparedRequest;
 
         #region POS commands (each opens the transaction screen of its type)
 
@@ -118,48 +116,46 @@ namespace HardwareLibrary
 
         #region Gateway requests
 
-        /// <summary>
-        /// Makes the transaction of TransFields ready for GetXmlRequest. A check (ACHSale,
-        /// ACHReturn) goes to the USAePay plug-in as check:sale or check:credit.
-        /// </summary>
+        /// <summary>The ACH screen's first step: a check needs nothing made ready.</summary>
         public void PrepareCcRequest(string transType)
         {
             if (!Trans.isACH(transType))
                 throw new NotImplementedException("EasyIntegrator.PrepareCcRequest: card requests are not in this build yet.");
-            var trans = TransFields;
-            var command = transType == ACH_RETURN ? CHECK_CREDIT : CHECK_SALE;
-            var check = new CheckData
-            {
-                Account = trans.AccountData,
-                Routing = trans.Routing,
-                AccountType = trans.ACHType,
-                RecordType = trans.ACHFormat,
-                CheckNumber = trans.CheckNumber,
-                DriversLicense = trans.DriversLicense,
-                DriversLicenseState = trans.DriversLicenseState,
-                AccountHolder = trans.BillingName
-            };
-            var details = new TransactionDetail { Amount = trans.AmountTotal, AmountSpecified = true, Description = Trans.getTransCaption(transType) };
-            _preparedRequest = () => ServicesRunCheck(command, check, details);
         }
 
         /// <summary>
-        /// Sends the request PrepareCcRequest made ready and returns the gateway's answer text; the
-        /// result goes to ResultsFields. With nothing prepared (a gift transaction, which
-        /// ProcessGift ran) nothing is sent and "" comes back.
+        /// The ACH screen's second step: the check goes to the gateway (ServicesRunCheck). For a gift
+        /// transaction, which ProcessGift ran, nothing is sent and "" comes back.
         /// </summary>
         public string GetXmlRequest(string transType)
         {
-            var request = _preparedRequest;
-            _preparedRequest = null;
-            return request == null ? "" : request();
+            return Trans.isACH(transType) ? ServicesRunCheck(transType) : "";
         }
 
-        private string ServicesRunCheck(string command, CheckData check, TransactionDetail details)
+        /// <summary>
+        /// Sends the check of TransFields (ACHSale as check:sale, ACHReturn as check:credit) to the
+        /// USAePay plug-in, connected with the setup's credentials, and puts its answer in
+        /// ResultsFields; returns the gateway's result text.
+        /// </summary>
+        private string ServicesRunCheck(string transType)
         {
+            var trans = TransFields;
             var results = ResultsFields;
+            var command = transType == ACH_RETURN ? CHECK_CREDIT : CHECK_SALE;
             try
             {
+                var check = new CheckData
+                {
+                    Account = trans.AccountData,
+                    Routing = trans.Routing,
+                    AccountType = trans.ACHType,
+                    RecordType = trans.ACHFormat,
+                    CheckNumber = trans.CheckNumber,
+                    DriversLicense = trans.DriversLicense,
+                    DriversLicenseState = trans.DriversLicenseState,
+                    AccountHolder = trans.BillingName
+                };
+                var details = new TransactionDetail { Amount = trans.AmountTotal, AmountSpecified = true, Description = Trans.getTransCaption(transType) };
                 var gateway = _checkGateway ?? (_checkGateway = BritetecHAL.BritetecHal.LoadService(HardwareLibrary.Customer.SERVICE_DLL, HardwareLibrary.Customer.SERVICE_TYPE));
                 gateway.Connect(Hatzfana.iHatzfen(CommunicationFields.UserName), Hatzfana.iHatzfen(CommunicationFields.UserPassword), CommunicationFields.InTestMode);
                 var response = gateway.runCheckTransaction(command, check, details);
