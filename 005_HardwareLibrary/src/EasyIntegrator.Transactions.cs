@@ -2,25 +2,8 @@ using System;
 
 namespace HardwareLibrary
 {
-    // The hub's transaction commands (gateway requests and the signature after a transaction) come
-    // with the transaction work; until then they refuse to run.
     public partial class EasyIntegrator
     {
-        public void PrepareCcRequest(string transType)
-        {
-            throw new NotImplementedException("EasyIntegrator.PrepareCcRequest: the transaction commands are not in this build yet.");
-        }
-
-        public string GetXmlRequest(string transType)
-        {
-            throw new NotImplementedException("EasyIntegrator.GetXmlRequest: the transaction commands are not in this build yet.");
-        }
-
-        public bool GetSignatureAfterTransaction(ref bool isProcessing)
-        {
-            throw new NotImplementedException("EasyIntegrator.GetSignatureAfterTransaction: the transaction commands are not in this build yet.");
-        }
-
         // The POS commands, the device handling and the transaction steps of the screens are the
         // transaction work of issue 10; the EI server compiles against them meanwhile.
         public string Setup(string xml) => throw new NotImplementedException("issue 10");
@@ -31,16 +14,6 @@ namespace HardwareLibrary
         public bool RequestSignature() => throw new NotImplementedException("issue 10");
         public void CloseDevices() => throw new NotImplementedException("issue 10");
         public void AccountActive() => throw new NotImplementedException("issue 10");
-        public void CreditSale() => throw new NotImplementedException("issue 10");
-        public void CreditAddTip() => throw new NotImplementedException("issue 10");
-        public void CreditAuth() => throw new NotImplementedException("issue 10");
-        public void CreditForce() => throw new NotImplementedException("issue 10");
-        public void CreditReturn() => throw new NotImplementedException("issue 10");
-        public string CreditSaveCard() => throw new NotImplementedException("issue 10");
-        public void DebitSale() => throw new NotImplementedException("issue 10");
-        public void DebitReturn() => throw new NotImplementedException("issue 10");
-        public bool GenericVoid() => throw new NotImplementedException("issue 10");
-        public void CloseBatch() => throw new NotImplementedException("issue 10");
         public void AchSale() => throw new NotImplementedException("issue 10");
         public void AchReturn() => throw new NotImplementedException("issue 10");
         public void GiftAddValue() => throw new NotImplementedException("issue 10");
@@ -51,12 +24,7 @@ namespace HardwareLibrary
         public bool ShowForm() => throw new NotImplementedException("issue 10");
         public void PrepareDevice() => throw new NotImplementedException("issue 10");
         public void PrepareDevices() => throw new NotImplementedException("issue 10");
-        public bool ProcessIt(string accountData, string authCode, bool isVoiceAuth) => throw new NotImplementedException("issue 10");
-        public bool ProcessItOnEmergePay() => throw new NotImplementedException("issue 10");
         public void ProcessGift() => throw new NotImplementedException("issue 10");
         public decimal GetGiftBalance() => throw new NotImplementedException("issue 10");
-        public bool IsDuplicate() => throw new NotImplementedException("issue 10");
-        public bool NeedSignature() => throw new NotImplementedException("issue 10");
-        public bool AskManualImprint() => throw new NotImplementedException("issue 10");
     }
 }
