@@ -525,7 +525,7 @@ namespace HardwareLibrary
                     TransactionType = "CreditSaveCard",
                     UniqueTransID = token?.CardRef ?? "",
                     AccountCardType = CardTypeParser.ParseUsaEpayCardType(token?.CardType),
-                    MaskedAccount = fields.acct,
+                    MaskedAccount = fields.acct.MaskAccountNumber(),
                     AccountExpiryDate = fields.AccountExpirationDate,
                     BillingName = fields.BillingName,
                     AccountEntryMethod = "Keyed"
@@ -537,7 +537,7 @@ namespace HardwareLibrary
             }
         }
 
-        /// <summary>The gateway's answer as the result; a declined or failed one carries no reference.</summary>
+        /// <summary>The gateway's answer as the result (the account masked); a declined or failed one carries no reference.</summary>
         private bool GatewayResult(TransactionResponse response, string account, string entryMethod)
         {
             var fields = TransFields;
@@ -555,7 +555,7 @@ namespace HardwareLibrary
                 AVSResponseText = response.AvsResult ?? "",
                 CVVResponseCode = response.CardCodeResultCode ?? "",
                 CVVResponseText = response.CardCodeResult ?? "",
-                MaskedAccount = account ?? "",
+                MaskedAccount = account.MaskAccountNumber() ?? "",
                 AccountCardType = string.IsNullOrEmpty(account) ? fields.AccountCardType : account.GetCardType(true),
                 AccountExpiryDate = fields.AccountExpirationDate,
                 AccountEntryMethod = entryMethod,
