@@ -26,7 +26,7 @@ namespace HardwareLibrary
     {
         private const string CARD_APPROVED = "A";
         /// <summary>Emergepay's transaction ids are kept with this prefix, which tells them apart (Emergepay strips it again).</summary>
-        private const string EMERGEPAY_PREFIX = "EP_";
+        private const string CARD_EMERGEPAY_PREFIX = "EP_";
         /// <summary>How long an approved card transaction is remembered for the duplicate check.</summary>
         private static readonly TimeSpan CardDuplicateWindow = TimeSpan.FromMinutes(5);
 
@@ -54,7 +54,7 @@ namespace HardwareLibrary
                 CardResult(false, "Adding a tip needs the card device of the MivoNoGateway processor.");
                 return;
             }
-            ShowScreen(c => c.GetInstance<IProcessEMV>().ShowDialog());
+            ShowCardScreen(c => c.GetInstance<IProcessEMV>().ShowDialog());
             FinishCardCommand();
         }
 
@@ -68,22 +68,22 @@ namespace HardwareLibrary
         {
             TransFields.TransType = "CreditSaveCard";
             if (!IgnoreDevice)
-                ShowScreen(c => c.GetInstance<IBritetecScreen>().ShowDialog());
+                ShowCardScreen(c => c.GetInstance<IBritetecScreen>().ShowDialog());
             else if (string.IsNullOrWhiteSpace(TransFields.AccountData))
                 CardResult(false, "No card to save.");
             else if (ConfigFields.UseEmergepayForManualTransactions)
                 ProcessItOnEmergePay();
             else
-                SaveCardOnGateway();
+                SaveCardOnCardGateway();
             ResultsFields.TransactionType = "CreditSaveCard";
             return ResultsFields.ResultStatus ? ResultsFields.UniqueTransID : "";
         }
 
         /// <summary>
         /// Voids TransFields.UniqueTransRef (the EI server has turned the POS's reference into the
-        /// processor's): an Emergepay transaction (EP_ id) on Emergepay, else on the card device
-        /// when one is loaded (the EMV screen for MivoNoGateway), else on the USAePay gateway. No
-        /// card screen opens; the processing dialog shows unless dontShowProcessing.
+        /// processor's): an Emergepay transaction (EP_ id) on Emergepay; for MivoNoGateway on the
+        /// EMV screen; else on the setup's card device (unless IgnoreDevice), else on the USAePay
+        /// gateway. No card screen opens; the processing dialog shows unless dontShowProcessing.
         /// </summary>
         public bool GenericVoid()
         {
@@ -94,19 +94,19 @@ namespace HardwareLibrary
             {
                 if (string.IsNullOrWhiteSpace(fields.UniqueTransRef))
                     return CardResult(false, "The transaction to void (UniqueTransRef) is missing.");
-                if (fields.UniqueTransRef.StartsWith(EMERGEPAY_PREFIX))
+                if (fields.UniqueTransRef.StartsWith(CARD_EMERGEPAY_PREFIX))
                 {
                     ShowProcessingDialog();
                     return ProcessItOnEmergePay();
                 }
                 if (!IgnoreDevice && ConfigFields.IsRapidConnect())
                 {
-                    ShowScreen(c => c.GetInstance<IProcessEMV>().ShowDialog());
+                    ShowCardScreen(c => c.GetInstance<IProcessEMV>().ShowDialog());
                     FinishCardCommand();
                     return ResultsFields.ResultStatus;
                 }
                 ShowProcessingDialog();
-                return TheDevice != null && !IgnoreDevice ? RunOnCardDevice() : RunOnCardGateway();
+                return CardDeviceReady() ? RunOnCardDevice() : RunOnCardGateway();
             }
             finally
             {
@@ -115,7 +115,7 @@ namespace HardwareLibrary
         }
 
         /// <summary>
-        /// Closes the open batch on the card device (loaded first when none is); its totals go to
+        /// Closes the open batch on the setup's card device (loaded when it is not yet); its totals go to
         /// CloseBatchFields. Closed when the device handed in totals; the summary dialog follows
         /// when the setup shows result screens.
         /// </summary>
@@ -124,8 +124,7 @@ namespace HardwareLibrary
             TransFields.TransType = "CloseBatch";
             ResultsFields = new ResultsFields(this) { TransactionType = "CloseBatch" };
             var before = CloseBatchFields = new CloseBatchFields();
-            if (TheDevice == null) PrepareDevice();
-            if (TheDevice == null)
+            if (!CardDeviceReady())
             {
                 CardResult(false, "No card device to close the batch on.");
                 return;
@@ -147,7 +146,7 @@ namespace HardwareLibrary
             if (string.IsNullOrWhiteSpace(ResultsFields.ResultMessage))
                 ResultsFields.ResultMessage = closed ? "Batch Closed" : "The device did not close the batch.";
             if (!closed || !ConfigFields.DisplayResultScreen) return;
-            var summary = new Thread(() => ShowScreen(c =>
+            var summary = new Thread(() => ShowCardScreen(c =>
             {
                 using (var dialog = c.GetInstance<IBritetecDialog>())
                 {
@@ -209,7 +208,7 @@ namespace HardwareLibrary
                 ResultStatus = approved,
                 ResultMessage = response.ResultMessage ?? "",
                 TransactionType = fields.TransType,
-                UniqueTransID = approved && !string.IsNullOrWhiteSpace(response.UniqueTransId) ? EMERGEPAY_PREFIX + response.UniqueTransId : "",
+                UniqueTransID = approved && !string.IsNullOrWhiteSpace(response.UniqueTransId) ? CARD_EMERGEPAY_PREFIX + response.UniqueTransId : "",
                 BatchNumber = response.BatchNumber ?? "",
                 ApprovalNumberResult = response.ApprovalNumberResult ?? "",
                 AmountProcessed = StaticMethods.ParseDecimal(response.AmountProcessed),
@@ -245,7 +244,7 @@ namespace HardwareLibrary
             MessageBus.Send(new ShowMyQuestion
             {
                 Message = string.Format(CultureInfo.InvariantCulture, "A {0} of {1:0.00} on the card ending {2} was approved at {3:t}. Process it again?",
-                    Trans.getTransCaption(fields.TransType), fields.AmountTotal, Last4(fields.acct), last.Value.At),
+                    Trans.getTransCaption(fields.TransType), fields.AmountTotal, CardLast4(fields.acct), last.Value.At),
                 Title = "Duplicate Transaction",
                 Icon = MessageBoxIcon.Warning,
                 NoAsDefaultButton = true,
@@ -264,7 +263,7 @@ namespace HardwareLibrary
         /// </summary>
         public bool NeedSignature()
         {
-            if (!SignatureDue()) return false;
+            if (!CardSignatureDue()) return false;
             var device = TheDevice;
             var results = ResultsFields;
             new Thread(() =>
@@ -289,7 +288,7 @@ namespace HardwareLibrary
         /// </summary>
         public bool AskManualImprint()
         {
-            return ConfigFields.CardAlert && ResultsFields.ResultStatus && IsSignedCredit(ResultsFields.TransactionType) &&
+            return ConfigFields.CardAlert && ResultsFields.ResultStatus && IsSignedCardCredit(ResultsFields.TransactionType) &&
                    ResultsFields.AccountEntryMethod == "Keyed";
         }
 
@@ -307,7 +306,7 @@ namespace HardwareLibrary
             var fields = TransFields;
             fields.TransType = transType;
             ResultsFields = new ResultsFields(this) { TransactionType = transType };
-            if (!IsCardType(transType)) return;
+            if (!IsCardTransType(transType)) return;
             fields.processSwipe(fields.AccountData);
             if (transType == "DebitSale" && CommunicationFields.InTestMode && ConfigFields.isMivoNoNet())
             {
@@ -324,7 +323,7 @@ namespace HardwareLibrary
         public string GetXmlRequest(string transType)
         {
             if (transType == "Void") GenericVoid();
-            else if (IsCardType(transType)) ProcessIt(TransFields.AccountData, TransFields.ApprovalNumber, false);
+            else if (IsCardTransType(transType)) ProcessIt(TransFields.AccountData, TransFields.ApprovalNumber, false);
 
             var doc = new XmlDocument();
             var results = doc.CreateElement("Results");
@@ -347,7 +346,7 @@ namespace HardwareLibrary
         {
             try
             {
-                return SignatureDue() && TheDevice.RequestSignature();
+                return CardSignatureDue() && TheDevice.RequestSignature();
             }
             finally
             {
@@ -363,11 +362,11 @@ namespace HardwareLibrary
         {
             TransFields.TransType = transType;
             if (ConfigFields.IsRapidConnect())
-                ShowScreen(c => c.GetInstance<IProcessEMV>().ShowDialog());
+                ShowCardScreen(c => c.GetInstance<IProcessEMV>().ShowDialog());
             else if (ConfigFields.isMivoNoNet() && !Trans.isDebit(transType) && !string.IsNullOrWhiteSpace(Customer.CustomerRef))
-                ChargeCustomer();
+                ChargeCustomerCard();
             else
-                ShowScreen(c => c.GetInstance<IBritetecScreen>().ShowDialog());
+                ShowCardScreen(c => c.GetInstance<IBritetecScreen>().ShowDialog());
             FinishCardCommand();
         }
 
@@ -382,7 +381,7 @@ namespace HardwareLibrary
         }
 
         /// <summary>Shows a window resolved in its own container scope, on an STA thread, until it closes; a failure is logged.</summary>
-        private static void ShowScreen(Action<Container> show)
+        private static void ShowCardScreen(Action<Container> show)
         {
             ThreadGuard.RunSta(() =>
             {
@@ -396,11 +395,11 @@ namespace HardwareLibrary
         /// is charged in the vault; a one-time transaction goes to the card screen; a cancelled
         /// screen leaves the result cancelled.
         /// </summary>
-        private void ChargeCustomer()
+        private void ChargeCustomerCard()
         {
             PaymentMethod method = null;
             var oneTime = false;
-            ShowScreen(c =>
+            ShowCardScreen(c =>
             {
                 c.GetInstance<ICustomerTransaction>().ShowDialog();
                 var choice = c.GetInstance<CustomerTransactionModel>();
@@ -409,12 +408,12 @@ namespace HardwareLibrary
             });
             if (oneTime)
             {
-                ShowScreen(c => c.GetInstance<IBritetecScreen>().ShowDialog());
+                ShowCardScreen(c => c.GetInstance<IBritetecScreen>().ShowDialog());
                 return;
             }
             if (method == null) return;
             var isAch = !string.IsNullOrWhiteSpace(method.Account);
-            var command = GatewayCommand(TransFields.TransType, false, isAch);
+            var command = CardGatewayCommand(TransFields.TransType, false, isAch);
             if (command == null)
             {
                 CardResult(false, TransFields.TransType + " cannot be run on a saved payment method.");
@@ -422,9 +421,9 @@ namespace HardwareLibrary
             }
             try
             {
-                var response = Customer.runCustomerTransaction(Customer.CustomerRef, new CustomerTransactionRequest { Details = GatewayDetails(false) }, command, method.MethodID);
+                var response = Customer.runCustomerTransaction(Customer.CustomerRef, new CustomerTransactionRequest { Details = CardGatewayDetails(false) }, command, method.MethodID);
                 Customer.PaymentID = method.MethodID;
-                GatewayResult(response, isAch ? method.Account : method.CardNumber, "Token");
+                CardGatewayResult(response, isAch ? method.Account : method.CardNumber, "Token");
             }
             catch (Exception e)
             {
@@ -442,7 +441,7 @@ namespace HardwareLibrary
         }
 
         /// <summary>The gateway command of a type; a return or void with a reference and no card runs on that reference. Null when the gateway has none.</summary>
-        private static string GatewayCommand(string transType, bool byReference, bool isAch = false)
+        private static string CardGatewayCommand(string transType, bool byReference, bool isAch = false)
         {
             switch (transType)
             {
@@ -461,7 +460,7 @@ namespace HardwareLibrary
             }
         }
 
-        private TransactionDetail GatewayDetails(bool byReference)
+        private TransactionDetail CardGatewayDetails(bool byReference)
         {
             var fields = TransFields;
             return new TransactionDetail
@@ -482,7 +481,7 @@ namespace HardwareLibrary
                 return CardResult(false, "The " + ConfigFields.Processor + " processor does not run card transactions here.");
             var cardNumber = string.IsNullOrEmpty(fields.acct) ? fields.AccountData : fields.acct;
             var byReference = fields.TransType == "Void" || (string.IsNullOrWhiteSpace(cardNumber) && !string.IsNullOrWhiteSpace(fields.UniqueTransRef));
-            var command = GatewayCommand(fields.TransType, byReference);
+            var command = CardGatewayCommand(fields.TransType, byReference);
             if (command == null) return CardResult(false, fields.TransType + " is not available on the gateway.");
             var card = byReference ? null : new CreditCardData
             {
@@ -495,8 +494,8 @@ namespace HardwareLibrary
             };
             try
             {
-                var response = CardGateway().runTransaction(command, card, GatewayDetails(byReference));
-                return GatewayResult(response, card?.CardNumber, byReference ? "Token" : fields.isSwipe ? "Swiped" : "Keyed");
+                var response = CardGateway().runTransaction(command, card, CardGatewayDetails(byReference));
+                return CardGatewayResult(response, card?.CardNumber, byReference ? "Token" : fields.isSwipe ? "Swiped" : "Keyed");
             }
             catch (Exception e)
             {
@@ -506,7 +505,7 @@ namespace HardwareLibrary
             }
         }
 
-        private void SaveCardOnGateway()
+        private void SaveCardOnCardGateway()
         {
             var fields = TransFields;
             if (string.IsNullOrEmpty(fields.acct)) fields.processSwipe(fields.AccountData);
@@ -538,7 +537,7 @@ namespace HardwareLibrary
         }
 
         /// <summary>The gateway's answer as the result (the account masked); a declined or failed one carries no reference.</summary>
-        private bool GatewayResult(TransactionResponse response, string account, string entryMethod)
+        private bool CardGatewayResult(TransactionResponse response, string account, string entryMethod)
         {
             var fields = TransFields;
             var approved = response.ResultCode == CARD_APPROVED;
@@ -580,9 +579,9 @@ namespace HardwareLibrary
                     fill();
                     done.Set();
                 }
-                MessageBus.Receive<Mp200PaymentResponse>(key, r => Take(() => DeviceResult(r)));
-                MessageBus.Receive<PosLinkPaymentResponse>(key, r => Take(() => DeviceResult(r)));
-                MessageBus.Receive<CloverPaymentResponse>(key, r => Take(() => DeviceResult(r)));
+                MessageBus.Receive<Mp200PaymentResponse>(key, r => Take(() => CardDeviceResult(r)));
+                MessageBus.Receive<PosLinkPaymentResponse>(key, r => Take(() => CardDeviceResult(r)));
+                MessageBus.Receive<CloverPaymentResponse>(key, r => Take(() => CardDeviceResult(r)));
                 try
                 {
                     TheDevice.DoTransaction();
@@ -603,7 +602,7 @@ namespace HardwareLibrary
             return ResultsFields.ResultStatus;
         }
 
-        private void DeviceResult(Mp200PaymentResponse response)
+        private void CardDeviceResult(Mp200PaymentResponse response)
         {
             var approved = response.ResultStatus;
             SetCardResults(new ResultsFields(this)
@@ -629,7 +628,7 @@ namespace HardwareLibrary
             TransFields.TransactionReference = response.RefNum;
         }
 
-        private void DeviceResult(PosLinkPaymentResponse response)
+        private void CardDeviceResult(PosLinkPaymentResponse response)
         {
             var extData = response.ExtData.ParseExtData();
             var approved = (response.ResultCode == "000000" || response.ResultCode == "000002") && (response.ResultTxt ?? "").ToLower().Contains("approved")
@@ -673,7 +672,7 @@ namespace HardwareLibrary
             });
         }
 
-        private void DeviceResult(CloverPaymentResponse response)
+        private void CardDeviceResult(CloverPaymentResponse response)
         {
             var approved = (response.ResultTxt ?? "").Contains("APPROVED") || response.ResultTxt == "ALREADY VOIDED";
             string entry;
@@ -731,6 +730,15 @@ namespace HardwareLibrary
             return r.ResultStatus;
         }
 
+        /// <summary>True when a card device is there for the transaction: not IgnoreDevice, and the pad the setup selects loaded (PrepareDevice) if it is not yet.</summary>
+        private bool CardDeviceReady()
+        {
+            if (IgnoreDevice) return false;
+            if (TheDevice == null && !string.IsNullOrWhiteSpace(DocParams.DocumentElement.GetElement("Devices").GetElement("Pinpads").GetField("SelectedDevice")))
+                PrepareDevice();
+            return TheDevice != null;
+        }
+
         private bool CardResult(bool status, string message)
         {
             ResultsFields.ResultStatus = status;
@@ -739,19 +747,19 @@ namespace HardwareLibrary
             return status;
         }
 
-        private bool SignatureDue()
+        private bool CardSignatureDue()
         {
             return ResultsFields.ResultStatus && TheDevice != null && !IgnoreDevice && !SilentDevice && TheDevice.DisplaySignature &&
-                   IsSignedCredit(ResultsFields.TransactionType) && string.IsNullOrEmpty(ResultsFields.Signature);
+                   IsSignedCardCredit(ResultsFields.TransactionType) && string.IsNullOrEmpty(ResultsFields.Signature);
         }
 
-        private static bool IsSignedCredit(string transType) =>
+        private static bool IsSignedCardCredit(string transType) =>
             transType == "CreditSale" || transType == "CreditAuth" || transType == "CreditForce";
 
-        private static bool IsCardType(string transType) =>
+        private static bool IsCardTransType(string transType) =>
             transType == "Void" || Trans.isCredit(transType) || Trans.isDebit(transType);
 
-        private static string Last4(string account) => account.Length > 4 ? account.Substring(account.Length - 4) : account;
+        private static string CardLast4(string account) => account.Length > 4 ? account.Substring(account.Length - 4) : account;
 
         #endregion
     }
