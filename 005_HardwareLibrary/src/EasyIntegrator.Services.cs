@@ -116,22 +116,6 @@ namespace HardwareLibrary
 
         #region Gateway requests
 
-        /// <summary>The ACH screen's first step: a check needs nothing made ready.</summary>
-        public void PrepareCcRequest(string transType)
-        {
-            if (!Trans.isACH(transType))
-                throw new NotImplementedException("EasyIntegrator.PrepareCcRequest: card requests are not in this build yet.");
-        }
-
-        /// <summary>
-        /// The ACH screen's second step: the check goes to the gateway (ServicesRunCheck). For a gift
-        /// transaction, which ProcessGift ran, nothing is sent and "" comes back.
-        /// </summary>
-        public string GetXmlRequest(string transType)
-        {
-            return Trans.isACH(transType) ? ServicesRunCheck(transType) : "";
-        }
-
         /// <summary>
         /// Sends the check of TransFields (ACHSale as check:sale, ACHReturn as check:credit) to the
         /// USAePay plug-in, connected with the setup's credentials, and puts its answer in
