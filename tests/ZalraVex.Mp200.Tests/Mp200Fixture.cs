@@ -40,7 +40,7 @@ namespace ZalraVex.Mp200.Tests
             Kernel.Container.Options.DefaultScopedLifestyle = new ThreadScopedLifestyle();
             Kernel.Container.Register<eiserver.BRITETECUtils>(Lifestyle.Singleton);
             Kernel.Container.Register<IEasyIntegrator, EasyIntegrator>(Lifestyle.Singleton);
-            Kernel.Container.Register<ICustomer, PosCustomer>(Lifestyle.Transient);
+            Kernel.Container.Register<ICustomer, Customer>(Lifestyle.Transient);
             Kernel.Container.Register<IVtsClient, VtsClient>(Lifestyle.Transient);
             Kernel.Container.Register<ITslClass, TSLClass>(Lifestyle.Transient);
             Kernel.Container.GetInstance<eiserver.BRITETECUtils>();
