@@ -182,6 +182,18 @@ namespace EmergepayIntegration.Tests
             Assert.Equal(4, _gateway.Transactions.Count(s => s.Operation == "tokenizedPayment"));
         }
 
+        [Fact]
+        public void Refused_gateway_token_fails_with_the_gateways_message()
+        {
+            Assert.True(Hub.Ei.LoadSetup("<Document><Params Processor=\"MivoNoGateway\" LocationId=\"loc-ep\" " +
+                "ReportingEndpoint=\"Localhostapi\" EmergepayOid=\"org-9\" EmergepayAuthToken=\"" + Hatzfana.hatzfen("not-the-token") + "\" />" +
+                "<Devices><Pinpads SelectedDevice=\"MP200\" /></Devices></Document>"));
+            Keyed("CreditSale", 10.00m);
+            var sale = Hub.Run();
+            Assert.False(sale.ResultStatus);
+            Assert.Contains("Authorization has been denied", sale.ResultMessage);
+        }
+
         static void WaitFor(Func<bool> done)
         {
             var watch = Stopwatch.StartNew();
