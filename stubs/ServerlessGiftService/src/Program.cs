@@ -14,7 +14,7 @@ namespace ServerlessGiftService
         /// </summary>
         public static int Main(string[] args)
         {
-            var port = args.Length > 0 ? int.Parse(args[0]) : int.Parse(ConfigurationManager.AppSettings["Port"] ?? "8813");
+            var port = args.Length > 0 ? int.Parse(args[0]) : int.Parse(ConfigurationManager.AppSettings["Port"] ?? "8814");
             var host = new ServerlessGiftServiceHost(args.Length > 1 ? args[1] : null);
             host.Start(port);
             Console.WriteLine("Serverless gift stand-in listening on " + host.BaseUrl + " (Ctrl+C to stop)");
