@@ -13,14 +13,11 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Security;
-using System.Text;
-using System.Threading;
 using System.Xml;
+using StandInHost;
 
 namespace ConfigService
 {
@@ -46,7 +43,7 @@ namespace ConfigService
         public Dictionary<string, string> Parameters { get; set; }
     }
 
-    public class ConfigServiceHost
+    public class ConfigServiceHost : HttpStandInHost
     {
         private const string Path = "/v1/BRITETECConfigServer";
         private const string SoapEnvelope = "http://schemas.xmlsoap.org/soap/envelope/";
@@ -56,10 +53,11 @@ namespace ConfigService
         private readonly object _gate = new object();
         private readonly Dictionary<string, StoredConfiguration> _configurations = new Dictionary<string, StoredConfiguration>();
         private readonly List<ConfigRequest> _requests = new List<ConfigRequest>();
-        private HttpListener _listener;
-        private Thread _loop;
 
-        public int Port { get; private set; }
+        public ConfigServiceHost() : base("text/xml; charset=utf-8")
+        {
+        }
+
         /// <summary>The service URL for the client's Url (or eiserver's setting eiserverLib_mivonoconfig_BRITETECConfigServer).</summary>
         public string Url => "http://127.0.0.1:" + Port + Path;
 
@@ -73,80 +71,18 @@ namespace ConfigService
             get { lock (_gate) return _requests.ToList(); }
         }
 
-        /// <summary>Listens on http://127.0.0.1:{port}/; a port of 0 or less takes a free one.</summary>
-        public void Start(int port)
+        protected override void Serve(HttpListenerContext context)
         {
-            if (port <= 0)
+            if (context.Request.HttpMethod != "POST" || !string.Equals(context.Request.Url.AbsolutePath.TrimEnd('/'), Path, StringComparison.OrdinalIgnoreCase))
             {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
+                context.Response.StatusCode = 404;
+                return;
             }
-            Port = port;
-            _listener = new HttpListener();
-            _listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-            _listener.Start();
-            _loop = new Thread(Listen) { IsBackground = true, Name = "ConfigService" };
-            _loop.Start();
+            Write(context.Response, 200, Answer(ReadBody(context.Request)));
         }
 
-        public void Stop()
-        {
-            var listener = _listener;
-            _listener = null;
-            if (listener == null) return;
-            listener.Stop();
-            listener.Close();
-            _loop?.Join(2000);
-        }
-
-        private void Listen()
-        {
-            var listener = _listener;
-            while (listener != null && listener.IsListening)
-            {
-                HttpListenerContext context;
-                try { context = listener.GetContext(); }
-                catch (HttpListenerException) { return; }
-                catch (ObjectDisposedException) { return; }
-                catch (InvalidOperationException) { return; }
-                ThreadPool.QueueUserWorkItem(_ => Handle(context));
-            }
-        }
-
-        private void Handle(HttpListenerContext context)
-        {
-            string reply;
-            var status = 200;
-            try
-            {
-                if (context.Request.HttpMethod != "POST" || !string.Equals(context.Request.Url.AbsolutePath.TrimEnd('/'), Path, StringComparison.OrdinalIgnoreCase))
-                {
-                    context.Response.StatusCode = 404;
-                    context.Response.Close();
-                    return;
-                }
-                string body;
-                using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8)) body = reader.ReadToEnd();
-                reply = Answer(body);
-            }
-            catch (Exception ex)
-            {
-                status = 500;
-                reply = Envelope("<soap:Fault><faultcode>soap:Client</faultcode><faultstring>" + SecurityElement.Escape(ex.Message) + "</faultstring></soap:Fault>", false);
-            }
-            try
-            {
-                var bytes = Encoding.UTF8.GetBytes(reply);
-                context.Response.StatusCode = status;
-                context.Response.ContentType = "text/xml; charset=utf-8";
-                context.Response.ContentLength64 = bytes.Length;
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                context.Response.Close();
-            }
-            catch (HttpListenerException) { }
-        }
+        protected override string ErrorReply(Exception ex) =>
+            Envelope("<soap:Fault><faultcode>soap:Client</faultcode><faultstring>" + SecurityElement.Escape(ex.Message) + "</faultstring></soap:Fault>", false);
 
         /// <summary>Reads the call from the envelope's body and gives the response envelope.</summary>
         private string Answer(string body)

@@ -4,17 +4,16 @@
 // Result}); dates are written as "\/Date(ms)\/", which both JavaScriptSerializer (begin and upload
 // replies) and the JSON client of the GET lookups read. The "apikey" header is not checked.
 using System;
-using System.IO;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using System.Text;
-using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using StandInHost;
 
 namespace TslService
 {
-    public class TslServiceHost
+    public class TslServiceHost : HttpStandInHost
     {
         private static readonly JsonSerializerSettings JsonSettings = new JsonSerializerSettings
         {
@@ -22,70 +21,17 @@ namespace TslService
         };
 
         private readonly TransactionStore _store = new TransactionStore();
-        private volatile HttpListener _listener;
-        private Thread _thread;
 
-        /// <summary>Starts listening on http://127.0.0.1:port/ and http://localhost:port/.</summary>
-        public void Start(int port)
+        public TslServiceHost() : base("application/json; charset=utf-8")
         {
-            if (_listener != null) throw new InvalidOperationException("The service is already started.");
-            var listener = new HttpListener();
-            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-            listener.Prefixes.Add($"http://localhost:{port}/");
-            listener.Start();
-            _listener = listener;
-            _thread = new Thread(() => Listen(listener)) { IsBackground = true, Name = "TslService" };
-            _thread.Start();
         }
 
-        public void Stop()
-        {
-            var listener = _listener;
-            if (listener == null) return;
-            _listener = null;
-            listener.Close();
-            _thread.Join(5000);
-            _thread = null;
-        }
+        /// <summary>Listens on http://localhost:port/ as well as http://127.0.0.1:port/.</summary>
+        protected override IEnumerable<string> Prefixes(int port) => base.Prefixes(port).Concat(new[] { $"http://localhost:{port}/" });
 
-        private void Listen(HttpListener listener)
-        {
-            while (listener.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = listener.GetContext();
-                }
-                catch (ObjectDisposedException)
-                {
-                    return;
-                }
-                catch (HttpListenerException)
-                {
-                    if (_listener != listener) return;
-                    continue;
-                }
-                ThreadPool.QueueUserWorkItem(_ => Handle(context));
-            }
-        }
+        protected override void Serve(HttpListenerContext context) => Route(context.Request, context.Response);
 
-        private void Handle(HttpListenerContext context)
-        {
-            var response = context.Response;
-            try
-            {
-                Route(context.Request, response);
-            }
-            catch (Exception e)
-            {
-                try { WriteJson(response, 500, Failure(500, "InternalServerError", e.Message)); } catch (Exception) { }
-            }
-            finally
-            {
-                try { response.Close(); } catch (Exception) { }
-            }
-        }
+        protected override string ErrorReply(Exception e) => JsonConvert.SerializeObject(Failure(500, "InternalServerError", e.Message), JsonSettings);
 
         private void Route(HttpListenerRequest request, HttpListenerResponse response)
         {
@@ -115,7 +61,7 @@ namespace TslService
         // POST /Transaction/Begin: the body is the serialized TSLClass; the reply carries a new id.
         private void Begin(HttpListenerRequest request, HttpListenerResponse response)
         {
-            if (!(ReadBody(request) is JObject body))
+            if (!(ReadJson(request) is JObject body))
             {
                 WriteJson(response, 400, Failure(400, "BadRequest", "The body must be a JSON object."));
                 return;
@@ -132,7 +78,7 @@ namespace TslService
         // POST /TransactionResult: one serialized TSLClass; the reply carries the stored result's Id.
         private void UploadResult(HttpListenerRequest request, HttpListenerResponse response)
         {
-            if (!(ReadBody(request) is JObject body))
+            if (!(ReadJson(request) is JObject body))
             {
                 WriteJson(response, 400, Failure(400, "BadRequest", "The body must be a JSON object."));
                 return;
@@ -144,7 +90,7 @@ namespace TslService
         // POST /TransactionResults: {"TransactionResults":[...]}; the reply's Result is true when all are stored.
         private void UploadResults(HttpListenerRequest request, HttpListenerResponse response)
         {
-            var results = (ReadBody(request) as JObject)?.GetValue("TransactionResults", StringComparison.OrdinalIgnoreCase) as JArray;
+            var results = (ReadJson(request) as JObject)?.GetValue("TransactionResults", StringComparison.OrdinalIgnoreCase) as JArray;
             if (results == null || results.Any(r => !(r is JObject)))
             {
                 var failure = Failure(400, "BadRequest", "The body must be {\"TransactionResults\": [objects]}.");
@@ -202,11 +148,9 @@ namespace TslService
             Write(response, 200, contentType, report);
         }
 
-        private static JToken ReadBody(HttpListenerRequest request)
+        private static JToken ReadJson(HttpListenerRequest request)
         {
-            string text;
-            using (var reader = new StreamReader(request.InputStream, request.ContentEncoding ?? Encoding.UTF8))
-                text = reader.ReadToEnd();
+            var text = ReadBody(request, request.ContentEncoding);
             try
             {
                 return JToken.Parse(text);
@@ -234,18 +178,9 @@ namespace TslService
             };
         }
 
-        private static void WriteJson(HttpListenerResponse response, int statusCode, JObject body)
+        private void WriteJson(HttpListenerResponse response, int statusCode, JObject body)
         {
-            Write(response, statusCode, "application/json; charset=utf-8", JsonConvert.SerializeObject(body, JsonSettings));
-        }
-
-        private static void Write(HttpListenerResponse response, int statusCode, string contentType, string text)
-        {
-            var bytes = new UTF8Encoding(false).GetBytes(text);
-            response.StatusCode = statusCode;
-            response.ContentType = contentType;
-            response.ContentLength64 = bytes.Length;
-            response.OutputStream.Write(bytes, 0, bytes.Length);
+            Write(response, statusCode, JsonConvert.SerializeObject(body, JsonSettings));
         }
 
         private static bool Is(string segment, string name) => string.Equals(segment, name, StringComparison.OrdinalIgnoreCase);

@@ -2,41 +2,33 @@
 // 127.0.0.1 answering the routes VTS.Client's VtsTools calls, from an in-memory store. GET requests
 // carry their fields in the query string, POST requests a JSON body; answers are JSON.
 using System;
-using System.IO;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using System.Text;
-using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using StandInHost;
 
 namespace VtsService
 {
-    public class VtsServiceHost
+    public class VtsServiceHost : HttpStandInHost
     {
-        private HttpListener _listener;
-        private Thread _thread;
+        public VtsServiceHost() : base("application/json")
+        {
+        }
 
         public VtsStore Store { get; } = new VtsStore();
 
         /// <summary>The service root, e.g. http://127.0.0.1:26021/vts/ (VtsTools' VTSServiceUrl without the slash).</summary>
         public string BaseUrl { get; private set; }
 
-        public void Start(int port)
+        protected override IEnumerable<string> Prefixes(int port)
         {
             BaseUrl = string.Format("http://127.0.0.1:{0}/vts/", port);
-            _listener = new HttpListener();
-            _listener.Prefixes.Add(BaseUrl);
-            _listener.Start();
-            _thread = new Thread(Serve) { IsBackground = true, Name = "VtsServiceHost" };
-            _thread.Start();
+            yield return BaseUrl;
         }
 
-        public void Stop()
-        {
-            _listener?.Close();
-            _thread?.Join(5000);
-        }
+        protected override string ErrorReply(Exception e) => e.Message;
 
         public void AddLocation(string locationId, string name, string merchantId = null, string sourceKey = null)
         {
@@ -86,39 +78,14 @@ namespace VtsService
             }
         }
 
-        private void Serve()
-        {
-            while (_listener.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = _listener.GetContext();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                try
-                {
-                    Handle(context);
-                }
-                catch (Exception e)
-                {
-                    TryAnswer(context.Response, 500, "Internal Server Error", e.Message);
-                }
-            }
-        }
-
-        private void Handle(HttpListenerContext context)
+        protected override void Serve(HttpListenerContext context)
         {
             var request = context.Request;
             var route = request.Url.AbsolutePath.Substring(new Uri(BaseUrl).AbsolutePath.Length).Trim('/');
             var query = request.QueryString;
             JObject body = null;
             if (request.HasEntityBody)
-                using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
-                    body = JObject.Parse(reader.ReadToEnd());
+                body = JObject.Parse(ReadBody(request));
 
             object answer;
             lock (Store.Sync)
@@ -128,12 +95,11 @@ namespace VtsService
                     byte[] file;
                     if (!Store.Files.TryGetValue(route.Substring("files/".Length), out file))
                     {
-                        TryAnswer(context.Response, 404, "Not Found", null);
+                        Write(context.Response, 404, null);
                         return;
                     }
                     context.Response.ContentType = "application/octet-stream";
                     context.Response.OutputStream.Write(file, 0, file.Length);
-                    context.Response.Close();
                     return;
                 }
                 switch (request.HttpMethod + " " + route)
@@ -167,7 +133,7 @@ namespace VtsService
                         var posted = (JObject)body["Log"];
                         if (Store.Computers.All(c => c.ComputerId != (string)posted["ComputerId"]))
                         {
-                            TryAnswer(context.Response, 404, "Not Found", "Unknown computer " + posted["ComputerId"]);
+                            Write(context.Response, 404, "Unknown computer " + posted["ComputerId"]);
                             return;
                         }
                         posted["TransactionLogId"] = Store.TransactionLogs.Count + 1;
@@ -199,14 +165,14 @@ namespace VtsService
                         answer = new { };
                         break;
                     default:
-                        TryAnswer(context.Response, 404, "Not Found", "No route " + request.HttpMethod + " " + route);
+                        Write(context.Response, 404, "No route " + request.HttpMethod + " " + route);
                         return;
                 }
             }
             if (answer == null)
-                TryAnswer(context.Response, 404, "Not Found", null);
+                Write(context.Response, 404, null);
             else
-                TryAnswer(context.Response, 200, "OK", JsonConvert.SerializeObject(answer));
+                Write(context.Response, 200, JsonConvert.SerializeObject(answer));
         }
 
         private object Register(string locationId, string computerName)
@@ -240,12 +206,12 @@ namespace VtsService
             var computer = log == null ? null : Store.Computers.FirstOrDefault(c => c.ComputerId == (string)log["ComputerId"]);
             if (computer == null)
             {
-                TryAnswer(context.Response, 404, "Not Found", "Unknown transaction log " + logId);
+                Write(context.Response, 404, "Unknown transaction log " + logId);
                 return null;
             }
             if (computer.Quarantined)
             {
-                TryAnswer(context.Response, 409, "Conflict", "Computer " + computer.ComputerId + " is quarantined");
+                Write(context.Response, 409, "Computer " + computer.ComputerId + " is quarantined");
                 return null;
             }
             foreach (var assembly in (JArray)body["CurrentAssemblies"] ?? new JArray())
@@ -257,22 +223,6 @@ namespace VtsService
                     LID = (string)assembly["LID"]
                 });
             return new { };
-        }
-
-        private static void TryAnswer(HttpListenerResponse response, int status, string description, string text)
-        {
-            try
-            {
-                response.StatusCode = status;
-                response.StatusDescription = description;
-                response.ContentType = "application/json";
-                var data = Encoding.UTF8.GetBytes(text ?? "");
-                response.OutputStream.Write(data, 0, data.Length);
-                response.Close();
-            }
-            catch (Exception)
-            {
-            }
         }
     }
 }
