@@ -38,11 +38,8 @@ namespace EasyIntegrator.Card.Tests
             // Earlier runs' unsent results would go out with every report (HardwareLibrary's retry files).
             foreach (var file in Log.GetMissingTransactionLogs("MissingTransactionResult.txt"))
                 File.Delete(file);
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            Tsl.Start(port);
+            Tsl.Start(0);
+            var port = Tsl.Port;
             TSLClass.LocalhostApiUrl = "http://127.0.0.1:" + port;
             Emergepay.Start(0);
             EmergepayIntegration.Emergepay.LocalEndpointUrl = Emergepay.BaseUrl;

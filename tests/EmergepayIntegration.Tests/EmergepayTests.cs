@@ -26,8 +26,8 @@ namespace EmergepayIntegration.Tests
         {
             _gateway.Start(0);
             Emergepay.LocalEndpointUrl = _gateway.BaseUrl;
-            var port = Hub.FreePort();
-            _tsl.Start(port);
+            _tsl.Start(0);
+            var port = _tsl.Port;
             TSLClass.LocalhostApiUrl = "http://127.0.0.1:" + port;
             // The setup holds the gateway token encoded, as the settings panel stores it.
             Assert.True(Hub.Ei.LoadSetup("<Document><Params Processor=\"MivoNoGateway\" LocationId=\"loc-ep\" " +

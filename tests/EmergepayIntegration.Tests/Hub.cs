@@ -41,14 +41,6 @@ namespace EmergepayIntegration.Tests
             }
         }
 
-        public static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
 
         /// <summary>A new transaction of the given type in the hub's TransFields.</summary>
         public static ITransFields Prepare(string transType)

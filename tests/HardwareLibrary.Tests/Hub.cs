@@ -42,13 +42,5 @@ namespace HardwareLibrary.Tests
                    "<Devices><Pinpads SelectedDevice=\"MP200\" /></Devices></Document>";
         }
 
-        public static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
     }
 }

@@ -16,8 +16,8 @@ namespace HardwareLibrary.Tests
 
         public LocationTests()
         {
-            var port = Hub.FreePort();
-            _vts.Start(port);
+            _vts.Start(0);
+            var port = _vts.Port;
             _vts.AddLocation(Loc, "Store 9", sourceKey: "SK-9");
             StaticMethods.VtsLocalhostApiUrl = "http://127.0.0.1:" + port;
             if (Directory.Exists(_locationFolder)) Directory.Delete(_locationFolder, true);

@@ -140,8 +140,8 @@ namespace HardwareLibrary.Tests
         public void Transactions_report_is_written_to_the_requested_file_and_a_refused_one_is_not()
         {
             var tsl = new TslServiceHost();
-            var port = Hub.FreePort();
-            tsl.Start(port);
+            tsl.Start(0);
+            var port = tsl.Port;
             var file = Path.Combine(Path.GetTempPath(), "ei-report-" + Guid.NewGuid().ToString("N") + ".txt");
             try
             {

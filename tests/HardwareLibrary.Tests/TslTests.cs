@@ -17,8 +17,8 @@ namespace HardwareLibrary.Tests
         {
             foreach (var file in Log.GetMissingTransactionLogs("MissingTransactionResult.txt"))
                 File.Delete(file);
-            var port = Hub.FreePort();
-            _tsl.Start(port);
+            _tsl.Start(0);
+            var port = _tsl.Port;
             TSLClass.LocalhostApiUrl = "http://127.0.0.1:" + port;
             Assert.True(Hub.Ei.LoadSetup(Hub.Setup("Processor=\"MivoNoGateway\" LocationId=\"loc-7\" ReportingEndpoint=\"Localhostapi\"")));
         }
@@ -81,9 +81,9 @@ namespace HardwareLibrary.Tests
             Assert.Equal(10, offline.ExternalTransactionId.Length);
             WaitFor(() => Log.GetMissingTransactionLogs("MissingTransactionResult.txt").Any());
 
-            var port = Hub.FreePort();
             var back = new TslServiceHost();
-            back.Start(port);
+            back.Start(0);
+            var port = back.Port;
             try
             {
                 TSLClass.LocalhostApiUrl = "http://127.0.0.1:" + port;

@@ -26,11 +26,8 @@ namespace Utilities.Tests
 
         public UpdaterTests()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            _vts.Start(port);
+            _vts.Start(0);
+            var port = _vts.Port;
             _vts.AddLocation(Loc, "Store 1");
             _computerId = _vts.AddComputer(Loc, "POS1").ComputerId;
             SetAppSetting("Debug", "true");

@@ -38,11 +38,8 @@ namespace ZalraVex.Clover.Tests
 
         public Pos()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            _tsl.Start(port);
+            _tsl.Start(0);
+            var port = _tsl.Port;
             TSLClass.LocalhostApiUrl = "http://127.0.0.1:" + port;
 
             Kernel.Container.Options.DefaultScopedLifestyle = new ThreadScopedLifestyle();

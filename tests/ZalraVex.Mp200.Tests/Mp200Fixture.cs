@@ -30,11 +30,8 @@ namespace ZalraVex.Mp200.Tests
 
         public Mp200Fixture()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            Tsl.Start(port);
+            Tsl.Start(0);
+            var port = Tsl.Port;
             TSLClass.LocalhostApiUrl = "http://127.0.0.1:" + port;
 
             Kernel.Container.Options.DefaultScopedLifestyle = new ThreadScopedLifestyle();

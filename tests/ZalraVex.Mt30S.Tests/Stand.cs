@@ -33,8 +33,8 @@ namespace ZalraVex.Mt30S.Tests
 
         public Stand()
         {
-            var port = FreePort();
-            _tsl.Start(port);
+            _tsl.Start(0);
+            var port = _tsl.Port;
             TSLClass.LocalhostApiUrl = "http://127.0.0.1:" + port;
             if (Directory.Exists(PaxDupChecker.LogFolder))
                 foreach (var file in Directory.GetFiles(PaxDupChecker.LogFolder, "PaxTransLog_*.xml"))
@@ -172,13 +172,5 @@ namespace ZalraVex.Mt30S.Tests
             }
         }
 
-        static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
     }
 }
