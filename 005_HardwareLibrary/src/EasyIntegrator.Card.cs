@@ -35,7 +35,8 @@ namespace HardwareLibrary
 
         #region POS commands
 
-        public void CreditSale() => CardCommand("CreditSale");
+        /// <summary>With the setup's credit/debit request (UseCreditDebit) the customer is asked first; debit runs as a DebitSale.</summary>
+        public void CreditSale() => CardCommand(ConfigFields.UseCreditDebit && CardDebitChosen() ? "DebitSale" : "CreditSale");
         public void CreditAuth() => CardCommand("CreditAuth");
         public void CreditForce() => CardCommand("CreditForce");
         public void CreditReturn() => CardCommand("CreditReturn");
@@ -54,7 +55,7 @@ namespace HardwareLibrary
                 CardResult(false, "Adding a tip needs the card device of the MivoNoGateway processor.");
                 return;
             }
-            ShowCardScreen(c => c.GetInstance<IProcessEMV>().ShowDialog());
+            ShowEmvScreen();
             FinishCardCommand();
         }
 
@@ -101,7 +102,7 @@ namespace HardwareLibrary
                 }
                 if (!IgnoreDevice && ConfigFields.IsRapidConnect())
                 {
-                    ShowCardScreen(c => c.GetInstance<IProcessEMV>().ShowDialog());
+                    ShowEmvScreen();
                     FinishCardCommand();
                     return ResultsFields.ResultStatus;
                 }
@@ -115,14 +116,15 @@ namespace HardwareLibrary
         }
 
         /// <summary>
-        /// Closes the open batch on the setup's card device (loaded when it is not yet); its totals go to
+        /// Closes the open batch on the request's card device (the setup's pad, see PrepareDevice); its totals go to
         /// CloseBatchFields. Closed when the device handed in totals; the summary dialog follows
         /// when the setup shows result screens.
         /// </summary>
         public void CloseBatch()
         {
             TransFields.TransType = "CloseBatch";
-            ResultsFields = new ResultsFields(this) { TransactionType = "CloseBatch" };
+            ResultsFields.Clear();
+            ResultsFields.TransactionType = "CloseBatch";
             var before = CloseBatchFields = new CloseBatchFields();
             if (!CardDeviceReady())
             {
@@ -305,7 +307,8 @@ namespace HardwareLibrary
         {
             var fields = TransFields;
             fields.TransType = transType;
-            ResultsFields = new ResultsFields(this) { TransactionType = transType };
+            ResultsFields.Clear();
+            ResultsFields.TransactionType = transType;
             if (!IsCardTransType(transType)) return;
             fields.processSwipe(fields.AccountData);
             if (transType == "DebitSale" && CommunicationFields.InTestMode && ConfigFields.isMivoNoNet())
@@ -363,7 +366,7 @@ namespace HardwareLibrary
         {
             TransFields.TransType = transType;
             if (ConfigFields.IsRapidConnect())
-                ShowCardScreen(c => c.GetInstance<IProcessEMV>().ShowDialog());
+                ShowEmvScreen();
             else if (ConfigFields.isMivoNoNet() && !Trans.isDebit(transType) && !string.IsNullOrWhiteSpace(Customer.CustomerRef))
                 ChargeCustomerCard();
             else
@@ -379,6 +382,29 @@ namespace HardwareLibrary
             postAction?.Invoke();
             if (string.IsNullOrWhiteSpace(ResultsFields.TransactionType)) ResultsFields.TransactionType = TransFields.TransType;
             if (!ResultsFields.ResultStatus && string.IsNullOrWhiteSpace(ResultsFields.ResultMessage)) ResultsFields.ResultMessage = "Cancelled";
+        }
+
+        /// <summary>The credit-or-debit dialog (IDebitCreditSelectionViewModel); true when the customer chose debit.</summary>
+        private static bool CardDebitChosen()
+        {
+            var debit = false;
+            ShowCardScreen(c =>
+            {
+                using (var dialog = c.GetInstance<IBritetecDialog>())
+                {
+                    var selection = dialog.SetViewModel<IDebitCreditSelectionViewModel>();
+                    dialog.ShowDialog();
+                    debit = selection.TransactionType == TransactionType.DebitSale;
+                }
+            });
+            return debit;
+        }
+
+        /// <summary>The EMV screen, after the setup's pad is loaded: its view model decides its steps from the pad as it is built.</summary>
+        private void ShowEmvScreen()
+        {
+            PrepareDevice();
+            ShowCardScreen(c => c.GetInstance<IProcessEMV>().ShowDialog());
         }
 
         /// <summary>Shows a window resolved in its own container scope, on an STA thread, until it closes; a failure is logged.</summary>
@@ -721,22 +747,25 @@ namespace HardwareLibrary
             });
         }
 
-        /// <summary>Makes r the request's result and remembers an approved card for the duplicate check.</summary>
+        /// <summary>
+        /// Fills the request's result with r, in place (the screens keep the result object they
+        /// read before a step), and remembers an approved card for the duplicate check.
+        /// </summary>
         private bool SetCardResults(ResultsFields r)
         {
-            ResultsFields = r;
+            foreach (var property in typeof(IResultsFields).GetProperties())
+                property.SetValue(ResultsFields, property.GetValue(r));
             var fields = TransFields;
             if (r.ResultStatus && !string.IsNullOrEmpty(fields.acct))
                 _lastApprovedCard = (fields.TransType, fields.acct, fields.AmountTotal, DateTime.Now);
             return r.ResultStatus;
         }
 
-        /// <summary>True when a card device is there for the transaction: not IgnoreDevice, and the pad the setup selects loaded (PrepareDevice) if it is not yet.</summary>
+        /// <summary>True when a card device is there for the transaction: not IgnoreDevice, and the pad the request's setup selects loaded (PrepareDevice keeps an unchanged one, drops another).</summary>
         private bool CardDeviceReady()
         {
             if (IgnoreDevice) return false;
-            if (TheDevice == null && !string.IsNullOrWhiteSpace(DocParams.DocumentElement.GetElement("Devices").GetElement("Pinpads").GetField("SelectedDevice")))
-                PrepareDevice();
+            PrepareDevice();
             return TheDevice != null;
         }
 

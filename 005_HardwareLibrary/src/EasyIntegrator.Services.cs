@@ -27,6 +27,7 @@ namespace HardwareLibrary
         public void GiftBalance() => ServicesShowScreen("GiftBalance");
         public void GiftRedeem() => ServicesShowScreen("GiftRedeem");
         public void GiftRedeemMax() => ServicesShowScreen("GiftRedeemMax");
+        public void GiftVoid() => ServicesShowScreen("GiftVoid");
 
         /// <summary>
         /// The screen (IBritetecScreen) picks its view model by TransType: the gift screens read the

@@ -74,6 +74,7 @@ namespace ZalraVex.Interface
         void GiftBalance();
         void GiftRedeem();
         void GiftRedeemMax();
+        void GiftVoid();
         void DisplayText(string text);
         bool ShowForm();
         void ShowProcessingDialog();

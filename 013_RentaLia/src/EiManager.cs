@@ -132,7 +132,7 @@ namespace RentaLia
                 doc.LoadXml("<Results/>");
                 var results = doc.DocumentElement;
 
-                results.SetAttribute("EIVersion", Ei.Version);
+                results.SetAttribute("EIVersion", string.IsNullOrEmpty(Ei.ResultsFields.eiVersion) ? Ei.Version : Ei.ResultsFields.eiVersion);
                 results.SetAttribute(ACCOUNTCARDTYPE, Ei.ResultsFields.AccountCardType);
                 results.SetAttribute(ACCOUNTEXPIRYDATE, Ei.ResultsFields.AccountExpiryDate);
                 results.SetAttribute(ACCOUNTENTRYMETHOD, Ei.ResultsFields.AccountEntryMethod);
@@ -155,7 +155,7 @@ namespace RentaLia
                 results.SetAttribute(CARDNICKNAME, Ei.ResultsFields.CardNickname);
                 // With a transaction record present and short tokens enabled, the short external
                 // id is returned in place of the processor's UniqueTransID. query resets
-                // _useShortToken to true after every request, so a UseShortTokenMessage affects
+                // _useShortToken to true as each request starts, so a UseShortTokenMessage affects
                 // one request only.
                 results.SetAttribute(UNIQUETRANSID, _tslClass != null && _useShortToken ? _tslClass.ExternalTransactionId : Ei.ResultsFields.UniqueTransID);
                 results.SetAttribute(AuthorizationModeField, Ei.ResultsFields.AuthorizationMode);
@@ -331,6 +331,7 @@ namespace RentaLia
                 _tslClass.UnRegisterSubscriptions();
                 _tslClass = null;
             }
+            _useShortToken = true;
             try
             {
                 _currentFocus = StaticMethods.GetForegroundWindow();
@@ -563,6 +564,9 @@ namespace RentaLia
                     case "GiftRedeemMax":
                         Ei.GiftRedeemMax();
                         break;
+                    case "GiftVoid":
+                        Ei.GiftVoid();
+                        break;
                     case "ReportOpenBatchToFile":
                         Ei.ResultsFields.ResultStatus =
                             Ei.ReportsFields.ReportOpenBatchToFile(Ei.TransFields.fileName);
@@ -638,11 +642,9 @@ namespace RentaLia
             }
             finally
             {
-                _useShortToken = true;
                 MessageBus.Send(new CloseProgressWindow());
             }
-            // This runs only after the finally block has reset _useShortToken and closed the
-            // progress window.
+            // This runs only after the finally block has closed the progress window.
             return getResultsFieldsAsXml();
         }
 

@@ -95,6 +95,41 @@ namespace EasyIntegrator.Card.Tests
         }
 
         [Fact]
+        public void A_close_batch_runs_on_the_pad_of_its_own_setup_not_on_one_loaded_before()
+        {
+            var ei = _f.Ei;
+            Assert.True(ei.LoadSetup(Setup("PinpadLoaded", "", "MP200")));
+            ei.PinpadLoaded();
+            Assert.NotNull(ei.TheDevice);
+            ei.Clear();
+
+            Assert.True(ei.LoadSetup(Setup("CloseBatch", "")));
+            ei.CloseBatch();
+            Assert.False(ei.ResultsFields.ResultStatus);
+            Assert.Equal("No card device to close the batch on.", ei.ResultsFields.ResultMessage);
+            Assert.Null(ei.TheDevice);
+            ei.Clear();
+        }
+
+        [Fact]
+        public void What_a_screen_writes_into_the_result_it_kept_before_a_hub_step_reaches_the_reply()
+        {
+            var ei = _f.Ei;
+            // As the payments screen adds a card: the card pre-authorised, the result kept, the
+            // authorisation voided, the outcome written into the result kept.
+            var card = "AccountData=\"" + Visa + "\" AccountExpirationDate=\"" + CashierScreen.Expiration + "\" CVVNumber=\"123\"";
+            var reply = _f.Request(Setup("AddCreditPayment", "TransType=\"CreditAuth\" AmountTotal=\"1.00\" " + card), () =>
+            {
+                Assert.True(ei.ProcessIt(ei.TransFields.AccountData, "", false), ei.ResultsFields.ResultMessage);
+                var results = ei.ResultsFields;
+                ei.TransFields.UniqueTransRef = results.UniqueTransID;
+                Assert.True(ei.GenericVoid(), ei.ResultsFields.ResultMessage);
+                results.ResultMessage = "Payment 7 Added";
+            }).Results;
+            Assert.Equal("Payment 7 Added", reply.ResultMessage);
+        }
+
+        [Fact]
         public void The_same_card_and_amount_again_is_not_sent_when_the_cashier_says_no()
         {
             var ei = _f.Ei;
