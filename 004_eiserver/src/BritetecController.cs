@@ -50,6 +50,7 @@ namespace eiserver
                     catch (Exception f)
                     {
                         MessageBus.Send(new ShowException() { Exception = f });
+                        return;
                     }
                 }
 
