@@ -269,6 +269,7 @@ namespace HardwareLibrary
             parameters.SetAttribute(ISCANADAEMVMOTO, IsEmvMoto.ToString());
             parameters.SetAttribute(USELEVEL2, UseLevel2.ToString());
             parameters.SetAttribute(DISABLEVOICEAUTH, DisableVoiceAuth.ToString());
+            parameters.SetAttribute(ALLOWPARTIALAPPROVALS, AllowPartialApprovals.ToString());
             parameters.SetAttribute(USEUSERPATH, UseUserPath.ToString());
             parameters.SetAttribute(USERPATH, UserPath);
             parameters.SetAttribute(USETIPS, UseTips.ToString());
@@ -303,6 +304,8 @@ namespace HardwareLibrary
             parameters.SetAttribute(ZIPCODEREQUIRED, ZipcodeRequired.ToString());
             parameters.SetAttribute(CVVREQUIRED, CvvRequired.ToString());
             parameters.SetAttribute(USEACHFORMAT, useACHFormat.ToString());
+            parameters.SetAttribute(ACHFORMATS, achFormats);
+            parameters.SetAttribute(DEFAULTACHFORMAT, defaultACHFormat);
             parameters.SetAttribute(RESULTSSCREENTIMEOUT, ResultsScreenTimeout.ToString());
             parameters.SetAttribute(EMERGEPAYOID, EmergepayOid);
             parameters.SetAttribute(EMERGEPAYAUTHTOKEN, EmergepayAuthToken);
