@@ -5,6 +5,7 @@ using ServiceStack.Text;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -72,6 +73,8 @@ namespace HardwareLibrary
         public string Route { get; set; }
 
         private string BaseUrl { get; set; }
+
+        private static readonly object _missingLogLock = new object();
         // The Localhostapi endpoint reaches a local reporting service; tests point it at their own port.
         public static string LocalhostApiUrl { get; set; } = "http://localhost:8811";
 
@@ -164,7 +167,7 @@ namespace HardwareLibrary
             // background thread does not keep the process alive at exit.
             var t = new Thread(() =>
             {
-                var systemTime = DateTime.Now.ToString("hh:mm:ss tt");
+                var systemTime = DateTime.Now.ToString("hh:mm:ss tt", CultureInfo.InvariantCulture);
                 var systemDate = DateTime.Now.ToString("yyyy-M-dd");
                 // Every outgoing payload is written to a daily transactions log before sending,
                 // whether or not the send succeeds.
@@ -225,11 +228,14 @@ namespace HardwareLibrary
                         // The payload is saved only if the identical JSON text is not already in a
                         // missing-transaction file, which avoids duplicate retries of the same
                         // result.
-                        var dataExists = CheckTransactioninLog(dataToSend);
-
-                        if (!dataExists)
+                        lock (_missingLogLock)
                         {
-                            Log.AdhocLog(systemDate + "MissingTransactionResult.txt", systemTime + " - " + dataToSend + Environment.NewLine);
+                            var dataExists = CheckTransactioninLog(dataToSend);
+
+                            if (!dataExists)
+                            {
+                                Log.AdhocLog(systemDate + "MissingTransactionResult.txt", systemTime + " - " + dataToSend + Environment.NewLine);
+                            }
                         }
                     }
 
@@ -251,6 +257,8 @@ namespace HardwareLibrary
          
             // Retries every saved line in one batch; the files are deleted only when the whole
             // batch is accepted, so a partial failure keeps every record for the next attempt.
+            lock (_missingLogLock)
+            {
             var missingTransactionLogs = Log.GetMissingTransactionLogs("MissingTransactionResult.txt");
             if (!missingTransactionLogs.Any()) return;
             var payload = new List<string>();
@@ -304,6 +312,7 @@ namespace HardwareLibrary
             catch (Exception e)
             {
                 MessageBus.Send(new LogMessage() { Text = $"Exception in TSLClass.SendMissingTransactionLogs - {e}" });
+            }
             }
                               
         }
@@ -363,7 +372,7 @@ namespace HardwareLibrary
 
             var data = "{\"TransactionResults\" : [" + jsonFormat + "]}";
             var systemDate = DateTime.Now.ToString("yyyy-M-dd");
-            var systemTime = DateTime.Now.ToString("hh:mm:ss tt");
+            var systemTime = DateTime.Now.ToString("hh:mm:ss tt", CultureInfo.InvariantCulture);
             var writeToTransactionLog = false;
             try
             {
@@ -410,11 +419,14 @@ namespace HardwareLibrary
                 {
                     // The duplicate check and the saved line use the bare object JSON, not the
                     // wrapped batch, so the retry join can wrap it again.
-                    var duplicateData = CheckTransactioninLog(jsonFormat);
-
-                    if (!duplicateData)
+                    lock (_missingLogLock)
                     {
-                        Log.AdhocLog(systemDate + "MissingTransactionResult.txt", systemTime + " - " + jsonFormat + Environment.NewLine);
+                        var duplicateData = CheckTransactioninLog(jsonFormat);
+
+                        if (!duplicateData)
+                        {
+                            Log.AdhocLog(systemDate + "MissingTransactionResult.txt", systemTime + " - " + jsonFormat + Environment.NewLine);
+                        }
                     }
                 }
             }

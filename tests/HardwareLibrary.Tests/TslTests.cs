@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using TslService;
@@ -76,6 +77,10 @@ namespace HardwareLibrary.Tests
         [Fact]
         public void A_failed_upload_is_kept_in_the_retry_file_and_sent_with_the_next()
         {
+            // The retry file's time stamps must not depend on the machine's AM/PM designators.
+            var noDesignators = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            noDesignators.DateTimeFormat.AMDesignator = noDesignators.DateTimeFormat.PMDesignator = "";
+            CultureInfo.DefaultThreadCurrentCulture = noDesignators;
             _tsl.Stop();
             var offline = Report(3.00m, "U-OFF");
             Assert.Equal(10, offline.ExternalTransactionId.Length);
@@ -97,6 +102,7 @@ namespace HardwareLibrary.Tests
             finally
             {
                 back.Stop();
+                CultureInfo.DefaultThreadCurrentCulture = null;
             }
         }
     }
