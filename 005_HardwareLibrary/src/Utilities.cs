@@ -42,8 +42,11 @@ namespace HardwareLibrary
             {
                 // The dialog runs on its own foreground STA thread because WinForms/WPF windows
                 // need an STA apartment; Join blocks the caller until the dialog closes.
+                Exception threadError = null;
                 var t = new Thread(() =>
                 {
+                    try
+                    {
                      // A thread-scoped lifestyle needs a scope on this new thread, otherwise
                      // resolving IBritetecScreen here would fail.
                      using (ThreadScopedLifestyle.BeginScope(IOC.Kernel.Container))
@@ -55,14 +58,20 @@ namespace HardwareLibrary
                     MessageBus.Send(new UpdateProgressLabel {Text = "Display Signature"});
                     screen.ShowDialog();
                     }
+                    }
+                    catch (Exception e)
+                    {
+                        threadError = e;
+                    }
 
                 }) {IsBackground = false};
 
                 t.SetApartmentState(ApartmentState.STA);
                 t.Start();
-                // Exceptions thrown inside the thread body are not caught by the surrounding try;
-                // only errors from creating, starting or joining the thread reach it.
+                // Exceptions thrown inside the thread body are captured there and rethrown after
+                // Join, so they reach the surrounding try.
                 t.Join();
+                if (threadError != null) throw threadError;
             }
             catch (Exception val)
             {
@@ -106,9 +115,10 @@ namespace HardwareLibrary
                     if (m_SignatureReduction < 0 || m_SignatureReduction > 100) m_SignatureReduction = 60;
                     var sigWidth = GetPictureBoxWidth(Pinpad);
                     // Example: the default width 512 at 60% reduction gives 512 * 0.4 = 204.8,
-                    // stored as 205; the height 207 gives 82.8, stored as 83.
+                    // stored as 205; the height keeps the drawing's proportions, 207 giving 82.8,
+                    // stored as 83.
                     bmpXSize = Convert.ToInt16(sigWidth * (1 - m_SignatureReduction / 100d));
-                    bmpYSize = Convert.ToInt16(DefaultPictureBoxHeight * (1 - m_SignatureReduction / 100d));
+                    bmpYSize = Convert.ToInt16(sigWidth * (double)bitmap.Height / bitmap.Width * (1 - m_SignatureReduction / 100d));
                     var size = new Size(bmpXSize, bmpYSize);
                     using (var defaultPbxBitmap = new Bitmap(bmpXSize, bmpYSize, PixelFormat.Format24bppRgb))
                     {
@@ -188,16 +198,16 @@ namespace HardwareLibrary
         /// <summary>
         /// Fills the static x/y arrays with decoded points and sets the fixed scale bounds 0..1899
         /// by 0..383. A -11/-11 pair marks the start of the list and each pen lift. Both arrays
-        /// hold 1000 entries, so longer input overflows them.
+        /// hold at least 1000 entries and grow with longer input.
         /// </summary>
         private static void GetValuesFromSignature(string signature)
         {
             var hexRow = "";
             var allPoints = "";
-            var buffer = new int[1000];
+            var buffer = new int[Math.Max(1000, signature.Length + 3)];
 
-            x = new int[1000];
-            y = new int[1000];
+            x = new int[Math.Max(1000, signature.Length + 2)];
+            y = new int[Math.Max(1000, signature.Length + 2)];
 
 
             var rawSignature = GetRawSignature(signature);
@@ -246,7 +256,7 @@ namespace HardwareLibrary
                         tempX1 &= HexToDecimal("0C");
                         tempX1 <<= 7;
                         // Reads j+1..j+3 without a bounds check, so a truncated trailing group
-                        // throws IndexOutOfRange.
+                        // reads the buffer's zero padding.
                         tempX2 = buffer[j + 1] - HexToDecimal("20");
                         tempX2 <<= 3;
                         tempX = buffer[j + 3] - HexToDecimal("20");
@@ -428,7 +438,7 @@ namespace HardwareLibrary
                                 if (i < _numPoints)
                                 {
                                     // A separator at the last index reads x[i+1], which is still
-                                    // inside the 1000 array but holds a stale value.
+                                    // inside the array but holds a stale value.
                                     preX = ScaleX(x[i + 1]);
                                     preY = DefaultPictureBoxHeight - ScaleY(y[i + 1]);
                                 }
@@ -856,7 +866,7 @@ namespace HardwareLibrary
                     if (m_SignatureReduction < 0 || m_SignatureReduction > 100) m_SignatureReduction = 60;
                     var sigWidth = GetPictureBoxWidth(selectedPinpad);
                     jpgXSize = Convert.ToInt16(sigWidth * (1 - m_SignatureReduction / 100d));
-                    jpgYSize = Convert.ToInt16(DefaultPictureBoxHeight * (1 - m_SignatureReduction / 100d));
+                    jpgYSize = Convert.ToInt16(sigWidth * (double)bitmap.Height / bitmap.Width * (1 - m_SignatureReduction / 100d));
                     var size = new Size(jpgXSize, jpgYSize);
                     using (var smallBitmap = new Bitmap(bitmap, size))
                         smallBitmap.Save(path, ImageFormat.Jpeg);

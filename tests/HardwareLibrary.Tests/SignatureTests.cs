@@ -52,6 +52,15 @@ namespace HardwareLibrary.Tests
         }
 
         [Fact]
+        public void An_Ingenico_signature_of_more_than_a_thousand_bytes_is_saved()
+        {
+            // Text with no device prefix is read as Ingenico's coordinate bytes, "!!!" one move.
+            var file = Path.Combine(_dir, "long.bmp");
+            Assert.True(Utilities.SaveSignatureAsBmp(new string('!', 1500), file));
+            Assert.True(File.Exists(file));
+        }
+
+        [Fact]
         public void A_blank_signature_is_not_saved()
         {
             Assert.False(Utilities.SaveSignatureAsBmp(" ", Path.Combine(_dir, "blank.bmp")));
