@@ -179,6 +179,11 @@ namespace Utilities
                 Log.WriteLog(string.Format("Locked file found - {0}", file));
                 return true;
             }
+            catch (UnauthorizedAccessException)
+            {
+                Log.WriteLog(string.Format("Locked file found - {0}", file));
+                return true;
+            }
             finally
             {
                 if (stream != null)
