@@ -76,7 +76,8 @@ namespace Utilities
             newElement.InnerText = value;
             // Appending an existing child moves it to the end of root, so setting a value also
             // reorders elements.
-            root.AppendChild( newElement );
+            if ( newElement.ParentNode == root )
+                root.AppendChild( newElement );
         }
     }
 }
