@@ -91,7 +91,7 @@ namespace RentaLia
         /// </summary>
         private void BritetecScreen_OnClosing(object sender, EventArgs e)
         {
-            if (ViewModel.WindowClosingCommand is {} windowClosingCommand && windowClosingCommand.CanExecute(null))
+            if (ViewModel?.WindowClosingCommand is {} windowClosingCommand && windowClosingCommand.CanExecute(null))
             {
                 windowClosingCommand.Execute(null);
             }
@@ -104,7 +104,7 @@ namespace RentaLia
         public void Dispose()
         {
             Messaging.MessageBus.UnRegister(this);
-            ViewModel.Dispose();
+            ViewModel?.Dispose();
             this.Dispatcher.InvokeShutdown();
         }
 
