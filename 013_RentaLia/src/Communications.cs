@@ -214,7 +214,7 @@ namespace RentaLia
             }
 
             var byteData = Encoding.ASCII.GetBytes(data);
-            var isBusy = data.Equals("<Document ResultMessage=\"Server Busy\"/>");
+            var isBusy = data.TrimEnd(ETX).Equals("<Document ResultMessage=\"Server Busy\"/>");
             try
             {
                 try
@@ -338,15 +338,16 @@ namespace RentaLia
 
         private static void ReadCallback(IAsyncResult ar)
         {
-            _handler = null;
+            Socket handler = null;
             var isBusy = false;
             var content = string.Empty;
             try
             {
                 var state = (StateObject) ar.AsyncState;
-                _handler = state.workSocket;
+                handler = state.workSocket;
+                _handler = handler;
 
-                var bytesRead = _handler.EndReceive(ar);
+                var bytesRead = handler.EndReceive(ar);
                 if (bytesRead <= 0) return;
                 
                 state.sb.Append(Encoding.ASCII.GetString(
@@ -378,7 +379,7 @@ namespace RentaLia
                     output = requestDelegate(content);
                 }
 
-                Send(_handler, output);
+                Send(handler, output);
 
                 if (commandIsSetup(content))
                     MessageBus.Send(new SetupCompleted());
@@ -387,8 +388,8 @@ namespace RentaLia
             {
                 MessageBus.Send(new LogMessage {Text = "Error OnDataReceived: " + ex.Message});
 
-                if (_handler.Connected)
-                    _handler.Close();
+                if (handler != null && handler.Connected)
+                    handler.Close();
             }
             finally
             {
@@ -399,15 +400,16 @@ namespace RentaLia
 
         private static void ReadRestOfData(StateObject state)
         {
-            _handler = null;
+            Socket handler = null;
             var isBusy = false;
             var content = string.Empty;
             try { 
-                _handler = state.workSocket;
+                handler = state.workSocket;
+                _handler = handler;
 
-                _handler.ReceiveTimeout = 500;
+                handler.ReceiveTimeout = 500;
                 byte[] buf = new byte[StateObject.BufferSize];
-                int bytesRead = _handler.Receive(buf, 0, buf.Length, SocketFlags.None);
+                int bytesRead = handler.Receive(buf, 0, buf.Length, SocketFlags.None);
                 if (bytesRead <= 0) return;
                 
                 state.sb.Append(Encoding.ASCII.GetString(
@@ -438,7 +440,7 @@ namespace RentaLia
                     output = requestDelegate(content);
                 }
 
-                Send(_handler, output);
+                Send(handler, output);
 
                 if (commandIsSetup(content))
                     MessageBus.Send(new SetupCompleted());
@@ -448,22 +450,23 @@ namespace RentaLia
                 if (soex.SocketErrorCode == SocketError.TimedOut)
                 {
                     MessageBus.Send(new LogMessage { Text = "Socket timed out while waiting for data. Asking proxy to re-send data." });
-                    _handler?.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0, ReadCallback, state);
-                    _handler?.Send(new byte[] { Convert.ToByte(NAK) });
+                    state.sb.Length = 0;
+                    handler?.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0, ReadCallback, state);
+                    handler?.Send(new byte[] { Convert.ToByte(NAK) });
                 }
                 else
                 {
                     MessageBus.Send(new LogMessage { Text = "SockeException in ReadRestOfData: " + soex.Message });
-                    if (_handler != null && _handler.Connected)
-                        _handler.Close();
+                    if (handler != null && handler.Connected)
+                        handler.Close();
                 }
             }
             catch (Exception ex)
             {
                 MessageBus.Send(new LogMessage { Text = "Error reading rest of data: " + ex.Message });
 
-                if (_handler != null && _handler.Connected)
-                    _handler.Close();
+                if (handler != null && handler.Connected)
+                    handler.Close();
             }
             finally
             {
