@@ -215,7 +215,15 @@ namespace RentaLia
 				{
 					// Runs off the UI thread; the button is re-enabled through the Dispatcher
 					// because only the UI thread may touch it.
-					MessageBus.Send(new ShowAlertMessage { Message = _easyIntegrator.TheDevice.CheckConnection() ? "Success" : "Cannot connect to MT30" });
+					try
+					{
+						MessageBus.Send(new ShowAlertMessage { Message = _easyIntegrator.TheDevice.CheckConnection() ? "Success" : "Cannot connect to MT30" });
+					}
+					catch (Exception ex)
+					{
+						// ReSharper disable once LocalizableElement
+						_easyIntegrator.Log.log($"Exception in Mt30Control.btnTest_Click - {ex.Message}", Verbosity.Info);
+					}
 					Dispatcher.BeginInvoke(new Action(() => btnStartProcess.IsEnabled = true));
 				}){IsBackground = true};
 				startGcThread.Start();
@@ -417,19 +425,29 @@ namespace RentaLia
 				// download image to temp storage then call into upload method.
 				string tempStoragePath = $"{Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)}\\GalriNex\\EIServer\\Mt30Resources\\";
 				string imageFile = $"{tempStoragePath}mt30_ad0.bmp";
-				using (System.Drawing.Image image = VtsUpdate.GetMt30Image(_easyIntegrator.ConfigFields.LocationId, Resource.MT30S, _easyIntegrator.CommunicationFields.ReportingEndpoint))
+				try
 				{
-					// This path restores the label and button itself because UploadImage, which
-					// would otherwise reset them, is never reached.
-					if (image == null)
+					using (System.Drawing.Image image = VtsUpdate.GetMt30Image(_easyIntegrator.ConfigFields.LocationId, Resource.MT30S, _easyIntegrator.CommunicationFields.ReportingEndpoint))
 					{
-						MessageBus.Send(new ShowAlertMessage { Message = "No image to download." });
-						Dispatcher.BeginInvoke(lsc, lblStatus, string.Empty);
-						Dispatcher.BeginInvoke(lsv, btnStartProcess, Visibility.Visible);
-						return;
+						// This path restores the label and button itself because UploadImage, which
+						// would otherwise reset them, is never reached.
+						if (image == null)
+						{
+							MessageBus.Send(new ShowAlertMessage { Message = "No image to download." });
+							Dispatcher.BeginInvoke(lsc, lblStatus, string.Empty);
+							Dispatcher.BeginInvoke(lsv, btnStartProcess, Visibility.Visible);
+							return;
+						}
+						if(!Directory.Exists(tempStoragePath)) Directory.CreateDirectory(tempStoragePath);
+						image.Save(imageFile);
 					}
-					if(!Directory.Exists(tempStoragePath)) Directory.CreateDirectory(tempStoragePath);
-					image.Save(imageFile);
+				}
+				catch (Exception ex)
+				{
+					MessageBus.Send(new LogMessage { Text = $"Exception in MT30Control.btnDownloadImage_Click - {ex.Message}" });
+					Dispatcher.BeginInvoke(lsc, lblStatus, string.Empty);
+					Dispatcher.BeginInvoke(lsv, btnStartProcess, Visibility.Visible);
+					return;
 				}
 				// Runs on the download thread, so UploadImage starts its own thread from here; the
 				// status label and button were already set and are reset by the upload's finally
