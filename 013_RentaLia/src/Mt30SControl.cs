@@ -2627,8 +2627,8 @@ namespace RentaLia {
                 else
                 {
                     // DateTime.ParseExact throws on any value that is not 14 digits in
-                    // yyyyMMddHHmmss form. The catch below logs the error, but btnStartProcess is
-                    // then never re-enabled.
+                    // yyyyMMddHHmmss form. The catch below logs the error and re-enables
+                    // btnStartProcess.
                     var TerminalDateTime = DateTime.ParseExact(dateTime, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
                     var myDateTime = DateTime.Now;
                     // The terminal clock counts as out of sync past one hour of drift in either
@@ -2667,6 +2667,7 @@ namespace RentaLia {
             {
                 _easyIntegrator.Log.log("Exception in Mt30SControl.btnTest_Click - " + ex.Message,
                     Verbosity.Info);
+                btnStartProcess.IsEnabled = true;
             }
 
         }
@@ -2712,9 +2713,17 @@ namespace RentaLia {
                         }
 
                         // The terminal's dateTime variable is parsed as exactly 14 digits,
-                        // yyyyMMddHHmmss, with the invariant culture. Any other shape throws
-                        // FormatException, and nothing on this thread catches it.
-                        var Current = DateTime.ParseExact(swVar, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
+                        // yyyyMMddHHmmss, with the invariant culture. Any other shape is reported
+                        // as an invalid date time.
+                        DateTime Current;
+                        if (!DateTime.TryParseExact(swVar, "yyyyMMddHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out Current))
+                        {
+                            MessageBus.Send(new ShowAlertMessage
+                            {
+                                Message = "Terminal returned invalid date time."
+                            });
+                            return;
+                        }
                         var myTime = DateTime.Now;
 
                         // The scope is opened on the worker thread, so anything resolved with a
