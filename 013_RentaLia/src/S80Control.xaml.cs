@@ -173,10 +173,10 @@ namespace RentaLia
                         var thread = new Thread(() =>
                         {
                             var termTime = GetVariable(@"dateTime");
-                            if (string.IsNullOrWhiteSpace(termTime))
+                            if (string.IsNullOrWhiteSpace(termTime) || !DateTime.TryParseExact(termTime, @"yyyyMMddHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out _))
                             {
                                 // ParseExact throws on any value that is not exactly 14 digits in
-                                // yyyyMMddHHmmss order, so only a blank reply is caught here.
+                                // yyyyMMddHHmmss order, so a blank or malformed reply is caught here.
                                 MessageBus.Send(new ShowAlertMessage { Message = @"Terminal returned invalid date time." });
                                 return;
                             }
