@@ -127,16 +127,21 @@ namespace RentaLia
             StaticMethods.DisableWPFTabletSupport();
 
             // On Shutdown, any transaction is cancelled, then DialogResult and Close are posted to
-            // the dispatcher because the message may arrive off the UI thread.
+            // the dispatcher when the message arrives off the UI thread.
             MessageBus.Receive<Shutdown>(this, _ =>
             {
                 MessageBus.Send(new CancelTransaction());
                 var setDialogResult = new System.Windows.Forms.MethodInvoker(() => { DialogResult = true; });
-                Dispatcher.BeginInvoke(setDialogResult);
                 if (!Dispatcher.CheckAccess())
+                {
+                    Dispatcher.BeginInvoke(setDialogResult);
                     Dispatcher.BeginInvoke(new Action(Close));
+                }
                 else
+                {
+                    DialogResult = true;
                     Close();
+                }
             });
 
             foreach (eReportingEndpoint endpoint in Enum.GetValues(typeof(eReportingEndpoint)))
