@@ -47,6 +47,8 @@ namespace RentaLia {
         // A missing or blank attribute counts as true; any other value that is not "True" or
         // "False" makes bool.Parse throw.
         cbRequestSignature.IsChecked = string.IsNullOrWhiteSpace(requestSignature) || bool.Parse(requestSignature);
+      } else {
+        _elem = _pinpads.GetElement(DeviceName, true);
       }
 
       // Cleared before the combo boxes load, so later handlers run normally.
@@ -85,9 +87,8 @@ namespace RentaLia {
             if (selectedDevice != null && selectedDevice.ID != default(long)) {
               cbDevice.SelectedItem = ipDevices1.FirstOrDefault(x => x.ID == selectedDevice.ID);
             } else {
-              // Picks the second entry, not the first; with only one device the index is out of
-              // range.
-              cbDevice.SelectedIndex = 1;
+              // Picks the first entry.
+              cbDevice.SelectedIndex = 0;
             }
           }
           // Enabled even when the location has no devices, leaving the list empty.
