@@ -117,9 +117,9 @@ namespace RentaLia.ViewModels.Abstract
         /// </summary>
         protected virtual void Clear(ClearForm message)
         {
-            TaxModel.TaxAmount = TaxModel.TaxAmount;
-            // The order number and customer code go back to what the transaction fields hold, not
-            // to empty.
+            // The tax, order number and customer code go back to what the transaction fields hold,
+            // not to empty.
+            TaxModel.TaxAmount = EasyIntegrator.TransFields.Level2Tax.FormatAsAmount();
             TaxModel.OrderNumber = EasyIntegrator.TransFields.Level2OrderNumber;
             TaxModel.CustomerCode = EasyIntegrator.TransFields.Level2CustomerCode;
             CardEntryModel.Reinitialize(EasyIntegrator);
