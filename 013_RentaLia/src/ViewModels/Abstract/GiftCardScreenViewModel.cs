@@ -45,8 +45,8 @@ namespace RentaLia.ViewModels.Abstract
             {
                 try
                 {
-                    // The button's handler runs from the dispatcher, so the wait loop below sleeps
-                    // on the thread that invoked it.
+                    // The button's handler runs from the dispatcher, so the wait loop below runs
+                    // on a background task to keep that thread free.
                     SubRegressCommands.Add("Manual Entry",
                         new RelayCommand(() =>
                         {
@@ -61,6 +61,8 @@ namespace RentaLia.ViewModels.Abstract
                             MessageBus.Send(new AbortCurrent());
                             // Polls up to 20 times, one second apart, for about 20 seconds in all.
                             // If the device is still busy after that, manual entry is abandoned.
+                            InBackground(() =>
+                            {
                             var waitCounter = 20;
                             var isProcessing = ((IEmv)EasyIntegrator.TheDevice).WaitingForResult();
                             while (waitCounter >= 1 && isProcessing)
@@ -119,6 +121,7 @@ namespace RentaLia.ViewModels.Abstract
                                 CardEntryModel.CardNumberFocus = true;
 
                             }
+                            });
                         }, false));
                 }
                 catch (Exception ex)
@@ -263,7 +266,7 @@ namespace RentaLia.ViewModels.Abstract
                               && EasyIntegrator.ConfigFields.ScreenNumber != 0;
 
             var allowManualEntry = EasyIntegrator.TheSelectedPinPad != SelectedPINPad.Vx820 &&
-                                   ((IEmv)EasyIntegrator.TheDevice).AllowManualEntry;
+                                   defaultToManual != null && defaultToManual.AllowManualEntry;
 
             MessageBus.Send(!manualEntry ?
                 new UpdateProgressLabel { Text = "Connecting to Terminal", IsWaitingMessage = true }
