@@ -187,9 +187,14 @@ namespace RentaLia.ViewModels {
 				case "IS": break;
 				case "JC": Strings.jcb77x49.Save(stream, System.Drawing.Imaging.ImageFormat.Bmp); break;
 				case "MC": Strings.mastercard77x49.Save(stream, System.Drawing.Imaging.ImageFormat.Bmp); break;
-				// XX keeps the current image; IT, IS and unknown codes fall through and load the
-				// empty stream.
+				// XX keeps the current image; IT, IS and unknown codes fall through with an
+				// empty stream and clear the image.
 				case "XX": return;
+			}
+
+			if (stream.Length == 0) {
+				CardEntryModel.CardTypeImage = null;
+				return;
 			}
 
 			var imageSource = new BitmapImage();
