@@ -155,11 +155,11 @@ namespace RentaLia.ViewModels
 					? InBackground(SaveCardInformationOnEmergepay)
 					: InBackground(SaveCardInformation);
 
-				// The continuation reads task.Result, so an exception inside the save surfaces
-				// here instead of returning false.
+				// The continuation treats an exception inside the save the same as a false
+				// result.
 				processingTask.ContinueWith(task =>
 				{
-					if (task.Result)
+					if (task.Status == TaskStatus.RanToCompletion && task.Result)
 					{
 						SafeClose();
 					}
