@@ -177,6 +177,7 @@ namespace RentaLia.ViewModels
         /// </summary>
         private void TestAvs( PaymentMethod method )
         {
+            IConfigReverter reverter = null;
             try
             {
               var request = new CustomerTransactionRequest();
@@ -185,7 +186,7 @@ namespace RentaLia.ViewModels
               var customer = _easyIntegrator.Customer.CustomerObject;
               // Each integrator setting changed below is recorded first so Revert can restore it
               // once the test is done.
-              IConfigReverter reverter = new ConfigReverter();
+              reverter = new ConfigReverter();
               reverter.Track( _easyIntegrator, ei => ei.IgnoreDevice );
               reverter.Track( _easyIntegrator.ConfigFields, configFields => configFields.ScreenNumber );
               reverter.Track( _easyIntegrator, ei => ei.SilentDevice );
@@ -227,13 +228,16 @@ namespace RentaLia.ViewModels
                 _easyIntegrator.GenericVoid();
               }
 
-              // Revert is reached only when every step succeeds; on an exception the catch shows
-              // the error and leaves the settings changed above as they were.
-              reverter.Revert();
+              // Revert runs in the finally block, so the settings changed above are restored
+              // whether every step succeeds or the catch shows an error.
             }
             catch ( Exception e )
             {
                 Messaging.MessageBus.Send( new ShowException() { Exception = e } );
+            }
+            finally
+            {
+                reverter?.Revert();
             }
         }
 
