@@ -528,8 +528,8 @@ namespace RentaLia.ViewModels
                             var methodId = EasyIntegrator.Customer.addCustomerPaymentMethod(thePayment, true, true);
                             EasyIntegrator.Customer.PaymentID = methodId;
                             var updatedCustomer = EasyIntegrator.Customer.getCustomerObject(EasyIntegrator.Customer.CustomerRef);
-                            // First throws if the new id is absent from the reloaded list. Here
-                            // only SoapHeaderException is caught.
+                            // First throws if the new id is absent from the reloaded list. The
+                            // general catch below turns that into an exception message.
                             var updatedPayment = updatedCustomer.PaymentMethods.First(x => x.MethodID == methodId);
 
                             results.ResultMessage = $"Payment {methodId} Added";
@@ -546,6 +546,10 @@ namespace RentaLia.ViewModels
                         catch (SoapHeaderException e)
                         {
                             EasyIntegrator.ResultsFields.setException(e);
+                        }
+                        catch (Exception e)
+                        {
+                            MessageBus.Send(new ShowException { Exception = e });
                         }
                     }
                     reverter.Revert();
