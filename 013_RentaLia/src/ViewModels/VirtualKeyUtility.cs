@@ -25,6 +25,13 @@ namespace RentaLia.ViewModels
                 case Key.Back:
                 case Key.Return:
                 {
+                    // Space carries text, so it is sent as a text composition instead.
+                    if (keyToSend == Key.Space)
+                    {
+                        TextCompositionManager.StartComposition(
+                            new TextComposition(InputManager.Current, elementWithFocus, " "));
+                        break;
+                    }
                     // Without an active input source, a KeyEventArgs cannot be built meaningfully,
                     // so the key is ignored.
                     if (Keyboard.PrimaryDevice.ActiveSource != null)
