@@ -557,11 +557,18 @@ namespace EmergepayIntegration
             {
                 var t = new Thread(() =>
                 {
-                    using (SimpleInjector.Lifestyles.ThreadScopedLifestyle.BeginScope(IOC.Kernel.Container))
+                    try
                     {
-                        var screen = IOC.Kernel.Container.GetInstance<IBritetecScreen>();
+                        using (SimpleInjector.Lifestyles.ThreadScopedLifestyle.BeginScope(IOC.Kernel.Container))
+                        {
+                            var screen = IOC.Kernel.Container.GetInstance<IBritetecScreen>();
 
-                        screen.ShowDialog();
+                            screen.ShowDialog();
+                        }
+                    }
+                    catch
+                    {
+                        // ignored, as the failures outside the thread are
                     }
                 });
                 // The dialog needs a single-threaded apartment thread, so it runs on its own
