@@ -487,7 +487,7 @@ namespace RentaLia.ViewModels
                 // Authorization runs off the UI thread. The continuation runs on a pool thread,
                 // which is why ProcessingComplete changes the step through the dispatcher.
                 Task<bool> task = this.InBackground(Process);
-                task.ContinueWith(delegate(Task<bool> t) { ProcessingComplete(t.Result); });
+                task.ContinueWith(delegate(Task<bool> t) { ProcessingComplete(t.Status == TaskStatus.RanToCompletion && t.Result); });
                 success = true;
             }
 
@@ -529,7 +529,7 @@ namespace RentaLia.ViewModels
 
                     fields.Level2Tax = output;
                     Task<bool> task = this.InBackground(Process);
-                    task.ContinueWith(delegate(Task<bool> t) { ProcessingComplete(t.Result); });
+                    task.ContinueWith(delegate(Task<bool> t) { ProcessingComplete(t.Status == TaskStatus.RanToCompletion && t.Result); });
                     success = true;
                 }
             }
