@@ -9,9 +9,9 @@ using ThreadGuard = RentaLia.Interfaces.Utilities.ThreadGuard;
 
 namespace HardwareLibrary
 {
-    // The POS commands of the setup, the card device and the account (issue 10, part a): the
-    // Setup window, the device chosen in the setup loaded through BritetecHAL, and the device
-    // commands passed on to it.
+    // The POS commands of the setup, the card device and the account: the Setup window, the
+    // device chosen in the setup loaded through BritetecHAL, and the device commands passed on
+    // to it.
     public partial class EasyIntegrator
     {
         private const string DEVICES = "Devices";

@@ -502,7 +502,8 @@ namespace HardwareLibrary
         /// </summary>
         private static SelectedPINPad DetermineSelectedPinpad(ref string signature)
         {
-            // Fixes 520005: Audio - Signature is captured and displayed on wrong PIN Pad when switch between two PIN Pads
+            // The prefix decides the pad, so after a switch between two PIN pads a signature is not
+            // displayed as the other pad's.
             if (signature.StartsWith(MT30PRESIG) || signature.StartsWith(D210PRESIG) || signature.StartsWith(Q30PRESIG) || StaticMethods.IsPaxAndroidDevice())
             {
                 return SelectedPINPad.A920;

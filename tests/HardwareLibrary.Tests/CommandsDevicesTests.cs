@@ -3,9 +3,9 @@ using ZalraVex.Interface;
 
 namespace HardwareLibrary.Tests
 {
-    // The device commands of the EI server (issue 10, part a): the pad the setup selects, loaded by
-    // the hub through BritetecHAL from the Devices folder (here the MT30-S driver against the
-    // POSLink stand-in's pretend terminal), and the commands EiManager passes to it.
+    // The device commands of the EI server: the pad the setup selects, loaded by the hub through
+    // BritetecHAL from the Devices folder (here the MT30-S driver against the POSLink stand-in's
+    // pretend terminal), and the commands EiManager passes to it.
     public class CommandsDevicesTests
     {
         static string Setup(string pinpads) =>
