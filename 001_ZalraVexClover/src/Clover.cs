@@ -2102,9 +2102,9 @@ namespace ZalraVex.Clover
         {
             // When no stored transaction is found, a failure response is sent here. Callers still
             // get null and decide whether to go on.
-            var test = _tslClass.GetTransaction(_easyIntegrator.TransFields?.OriginalUniqueTransRef);
+            var transaction = _tslClass.GetTransaction(_easyIntegrator.TransFields?.OriginalUniqueTransRef);
 
-            if (test == null)
+            if (transaction == null)
             {
                 MessageBus.Send(new CloverPaymentResponse()
                 {
@@ -2117,7 +2117,7 @@ namespace ZalraVex.Clover
                 });
             }
 
-            return test;
+            return transaction;
         }
 
         /// <summary>
@@ -3164,20 +3164,20 @@ namespace ZalraVex.Clover
                             // is missing or neither source returns a type.
                             if (!string.IsNullOrEmpty(cardResponse.Card.first6))
                             {
-                                string st = null;
-                                st = CardTypeParser.GetCardType(cardResponse.Card.first6);
-                                if (string.IsNullOrEmpty(st))
+                                string parsedCardType = null;
+                                parsedCardType = CardTypeParser.GetCardType(cardResponse.Card.first6);
+                                if (string.IsNullOrEmpty(parsedCardType))
                                 {
                                     var service = Container.GetInstance<IPaymentServiceLayer>();
-                                    CardTypeInfo ct = service.GetCardTypeInfo(cardResponse.Card.first6);
-                                    if (ct != null)
+                                    CardTypeInfo cardTypeInfo = service.GetCardTypeInfo(cardResponse.Card.first6);
+                                    if (cardTypeInfo != null)
                                     {
-                                        st = ct.CardType;
+                                        parsedCardType = cardTypeInfo.CardType;
                                     }
                                 }
-                                if (!string.IsNullOrWhiteSpace(st))
+                                if (!string.IsNullOrWhiteSpace(parsedCardType))
                                 {
-                                    cardType = st;
+                                    cardType = parsedCardType;
                                 }
                             }
 

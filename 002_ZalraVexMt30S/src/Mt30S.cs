@@ -156,12 +156,12 @@ namespace ZalraVex.Mt30S
                         bool gotResult = false;
                         MessageBus.Receive<TransactionComplete>(this, TCMessage => { gotResult = true; });
 
-                        int w = _swipeTimeout;
-                        while (w >= 0 && !gotResult && _transThread != null && _transThread.IsAlive)
+                        int secondsLeft = _swipeTimeout;
+                        while (secondsLeft >= 0 && !gotResult && _transThread != null && _transThread.IsAlive)
                         {
-                            MessageBus.Send(new UpdateProgressLabel() { Text = $"Cancelling - {w}" });
+                            MessageBus.Send(new UpdateProgressLabel() { Text = $"Cancelling - {secondsLeft}" });
                             Thread.Sleep(1000);
-                            w--;
+                            secondsLeft--;
                         }
                         
                         if (!gotResult && _transThread != null && _transThread.IsAlive)
@@ -225,9 +225,9 @@ namespace ZalraVex.Mt30S
                 _baudRate = _settings.BaudRate = paxE.GetAttribute(Baudrate);
                 _ip = paxE.GetAttribute(Ip);
                 _tcpPort = paxE.GetAttribute(TcpPort);
-                string s80CommType = paxE.GetAttribute(ComType);
+                string commType = paxE.GetAttribute(ComType);
                 // Any comm type other than SSL or TCP, including an empty one, uses serial (UART).
-                _commType = string.IsNullOrWhiteSpace(s80CommType) ? "UART" : s80CommType.Equals(SSL) ? SSL : s80CommType.Equals(TCP) ? TCP : "UART";
+                _commType = string.IsNullOrWhiteSpace(commType) ? "UART" : commType.Equals(SSL) ? SSL : commType.Equals(TCP) ? TCP : "UART";
                 _settings.DestPort = _tcpPort;
                 // -1 leaves the comm timeout unset; the per-request timeouts govern instead.
                 _settings.TimeOut = "-1";
@@ -424,11 +424,7 @@ namespace ZalraVex.Mt30S
 
         public void Offline() { }
 
-        /// <summary>
-        /// Set the Sale allowed if there is a credit card reader card and debit is not allowed.
-        /// </summary>
-        /// <param name="debitEnabled"></param>
-        /// 
+        /// <summary>Not supported by this device; always throws NotSupportedException.</summary>
         public void SetCard(bool debitEnabled)
         {
             throw new NotSupportedException();
@@ -582,26 +578,26 @@ namespace ZalraVex.Mt30S
             var refParts = (Trans.isVoid(_easyIntegrator.TransFields?.TransType) || Trans.isAddTip(_easyIntegrator.TransFields?.TransType)) ?
                 _easyIntegrator.TransFields?.UniqueTransRef.Split('-') :
                 _easyIntegrator.TransFields?.ApprovalNumber.Split('-');
-            bool tryParseTransactionReference;
+            bool isValidReference;
             if (refParts == null || refParts.Length < 2)
             {
                 transSerial = string.Empty;
                 transRefNum = string.Empty;
-                tryParseTransactionReference = false;
+                isValidReference = false;
             }
             else
             {
                 transSerial = refParts[0].Trim();
                 transRefNum = refParts[1].Trim();
-                tryParseTransactionReference = !string.IsNullOrEmpty(transSerial) && !string.IsNullOrEmpty(transRefNum);
+                isValidReference = !string.IsNullOrEmpty(transSerial) && !string.IsNullOrEmpty(transRefNum);
             }
 
-            if (!tryParseTransactionReference)
+            if (!isValidReference)
             {
                 MessageBus.Send(new PosLinkPaymentResponse() { ResultTxt = _primaryError = "Invalid Transaction Reference", MerchantId = _mid });
             }
 
-            return tryParseTransactionReference;
+            return isValidReference;
         }
 
         private TransactionDetails GetTransactionFromTsl()
@@ -1409,21 +1405,21 @@ namespace ZalraVex.Mt30S
                     originalTransReport != null ||
                     originalTransaction != null))
                 {
-                    string c = null;
-                    c = CardTypeParser.GetCardType(extData.CardBin, false);
-                    if (string.IsNullOrEmpty(c))
+                    string parsedCardType = null;
+                    parsedCardType = CardTypeParser.GetCardType(extData.CardBin, false);
+                    if (string.IsNullOrEmpty(parsedCardType))
                     {
                         var paymentService = Kernel.Container.GetInstance<IPaymentServiceLayer>();
-                        CardTypeInfo cc = paymentService.GetCardTypeInfo(extData.CardBin);
-                        if (cc != null)
+                        CardTypeInfo cardTypeInfo = paymentService.GetCardTypeInfo(extData.CardBin);
+                        if (cardTypeInfo != null)
                         {
-                            c = cc.CardType;
+                            parsedCardType = cardTypeInfo.CardType;
                         }
                     }
 
-                    if (!string.IsNullOrWhiteSpace(c))
+                    if (!string.IsNullOrWhiteSpace(parsedCardType))
                     {
-                        cardType = c;
+                        cardType = parsedCardType;
                     }
                     else
                     {
@@ -2696,21 +2692,21 @@ namespace ZalraVex.Mt30S
                     var cardType = transaction.CardType;
                     if (string.IsNullOrEmpty(cardType) && !string.IsNullOrEmpty(extData.CardBin))
                     {
-                        string c = null;
-                        c = CardTypeParser.GetCardType(extData.CardBin, false);
-                        if (string.IsNullOrEmpty(c))
+                        string parsedCardType = null;
+                        parsedCardType = CardTypeParser.GetCardType(extData.CardBin, false);
+                        if (string.IsNullOrEmpty(parsedCardType))
                         {
                             var paymentService = Kernel.Container.GetInstance<IPaymentServiceLayer>();
-                            CardTypeInfo cc = paymentService.GetCardTypeInfo(extData.CardBin);
-                            if (cc != null)
+                            CardTypeInfo cardTypeInfo = paymentService.GetCardTypeInfo(extData.CardBin);
+                            if (cardTypeInfo != null)
                             {
-                                c = cc.CardType;
+                                parsedCardType = cardTypeInfo.CardType;
                             }
                         }
 
-                        if (!string.IsNullOrWhiteSpace(c))
+                        if (!string.IsNullOrWhiteSpace(parsedCardType))
                         {
-                            cardType = c;
+                            cardType = parsedCardType;
                         }
                     }
 
@@ -2958,8 +2954,7 @@ namespace ZalraVex.Mt30S
 
         private ProcessTransResult ProcessReportRequest(ReportRequest request)
         {
-            ReportResponse ret2 = null;
-            return ProcessReportRequest(request, out ret2);
+            return ProcessReportRequest(request, out _);
         }
 
         private ProcessTransResult ProcessReportRequest(ReportRequest request, out ReportResponse response)
@@ -3104,8 +3099,8 @@ namespace ZalraVex.Mt30S
 
         private string AddOrderNumber(string extData)
         {
-            var generateOrderNumber = "0001";
-            var orderNumber = string.IsNullOrEmpty(_easyIntegrator.TransFields.TransactionReference) ? generateOrderNumber : _easyIntegrator.TransFields.TransactionReference;
+            var defaultOrderNumber = "0001";
+            var orderNumber = string.IsNullOrEmpty(_easyIntegrator.TransFields.TransactionReference) ? defaultOrderNumber : _easyIntegrator.TransFields.TransactionReference;
             return extData + $"<{XmlTags.MOTOECommerceOrderNum}>{orderNumber}</{XmlTags.MOTOECommerceOrderNum}>";
         }
 

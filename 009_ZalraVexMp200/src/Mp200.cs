@@ -466,7 +466,7 @@ namespace ZalraVex.Mp200
             // Without a gateway amount, an approval reports the original's processed amount when
             // there is one, else the requested total, both in cents.
             var expectedAmount = (originalTransaction != null ? originalTransaction.AmountProcessed : _easyIntegrator.TransFields.AmountTotal) * decimalPos;
-            var parsedAuthAmount = StaticMethods.ParseDecimal(_usaepay.AuthAmount) * 100;
+            var parsedAuthAmount = StaticMethods.ParseDecimal(_usaepay.AuthAmount) * decimalPos;
             MessageBus.Send(new Mp200PaymentResponse
             {
                 AuthAmount = _usaepay.ResultCode.Equals(USAePayResultCodes.Approved) &&
@@ -521,20 +521,20 @@ namespace ZalraVex.Mp200
             _transactionTimeoutTimer?.Dispose();
         }
 
-        private void CancellationError(MiddlewareException obj)
+        private void CancellationError(MiddlewareException ex)
         {
             // The failure reaches the host only for a software cancel.
             if (!_sendCancelResponse) return;
             MessageBus.Send(new Mp200PaymentResponse
             {
                 ResultStatus = false,
-                ResultText = obj.Message,
+                ResultText = ex.Message,
                 Timestamp = DateTime.Now.ToString(),
                 BatchNumber = _usaepay.Batch
             });
         }
 
-        private void TransactionCanceled(string obj)
+        private void TransactionCanceled(string message)
         {
             // Marked done before the check so WaitingForResult ends even when the response is
             // suppressed.
@@ -543,7 +543,7 @@ namespace ZalraVex.Mp200
             MessageBus.Send(new Mp200PaymentResponse
             {
                 ResultStatus = false,
-                ResultText = obj,
+                ResultText = message,
                 Timestamp = DateTime.Now.ToString(),
                 BatchNumber = _usaepay.Batch
             });
