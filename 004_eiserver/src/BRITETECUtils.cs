@@ -97,8 +97,8 @@ namespace eiserver
         {
             if (!message.EndsWith("."))
                 message += ".";
-            IEasyIntegrator _easyIntegrator = Kernel.Container.GetInstance<IEasyIntegrator>();
-            _easyIntegrator.Log.log("Error Dialog: " + message, 2, Verbosity.Always, true);
+            IEasyIntegrator easyIntegrator = Kernel.Container.GetInstance<IEasyIntegrator>();
+            easyIntegrator.Log.log("Error Dialog: " + message, 2, Verbosity.Always, true);
 
             ThreadGuard.RunSta(() =>
             {

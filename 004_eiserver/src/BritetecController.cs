@@ -15,7 +15,6 @@ namespace eiserver
 
         public void ProcessIt(decimal amount, decimal amountFee, string account, string approvalNumber, bool isVoice, string expDate, string address, string zipCode, string cvv, string customerCode, string orderNumber, string tax, ref bool isProcessing)        // Requests one credit transaction
         {
-            string ti = string.Empty;
             try
             {                
                 if (string.IsNullOrWhiteSpace(account))
@@ -47,9 +46,9 @@ namespace eiserver
                     {
                         BRITETECUtils.validateExpDate(expDate);
                     }
-                    catch (Exception f)
+                    catch (Exception ex)
                     {
-                        MessageBus.Send(new ShowException() { Exception = f });
+                        MessageBus.Send(new ShowException() { Exception = ex });
                         return;
                     }
                 }
@@ -75,7 +74,6 @@ namespace eiserver
                 _easyIntegrator.TransFields.Level2CustomerCode = customerCode.ToUpper();
                 _easyIntegrator.TransFields.Level2OrderNumber = orderNumber.ToUpper();
                 _easyIntegrator.TransFields.Level2Tax = ZalraVex.Interface.StaticMethods.ParseAmount(tax);
-                bool isDebit = ZalraVex.Interface.Trans.isDebit(_easyIntegrator.TransFields.TransType);
                 if (amount <= 0m)
                     throw new Exception("Invalid amount.");
                 _easyIntegrator.PrepareCcRequest(_easyIntegrator.TransFields.TransType);

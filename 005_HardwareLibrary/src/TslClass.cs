@@ -278,11 +278,11 @@ namespace HardwareLibrary
                 httpWebRequest.Headers.Add("apikey", _apiKey);
                 //Build up the list of transactions.
 
-                var stringBuilder = $"{"{"}\"TransactionResults\" : [{string.Join(",", payload)}]{"}"}";
-                LogInfoMessage("------ Attempting to send Missing Transactions to TSL ------ " + stringBuilder);
+                var requestBody = $"{"{"}\"TransactionResults\" : [{string.Join(",", payload)}]{"}"}";
+                LogInfoMessage("------ Attempting to send Missing Transactions to TSL ------ " + requestBody);
                 using (var streamWriter = new StreamWriter(httpWebRequest.GetRequestStream()))
                 {
-                    streamWriter.Write(stringBuilder);
+                    streamWriter.Write(requestBody);
                     streamWriter.Flush();
                     streamWriter.Close();
 
@@ -301,7 +301,7 @@ namespace HardwareLibrary
                         // Deletion requires all three checks, a Success flag, a true Result and a
                         // body status code of 200, which ties it to the service confirming the
                         // batch.
-                        if (tslResult.Success && tslResult.Result && tslResult.StatusCode == 200)
+                        if (tslResult.Success && tslResult.Result && tslResult.StatusCode == (int)HttpStatusCode.OK)
                         {
                             foreach (var log in missingTransactionLogs)
                                 System.IO.File.Delete(log);
@@ -401,7 +401,7 @@ namespace HardwareLibrary
 
                         var responseData = streamReader.ReadToEnd();
                         var tslResult = new JavaScriptSerializer().Deserialize<MissingTransactionsResponse>(responseData);
-                        if (!tslResult.Success || !tslResult.Result || !(tslResult.StatusCode == 200))
+                        if (!tslResult.Success || !tslResult.Result || !(tslResult.StatusCode == (int)HttpStatusCode.OK))
                         {
                             writeToTransactionLog = true;
                         }
@@ -496,7 +496,7 @@ namespace HardwareLibrary
                             // On a failed begin response, local IDs are made: a new GUID and the
                             // first 10 hex digits of its "N" form. A null Result here throws,
                             // which sends control to the catch.
-                            if (!transactionInfo.Success || !(transactionInfo.StatusCode == 200))
+                            if (!transactionInfo.Success || !(transactionInfo.StatusCode == (int)HttpStatusCode.OK))
                             {
                                 MessageBus.Send(new LogMessage() { Text = "TSL ERROR - Could not get TransactionId. Creating local values for transaction results." });
                                 transactionInfo.Result.TransactionId = Guid.NewGuid();

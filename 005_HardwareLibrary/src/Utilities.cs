@@ -73,13 +73,13 @@ namespace HardwareLibrary
                 t.Join();
                 if (threadError != null) throw threadError;
             }
-            catch (Exception val)
+            catch (Exception ex)
             {
                 // Sig could not be displayed
-                this._easyIntegrator.Log.log($"Exception in Utilities.ShowSignature : {val.Message}", Verbosity.error);
+                this._easyIntegrator.Log.log($"Exception in Utilities.ShowSignature : {ex.Message}", Verbosity.error);
                 MessageBus.Send(new ShowException
                 {
-                    Exception = new Exception($"Unable to show signature. Probably wrong format. Error {val.Message}")
+                    Exception = new Exception($"Unable to show signature. Probably wrong format. Error {ex.Message}")
                 });
             }
         }
@@ -104,9 +104,9 @@ namespace HardwareLibrary
                 SelectedPINPad Pinpad = DetermineSelectedPinpad(ref signature);
                 var path = FilePathHelper.GetPathFromOriginalWorkingDirectory(fileName);
 
-                DirectoryInfo zz = Directory.GetParent(path);
-                if (!Directory.Exists(zz.FullName))
-                    Directory.CreateDirectory(zz.FullName);
+                DirectoryInfo parentDirectory = Directory.GetParent(path);
+                if (!Directory.Exists(parentDirectory.FullName))
+                    Directory.CreateDirectory(parentDirectory.FullName);
 
                 using (var bitmap = GetBitmap(signature, Pinpad))
                 {
@@ -134,10 +134,10 @@ namespace HardwareLibrary
                     }
                 }
             }
-            catch (Exception val)
+            catch (Exception ex)
             {
-                // Sig could not be displayed
-                MessageBus.Send(new LogMessage {Text = $"Exception in Utilities.SaveSignatureAsBmp : {val.Message}"});
+                // Sig could not be saved
+                MessageBus.Send(new LogMessage {Text = $"Exception in Utilities.SaveSignatureAsBmp : {ex.Message}"});
                 return false;
             }
             return true;
@@ -359,8 +359,8 @@ namespace HardwareLibrary
                     if (signature.StartsWith(RBADEVICEPRESIG))
                     {
                         signature = Encoding.UTF8.GetString(Convert.FromBase64String(signature.Substring(RBADEVICEPRESIG.Length)));
-                        byte[] tagLength = System.Text.ASCIIEncoding.ASCII.GetBytes(signature);
-                        IngenicoSignature.Load(tagLength, signature.Length);
+                        byte[] signatureBytes = System.Text.ASCIIEncoding.ASCII.GetBytes(signature);
+                        IngenicoSignature.Load(signatureBytes, signature.Length);
                         return IngenicoSignature.Draw();
                     }
 
@@ -404,8 +404,7 @@ namespace HardwareLibrary
         /// </summary>
         private static int ScaleX(int xVal)
         {
-            var f = (double)(DefaultPictureBoxWidth * (xVal - xMin) / (xMax - xMin));
-            return Convert.ToInt16(Math.Round(f));
+            return Convert.ToInt16(Math.Round((double)(DefaultPictureBoxWidth * (xVal - xMin) / (xMax - xMin))));
         }
 
         private static int ScaleY(int yVal)
@@ -535,9 +534,9 @@ namespace HardwareLibrary
                 fileName = fileName.SanitizePath();
                 var path = FilePathHelper.GetPathFromOriginalWorkingDirectory(fileName);
 
-                DirectoryInfo zz = Directory.GetParent(path);
-                if (!Directory.Exists(zz.FullName))
-                    Directory.CreateDirectory(zz.FullName);
+                DirectoryInfo parentDirectory = Directory.GetParent(path);
+                if (!Directory.Exists(parentDirectory.FullName))
+                    Directory.CreateDirectory(parentDirectory.FullName);
 
                 // PCL raster header and end sequences; each row below is sent as a
                 // transfer-raster-data command followed by its bytes.
@@ -624,7 +623,7 @@ namespace HardwareLibrary
                     break;
                 //older pax
                 default:
-                    xScale = 2.0;
+                    xScale = _mt30XMultiplier;
                     width = DefaultPictureBoxWidth;
                     height = DefaultPictureBoxHeight;
                     break;
@@ -791,10 +790,10 @@ namespace HardwareLibrary
                     WritePclFile(bitmap, fileName);
                 }
             }
-            catch (Exception val)
+            catch (Exception ex)
             {
-                // Sig could not be displayed
-                MessageBus.Send(new LogMessage {Text = $"Exception in Utilities.SaveSignatureAsPCL : {val.Message}"});
+                // Sig could not be saved
+                MessageBus.Send(new LogMessage {Text = $"Exception in Utilities.SaveSignatureAsPCL : {ex.Message}"});
                 return false;
             }
             return true;
@@ -858,9 +857,9 @@ namespace HardwareLibrary
                 SelectedPINPad selectedPinpad = DetermineSelectedPinpad(ref signature);
                 var path = FilePathHelper.GetPathFromOriginalWorkingDirectory(fileName);
 
-                DirectoryInfo zz = Directory.GetParent(path);
-                if (!Directory.Exists(zz.FullName))
-                    Directory.CreateDirectory(zz.FullName);
+                DirectoryInfo parentDirectory = Directory.GetParent(path);
+                if (!Directory.Exists(parentDirectory.FullName))
+                    Directory.CreateDirectory(parentDirectory.FullName);
 
                 using (var bitmap = GetBitmap(signature, selectedPinpad))
                 {
@@ -873,10 +872,10 @@ namespace HardwareLibrary
                         smallBitmap.Save(path, ImageFormat.Jpeg);
                 }
             }
-            catch (Exception val)
+            catch (Exception ex)
             {
-                // Sig could not be displayed
-                MessageBus.Send(new LogMessage {Text = $"Exception in Utilities.SaveSignatureAsJPG : {val.Message}"});
+                // Sig could not be saved
+                MessageBus.Send(new LogMessage {Text = $"Exception in Utilities.SaveSignatureAsJPG : {ex.Message}"});
                 return false;
             }
             return true;
