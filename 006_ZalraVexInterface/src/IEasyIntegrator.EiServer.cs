@@ -62,7 +62,7 @@ namespace ZalraVex.Interface
         void CreditAuth();
         void CreditForce();
         void CreditReturn();
-        /// <summary>Saves the card of TransFields; the gateway's response code.</summary>
+        /// <summary>Saves the card of TransFields; the saved token (ResultsFields.UniqueTransID), or "" when the save failed.</summary>
         string CreditSaveCard();
         void DebitSale();
         void DebitReturn();

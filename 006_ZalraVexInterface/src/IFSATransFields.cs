@@ -12,7 +12,7 @@ namespace ZalraVex.Interface
         decimal ClinicalAmount { get; set; }
         decimal CopayAmount { get; set; }
 
-        /// <summary>Reads the request's FSATransFields element (a child of its root), when there is one.</summary>
+        /// <summary>Clears the amounts, then reads them from the attributes of the first TransFields element below root (at any depth), when there is one.</summary>
         void populateTransFields(XmlElement root);
         IFSATransFields SafeClone(IEasyIntegrator easyIntegrator);
         void Clear();

@@ -53,7 +53,7 @@ namespace ZalraVex.Interface
         string Result { get; set; }
         decimal AmountBill { get; set; }
         decimal AmountFee { get; set; }
-        /// <summary>The account as first six and last four digits, the rest masked.</summary>
+        /// <summary>The account's last four digits behind a fixed mask, "************1234" (StaticMethods.MaskAndTruncate).</summary>
         string safeMaskedAccount { get; set; }
         /// <summary>The EI server's version, asked for with the EIVersion command.</summary>
         string eiVersion { get; set; }
