@@ -57,9 +57,9 @@ namespace Utilities
         /// <returns>String of 36 characters.</returns>
         public static string GetComputerId(string locationId)
         {
-            var directory = string.Format("{0}{1}\\{2}", Strings.UpdaterDirectory, locationId, "Computer.txt");
+            var computerFile = string.Format("{0}{1}\\{2}", Strings.UpdaterDirectory, locationId, "Computer.txt");
 
-            return !File.Exists(directory) ? string.Empty : File.ReadAllText(directory).Trim();
+            return !File.Exists(computerFile) ? string.Empty : File.ReadAllText(computerFile).Trim();
         }
 
         /// <summary>

@@ -64,18 +64,18 @@ namespace Utilities
         public static bool IsMinimumOperatingSystem()
         {
             var osInfo = Environment.OSVersion;
-            var is64Bit = false;
+            var isNtPlatform = false;
 
             // Determine if this is an NT platform (Win 9x return Win32Windows)
             switch (osInfo.Platform)
             {
                 case PlatformID.Win32NT:
-                    is64Bit = true;
+                    isNtPlatform = true;
                     break;
             }
 
             // Unsupported OS
-            if (!is64Bit)
+            if (!isNtPlatform)
                 return false;
 
             //Get the product type.

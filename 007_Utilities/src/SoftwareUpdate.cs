@@ -55,7 +55,7 @@ namespace Utilities
             if (missing)
                 return new List<SoftwareUpdate>();
             {
-                var t = "";
+                var assemblyName = "";
                 try
                 {
                     foreach (var assembly in assemblies)
@@ -64,15 +64,15 @@ namespace Utilities
                             r.SoftwareName.ToUpper().Equals(assembly.Name.ToUpper()));
                         if (response == null)
                             continue;
-                        t = assembly.Name;
+                        assemblyName = assembly.Name;
                         var update = new SoftwareUpdate(assembly, response);
                         if (!update.CurrentVersion.ToLower().Equals(update.NextVersion.ToLower().ToLower()))
                             updates.Add(update);
                     }
                 }
-                catch (System.Exception ee)
+                catch (System.Exception ex)
                 {
-                    Log.WriteLog("Update List Error on " + t + ": " + ee.Message);
+                    Log.WriteLog("Update List Error on " + assemblyName + ": " + ex.Message);
                     return null;
                 }
 

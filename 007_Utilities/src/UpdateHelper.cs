@@ -91,11 +91,11 @@ namespace Utilities
                 process.WaitForExit();
             }
 
-            var t = Process.GetProcessesByName("MivoNoUpdater2").FirstOrDefault();
-            if (t != null)
+            var updaterProcess = Process.GetProcessesByName("MivoNoUpdater2").FirstOrDefault();
+            if (updaterProcess != null)
             {
-                t.Kill();
-                t.WaitForExit();
+                updaterProcess.Kill();
+                updaterProcess.WaitForExit();
             }
 
             //Run Updates.

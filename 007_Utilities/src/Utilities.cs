@@ -162,22 +162,21 @@ namespace Utilities {
                 // still updates if writing fails.
                 LastException = st;
 
-                var t = new StackTrace();
-                var frame = t.GetFrames();
+                var frames = new StackTrace().GetFrames();
 
                 // the callstack can be too deep or not deep enough sometimes
                 // causing the index to go outside the frame array
                 var frameName = "";
 
-                if(depth >= 0 && frame.Length > depth) {
-                    var method = frame[depth].GetMethod();
+                if(depth >= 0 && frames.Length > depth) {
+                    var method = frames[depth].GetMethod();
 
                     frameName += '\t' + "Trace (";
                     frameName += Thread.CurrentThread.ManagedThreadId + "): ";
                     var cnt = 0;
                     // At most five frames, two tab-separated fields each.
-                    for(int x = depth; x < frame.Length && cnt < 5; x++) {
-                        method = frame[x].GetMethod();
+                    for(int x = depth; x < frames.Length && cnt < 5; x++) {
+                        method = frames[x].GetMethod();
 
                         frameName += method.DeclaringType.FullName + '\t' + method + '\t';
                         cnt++;

@@ -50,15 +50,15 @@ namespace Utilities
                 VtsTools vtsTools = new VtsTools(computerId);
                 // The returned log is stored rather than the local one, since it is the service's
                 // copy.
-                TransactionLog t = vtsTools.PostTransactionLog(log);
+                TransactionLog postedLog = vtsTools.PostTransactionLog(log);
 
                 if(!transactionLogs.ContainsKey(id))
                 {
-                    transactionLogs.Add(id, t);
+                    transactionLogs.Add(id, postedLog);
                 }
                 else
                 {
-                    transactionLogs[id] = t;
+                    transactionLogs[id] = postedLog;
                 }
             }
 
