@@ -238,7 +238,7 @@ namespace VTS.Client
             }
             catch (WebServiceException webException)
             {
-                if (webException.StatusCode == 409)
+                if (webException.StatusCode == (int)System.Net.HttpStatusCode.Conflict)
                 {
                     return new Result() { IsQuarantined = true };
                 }

@@ -500,9 +500,9 @@ namespace EmergepayIntegration
         protected EmergepayPaymentResponse TransactionFailedResponse(HttpResponseMessage result, string userMsg)
         {
             // Only 400, 401 and 500 pass a message on. Other statuses get the generic error text.
-            return (int)result.StatusCode switch
+            return result.StatusCode switch
             {
-                400 or 401 or 500 => TransactionFailedResponse(string.IsNullOrEmpty(userMsg) ? result.ReasonPhrase : userMsg),
+                HttpStatusCode.BadRequest or HttpStatusCode.Unauthorized or HttpStatusCode.InternalServerError => TransactionFailedResponse(string.IsNullOrEmpty(userMsg) ? result.ReasonPhrase : userMsg),
                 _ => TransactionFailedResponse()
             };
         }
