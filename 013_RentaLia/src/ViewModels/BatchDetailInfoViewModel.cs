@@ -44,8 +44,8 @@ namespace RentaLia.ViewModels
 			CreditSettled = fields.CreditSettled;
 			Debits = fields.DebitCount;
 			DebitSettled = fields.DebitSettled;
-			// Submitted totals and gift figures are filled in only outside customer mode, with a
-			// processor other than the two named ones, or with the local-server processor.
+			// Submitted totals and gift figures are filled in only in customer mode with a processor
+			// other than PROCESSOR_MIVONO_NET, or with the local-server processor in any mode.
 			// Otherwise these nullable properties stay null.
 			if (!(!easyIntegrator.ConfigFields.inCustomerMode() ||
 				easyIntegrator.ConfigFields.Processor.ToLower().Equals(easyIntegrator.ConfigFields.PROCESSOR_MIVONO_NET.ToLower())) ||

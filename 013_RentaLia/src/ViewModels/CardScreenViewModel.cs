@@ -186,8 +186,8 @@ namespace RentaLia.ViewModels
         /// A request for the current step does nothing, so repeated messages such as
         /// SignatureStarted do not rebuild the screen. CurrentStep is set before the setup runs.
         /// With dispatch true, the setup is queued on the UI dispatcher because callers include
-        /// background continuations and message handlers. Initializing and PartialAmount...
-        /// PartialAmount does have a setup; only Initializing falls through to the empty action.
+        /// background continuations and message handlers. Only Initializing has no setup and runs
+        /// the empty action.
         /// </summary>
         protected void ChangeStep(Step newStep, bool dispatch = true)
         {
@@ -386,9 +386,7 @@ namespace RentaLia.ViewModels
         {
             MessageBus.Send(new LogMessage() {Text = "------ SOFTWARE CANCEL ------"});
             MessageBus.Send(new SoftwareCancel());
-            var isPax = EasyIntegrator.TheDevice is IPax;
-
-            if (EasyIntegrator.TheDevice != null && isPax)
+            if (EasyIntegrator.TheDevice is IPax)
             {
                 Thread.Sleep(2000);
                 EasyIntegrator.ResultsFields.ResultMessage = "";

@@ -14,7 +14,6 @@ namespace RentaLia.ViewModels
 	using RentaLia.Interfaces;
 	using RentaLia.Interfaces.Models;
 	using RentaLia.ViewModels.Abstract;
-	using Unity = IOC;
 
 	/// <summary>
 	/// Screen that takes card details, validates them, then saves the card through the gateway.
@@ -99,7 +98,7 @@ namespace RentaLia.ViewModels
 			// attempt.
 			CardEntryModel.Reinitialize(EasyIntegrator);
 			MessageBus.Send(new UpdateProgressLabel() { Text = "Waiting For Input" });
-			InputControl = Unity.Kernel.Container.GetInstance<ICardEntryView>();
+			InputControl = IOC.Kernel.Container.GetInstance<ICardEntryView>();
 			ProcessCommand = new RelayCommand(TryProcessing, false);
 			CancelCommand = new RelayCommand(Cancel, false);
 
@@ -134,7 +133,6 @@ namespace RentaLia.ViewModels
 
 		protected override void TryProcessing()
 		{
-			bool result = false;
 			string validationMessage = CardEntryModel.IsSwipe
 				? ValidateSwipeFields()
 				: ValidateManualFields();
@@ -181,8 +179,8 @@ namespace RentaLia.ViewModels
 
 				// Only proceeds to the AVS check when preAuth succeeds. Otherwise the gateway's
 				// result message is shown as an alert.
-				bool _continue = EasyIntegrator.Customer.preAuth(EasyIntegrator.TransFields.acct, CardEntryModel.ExpirationDate, CardEntryModel.Address, CardEntryModel.ZipCode, CardEntryModel.CvvCode, CardEntryModel.CardName);
-				if (_continue)
+				bool preAuthorized = EasyIntegrator.Customer.preAuth(EasyIntegrator.TransFields.acct, CardEntryModel.ExpirationDate, CardEntryModel.Address, CardEntryModel.ZipCode, CardEntryModel.CvvCode, CardEntryModel.CardName);
+				if (preAuthorized)
 				{
 					bool avsAccepted = !CardEntryModel.CheckAvs;
 					if (!avsAccepted)
@@ -190,9 +188,9 @@ namespace RentaLia.ViewModels
 						// show dialog
 						var showCvvResponse = new Thread(() =>
 						{
-							using (SimpleInjector.Lifestyles.ThreadScopedLifestyle.BeginScope(Unity.Kernel.Container))
+							using (SimpleInjector.Lifestyles.ThreadScopedLifestyle.BeginScope(IOC.Kernel.Container))
 							{
-								var dialog = Unity.Kernel.Container.GetInstance<IBritetecDialog>();
+								var dialog = IOC.Kernel.Container.GetInstance<IBritetecDialog>();
 								dialog.SetViewModel<ICvvResponseDialogViewModel>();
 								avsAccepted = dialog.ShowDialog() ?? false;
 							}
@@ -296,55 +294,55 @@ namespace RentaLia.ViewModels
 		/// </summary>
 		private string ValidateManualFields()
 		{
-			List<string> examples = new List<string>();
-			List<string> errors = new List<string>();
+			List<string> formatErrors = new List<string>();
+			List<string> missingFields = new List<string>();
 
 			var card = CardEntryModel.CardData;
 			if (string.IsNullOrWhiteSpace(card))
 			{
-				errors.Add("Card Number");
+				missingFields.Add("Card Number");
 			}
 			else if (!card.IsNumeric())
 			{
-				examples.Add("Invalid Card Number.");
+				formatErrors.Add("Invalid Card Number.");
 			}
 			var date = CardEntryModel.ExpirationDate;
 			if (string.IsNullOrWhiteSpace(date))
 			{
-				errors.Add("Expiration Date");
+				missingFields.Add("Expiration Date");
 			}
 			else if (!date.ValidateExpDate())
 			{
-				examples.Add("Please enter a valid date format: MMYY");
+				formatErrors.Add("Please enter a valid date format: MMYY");
 			}
 			if (EasyIntegrator.ConfigFields.CvvRequired && string.IsNullOrWhiteSpace(CardEntryModel.CvvCode))
 			{
-				errors.Add("CVV");
+				missingFields.Add("CVV");
 			}
 			if (EasyIntegrator.ConfigFields.BillingNameRequired && string.IsNullOrWhiteSpace(CardEntryModel.CardName))
 			{
-				errors.Add("Billing Name");
+				missingFields.Add("Billing Name");
 			}
 			if (EasyIntegrator.ConfigFields.AddressRequired && string.IsNullOrWhiteSpace(CardEntryModel.Address))
 			{
-				errors.Add("Billing Address");
+				missingFields.Add("Billing Address");
 			}
 			if (EasyIntegrator.ConfigFields.ZipcodeRequired && string.IsNullOrWhiteSpace(CardEntryModel.ZipCode))
 			{
-				errors.Add("Zipcode");
+				missingFields.Add("Zipcode");
 			}
 			string validationMessage = string.Empty;
-			if (examples.Any())
+			if (formatErrors.Any())
 			{
-				validationMessage = $"{string.Join(", ", examples)}".Trim();
+				validationMessage = $"{string.Join(", ", formatErrors)}".Trim();
 			}
 			else
 			{
 				// Example: missing CVV and Zipcode gives "CVV, Zipcode are Required". Only Zipcode
 				// missing gives "Zipcode is Required".
-				var errorMessage = errors.Count > 1 ? " are Required" : " is Required";
-				var errorFields = string.Join(", ", errors);
-				validationMessage = $"{(errors.Any() ? (errorFields + errorMessage) : string.Empty)}".Trim();
+				var errorMessage = missingFields.Count > 1 ? " are Required" : " is Required";
+				var errorFields = string.Join(", ", missingFields);
+				validationMessage = $"{(missingFields.Any() ? (errorFields + errorMessage) : string.Empty)}".Trim();
 			}
 			return validationMessage;
 		}

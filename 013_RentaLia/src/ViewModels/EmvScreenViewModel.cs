@@ -250,7 +250,7 @@ namespace RentaLia.ViewModels
                 // A manual Process command is offered only when card data is present or the device
                 // defaults to manual. Otherwise, when voice auth is switched off, the command is
                 // cleared.
-                var processManualEntru = !(string.IsNullOrEmpty(CardEntryModel.CardData) &&
+                var processManualEntryCommand = !(string.IsNullOrEmpty(CardEntryModel.CardData) &&
                                      !((IEmv)EasyIntegrator.TheDevice).DefaultToManual)
                     ? new RelayCommand(() =>
                     {
@@ -263,13 +263,13 @@ namespace RentaLia.ViewModels
                 {
                     MessageBus.Send(new LogMessage { Text = "Process button clicked." });
                     Process();
-                }, false) : processManualEntru;
+                }, false) : processManualEntryCommand;
             }
         }
 
         private void Initialize()
         {
-            var xEl = EasyIntegrator.DocParams.DocumentElement.GetElement("Devices");
+            var devicesElement = EasyIntegrator.DocParams.DocumentElement.GetElement("Devices");
             string key = "";
             switch (EasyIntegrator.TheSelectedPinPad)
             {
@@ -290,7 +290,7 @@ namespace RentaLia.ViewModels
                 // Only the Vx820, MT30S and S80 have a configured port. Every other pad keeps an
                 // empty port. GetElement is called with true, presumably so that it creates or
                 // tolerates a missing element.
-                _port = xEl.GetElement(key, true).GetAttribute("Port");
+                _port = devicesElement.GetElement(key, true).GetAttribute("Port");
             }
         }
 
@@ -333,7 +333,7 @@ namespace RentaLia.ViewModels
                 _isPax = EasyIntegrator.TheSelectedPinPad == SelectedPINPad.Mt30S || EasyIntegrator.TheSelectedPinPad == SelectedPINPad.S80;
 
                 var cancelWaitTime = 30;
-                Action fProc = null;
+                Action enableCancel = null;
                 var manualProcess = false;
                 switch (EasyIntegrator.TheSelectedPinPad)
                 {
@@ -341,9 +341,9 @@ namespace RentaLia.ViewModels
                         CardEntryModel.ShowVoiceAuth = EasyIntegrator.TransFields.TransType == "CreditForce";
                         // cancelWaitTime is in milliseconds: 165000 is 165 seconds for TransLink
                         // and 5000 is 5 seconds for PAX and MP200. The fallback of 30 is never
-                        // used, because fProc stays null for other pads.
+                        // used, because enableCancel stays null for other pads.
                         cancelWaitTime = 165000;
-                        fProc = () =>
+                        enableCancel = () =>
                         {
                             if (Trans.isVoid(EasyIntegrator.TransFields.TransType)) return;
                             SetCancelCommand(5, new RelayCommand(Cancel, false));
@@ -354,7 +354,7 @@ namespace RentaLia.ViewModels
                         cancelWaitTime = 5000;
                         var device = EasyIntegrator.TheDevice as IEmv;
                         manualProcess = device != null && device.AllowManualEntry;
-                        fProc = () =>
+                        enableCancel = () =>
                         {
                             if (!Trans.isVoid(EasyIntegrator.TransFields.TransType))
                             {
@@ -369,7 +369,7 @@ namespace RentaLia.ViewModels
                         break;
                 }
 
-                if (fProc != null)
+                if (enableCancel != null)
                 {
                     // When manual entry is allowed, this blocks the calling thread, normally the
                     // UI dispatcher, for the whole wait. The dispatcher is flushed first, so the
@@ -378,11 +378,11 @@ namespace RentaLia.ViewModels
                     {
                         ForceRunDispatcher();
                         Thread.Sleep(millisecondsTimeout: cancelWaitTime);
-                        fProc();
+                        enableCancel();
                     }
                     else
                     {
-                        InBackgroundWithDelay(fProc,
+                        InBackgroundWithDelay(enableCancel,
                             TimeSpan.FromMilliseconds(cancelWaitTime));
                     }
                 }
@@ -404,8 +404,7 @@ namespace RentaLia.ViewModels
 
                 if (EasyIntegrator.TheSelectedPinPad == SelectedPINPad.Vx820 || EasyIntegrator.TheSelectedPinPad == SelectedPINPad.S80)
                 {
-                    var device = EasyIntegrator.TheDevice;
-                    device?.ResetPinpad();
+                    EasyIntegrator.TheDevice?.ResetPinpad();
                 }
             }
 
@@ -518,26 +517,24 @@ namespace RentaLia.ViewModels
             SubRegressCommands.Clear();
             var device = EasyIntegrator.TheDevice as IEmv;
             
-            // The name says FSA, but the test is any device that defaults to manual, on a screen
-            // number other than 0, for anything but a void. Such sales start in manual mode and
-            // may offer a swipe button.
-            var isFsaOrNonFsaManualSale = device != null &&
+            // True for any device that defaults to manual, on a screen number other than 0, for
+            // anything but a void. Such sales start in manual mode and may offer a swipe button.
+            var startsInManualEntry = device != null &&
                 device.DefaultToManual && 
                 !Trans.isVoid(EasyIntegrator.TransFields.TransType) &&
                 EasyIntegrator.ConfigFields.ScreenNumber != 0;
 
-            // Despite its name, this is true for any pad except the Vx820 that allows manual
-            // entry. The cast throws if the device does not implement IEmv.
-            bool isClover = EasyIntegrator.TheSelectedPinPad != SelectedPINPad.Vx820 &&
+            // True for any pad except the Vx820 that allows manual entry. The cast throws if the
+            // device does not implement IEmv.
+            bool offersManualEntry = EasyIntegrator.TheSelectedPinPad != SelectedPINPad.Vx820 &&
                             ((IEmv)EasyIntegrator.TheDevice).AllowManualEntry;
 
-            if (_showManualButton && !isFsaOrNonFsaManualSale && isClover && EasyIntegrator.TransFields.TransType != "CreditAddTip" && 
+            if (_showManualButton && !startsInManualEntry && offersManualEntry && EasyIntegrator.TransFields.TransType != "CreditAddTip" && 
                 !Trans.isDebit(EasyIntegrator.TransFields.TransType) && EasyIntegrator.TransFields.TransType != "CreditForce")
             {
                 InBackground(() =>
                 {
-                    var pax = EasyIntegrator.TheDevice as IPax;
-                    if (pax != null)
+                    if (EasyIntegrator.TheDevice is IPax)
                     {
                         SetUpManualEntryButtonForPax();
                     }
@@ -551,7 +548,7 @@ namespace RentaLia.ViewModels
                 });
             }
 
-            if (isFsaOrNonFsaManualSale && !Trans.isDebit(EasyIntegrator.TransFields.TransType) && _showSwipeButton)
+            if (startsInManualEntry && !Trans.isDebit(EasyIntegrator.TransFields.TransType) && _showSwipeButton)
             {
                 MessageBus.Send(new UpdateProgressLabel {Text = "Manual Entry: Waiting for Cashier", IsWaitingMessage = true});
                 _deviceActive = false;
@@ -743,11 +740,10 @@ namespace RentaLia.ViewModels
             CardEntryModel.ShowVoiceAuth = false;
             // With a zero delay the command is still set on a background thread, after this setup
             // has already cleared it.
-            TimeSpan delay = new TimeSpan(hours: 0, minutes: 0, seconds: 0);
             InBackgroundWithDelay(() =>
             {
                 CancelCommand = new RelayCommand(SkipSignature, false);
-            }, delay);
+            }, TimeSpan.Zero);
         }
 
         private void SetupShowSignature()
@@ -1033,7 +1029,7 @@ namespace RentaLia.ViewModels
 
             // Signature status 2 or 3 forces the signature step even when no signature image came
             // back.
-            if ((!string.IsNullOrWhiteSpace(EasyIntegrator.ResultsFields.Signature) && EasyIntegrator.TheDevice.DisplaySignature) || (int.TryParse(extData.SignatureStatusNum, out int logoCode) && (logoCode == 2 || logoCode == 3)))
+            if ((!string.IsNullOrWhiteSpace(EasyIntegrator.ResultsFields.Signature) && EasyIntegrator.TheDevice.DisplaySignature) || (int.TryParse(extData.SignatureStatusNum, out int signatureStatus) && (signatureStatus == 2 || signatureStatus == 3)))
             {
                 ChangeStep(Step.ShowSignature);
             }
@@ -1224,7 +1220,7 @@ namespace RentaLia.ViewModels
             {
                 resultsFields.AuthorizationMode = "Issuer";
                 Regex aidRegex = new Regex(@"(?<=AID[ ]*)[A-Z][0-9]{13}(?=[ ]*)"),
-                    tsiRegex = new Regex(@"(?<=TVR[ ]*)[0-9]{6}[0-9A-F][0-9]{3}(?=[ ]*)"),
+                    tvrRegex = new Regex(@"(?<=TVR[ ]*)[0-9]{6}[0-9A-F][0-9]{3}(?=[ ]*)"),
                     amountInfoRegex = new Regex(@"(?<=TOTAL[ ]*)[A-Z]{3} .(?=[ ]*)"),
                     cvmRegex = new Regex(@"VERIFIED BY [A-Z]+"),
                     arcRegex = new Regex(@"^[0-9A-Z]{2}(?=[ ]*)$");
@@ -1241,7 +1237,7 @@ namespace RentaLia.ViewModels
                     }
                     if (string.IsNullOrEmpty(resultsFields.TVR))
                     {
-                        var match = tsiRegex.Match(receiptLine);
+                        var match = tvrRegex.Match(receiptLine);
                         if (match.Success)
                         {
                             resultsFields.TVR = match.Value;

@@ -178,7 +178,7 @@ namespace RentaLia.ViewModels
                 // Create an image for the captured signature
                 using (Bitmap bmp = Utilities.GetBitmap(EasyIntegrator.ResultsFields.Signature, SelectedPINPad.None))
                 {
-                    // Strip the white-space
+                    // Make the white background transparent
                     using (MemoryStream stream = new MemoryStream())
                     {
                         // MakeTransparent must come before Save so the PNG carries the
@@ -205,7 +205,8 @@ namespace RentaLia.ViewModels
         }
 
         /// <summary>
-        /// Used for Clover-1
+        /// Shows the captured signature for the customer to verify, with Accept and Reject wired
+        /// to answer the given verify-signature request.
         /// </summary>
         /// <param name="verifySignatureRequest"></param>
         private void SetupShowSignature(object verifySignatureRequest)
@@ -239,7 +240,7 @@ namespace RentaLia.ViewModels
                 // Create an image for the captured signature
                 using (Bitmap bmp = Utilities.GetBitmap(EasyIntegrator.ResultsFields.Signature, SelectedPINPad.None))
                 {
-                    // Strip the white-space
+                    // Make the white background transparent
                     using (MemoryStream stream = new MemoryStream())
                     {
                         bmp.MakeTransparent(System.Drawing.Color.White);

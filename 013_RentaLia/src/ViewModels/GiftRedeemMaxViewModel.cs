@@ -33,7 +33,7 @@ namespace RentaLia.ViewModels
             var originalAmount = EasyIntegrator.TransFields.AmountTotal;
             // The balance call sets ResultsFields, so its status is checked before the amount is
             // trusted.
-            var amount = EasyIntegrator.GetGiftBalance();
+            var balance = EasyIntegrator.GetGiftBalance();
 
             if (!EasyIntegrator.ResultsFields.ResultStatus)
             {
@@ -50,20 +50,20 @@ namespace RentaLia.ViewModels
 
             // Example: total 50.00, balance 30.00 gives a partial amount prefilled at 30.00 that
             // the user may edit; a second pass skips this branch because the flag is set.
-            if (!_insufficientFunds && amount < originalAmount && amount > new decimal(0.00))
+            if (!_insufficientFunds && balance < originalAmount && balance > decimal.Zero)
             {
-                MessageBus.Send(new UpdateProgressLabel { Text = string.Format("${0} available on card. Please enter amount to process.", amount) });
+                MessageBus.Send(new UpdateProgressLabel { Text = string.Format("${0} available on card. Please enter amount to process.", balance) });
                 AmountModel.AmountLabel = "PARTIAL AMOUNT";
-                AmountModel.Amount = StaticMethods.FormatAsAmount(amount);
+                AmountModel.Amount = StaticMethods.FormatAsAmount(balance);
                 AmountModel.CanEditAmount = true;
                 AmountModel.ShowSubAmount = true;
-                AmountModel.SubAmount = StaticMethods.FormatAsAmount(amount);
+                AmountModel.SubAmount = StaticMethods.FormatAsAmount(balance);
                 TaxModel.TaxAmount = StaticMethods.FormatAsAmount(EasyIntegrator.TransFields.AmountTotal);
                 _insufficientFunds = true;
                 // Get the amount        
                 ChangeStep(Step.PartialAmount, true);
             }
-            else if (amount <= new decimal(0.00))
+            else if (balance <= decimal.Zero)
             {
                 MessageBus.Send(new UpdateProgressLabel { Text = "$0.00 balance on card." });
                 Thread.Sleep(2000);
@@ -79,8 +79,7 @@ namespace RentaLia.ViewModels
                 {
                     // The original total is kept before the entered partial amount replaces it.
                     EasyIntegrator.TransFields.originalAmount = EasyIntegrator.TransFields.AmountTotal;
-                    var amt = StaticMethods.ParseDecimal(this.AmountModel.Amount);
-                    EasyIntegrator.TransFields.AmountTotal = amt;
+                    EasyIntegrator.TransFields.AmountTotal = StaticMethods.ParseDecimal(this.AmountModel.Amount);
                     _insufficientFunds = false;
                 }
                 else

@@ -84,7 +84,7 @@ namespace RentaLia.ViewModels
                 // Create an image for the captured signature
                 using (Bitmap bmp = Utilities.GetBitmap(EasyIntegrator.ResultsFields.Signature, SelectedPINPad.None))
                 {
-                    // Strip the white-space
+                    // Make the white background transparent
                     using (MemoryStream stream = new MemoryStream())
                     {
                         bmp.MakeTransparent(System.Drawing.Color.White);

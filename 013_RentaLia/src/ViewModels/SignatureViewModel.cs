@@ -46,7 +46,7 @@ namespace RentaLia.ViewModels
                 // Create an image for the captured signature
                 using (Bitmap bmp = Utilities.GetBitmap(signature, SelectedPINPad.None))
                 {
-                    // Strip the white-space
+                    // Make the white background transparent
                     using (MemoryStream stream = new MemoryStream())
                     {
                         bmp.MakeTransparent(System.Drawing.Color.White);

@@ -25,8 +25,7 @@ namespace RentaLia.ViewModels
             ContextControl     = Kernel.Container.GetInstance<ICustomerInfoView>();
             ContentControl     = Kernel.Container.GetInstance<IUpdateExpirationDateControl>();
             ProgressButtonLabel   = "SAVE";
-            // The second argument disables MVVM Light's command-manager requery, so the command's
-            // state is not re-evaluated by WPF.
+            // The second argument is keepTargetAlive: false holds Save through a weak reference.
             ProgressButtonCommand = new RelayCommand(Save, false);
             RegressButtonLabel    = "CANCEL";
             RegressButtonCommand  = new RelayCommand(Cancel, false);

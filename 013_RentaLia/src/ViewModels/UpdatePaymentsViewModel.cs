@@ -436,11 +436,11 @@ namespace RentaLia.ViewModels
             // These values are snapshotted before authorizing because preAuth and GenericVoid can
             // overwrite transaction and customer fields. They are restored after the attempt,
             // whatever its result.
-            var oldAccount = EasyIntegrator.Customer.CustomerRef;
-            var tempTrans = EasyIntegrator.TransFields.TransType;
-            var tempZip = EasyIntegrator.TransFields.BillingZip;
-            var tempAdd = EasyIntegrator.TransFields.BillingStreetAddress;
-            var tempFill = EasyIntegrator.Customer.customerFields.Copy();
+            var savedCustomerRef = EasyIntegrator.Customer.CustomerRef;
+            var savedTransType = EasyIntegrator.TransFields.TransType;
+            var savedZip = EasyIntegrator.TransFields.BillingZip;
+            var savedStreetAddress = EasyIntegrator.TransFields.BillingStreetAddress;
+            var savedCustomerFields = EasyIntegrator.Customer.customerFields.Copy();
 
             var validationResults = _cardEntryValidator.Validate(CardEntryModel).ToArray();
 
@@ -503,8 +503,8 @@ namespace RentaLia.ViewModels
                     trans.UniqueTransRef = null;
                     // Restores the customer reference before the method is saved, so the method is
                     // attached to the customer who was open when this screen started.
-                    EasyIntegrator.Customer.CustomerRef = oldAccount;
-                    // don't attempt to save payment if preauth failed
+                    EasyIntegrator.Customer.CustomerRef = savedCustomerRef;
+                    // Save only for a real (not fake) customer whose AVS/CVV answer was accepted.
                     if (!(isFake) && acceptCvvInfo)
                     {
                         MessageBus.Send(new UpdateProgressLabel{Text = "Saving payment method..."});
@@ -562,10 +562,10 @@ namespace RentaLia.ViewModels
                 }
                 // These restores run after both a good and a bad authorization, but not after a
                 // validation failure, where nothing was changed.
-                EasyIntegrator.TransFields.TransType = tempTrans;
-                EasyIntegrator.TransFields.BillingZip = tempZip;
-                EasyIntegrator.TransFields.BillingStreetAddress = tempAdd;
-                EasyIntegrator.Customer.customerFields = tempFill;
+                EasyIntegrator.TransFields.TransType = savedTransType;
+                EasyIntegrator.TransFields.BillingZip = savedZip;
+                EasyIntegrator.TransFields.BillingStreetAddress = savedStreetAddress;
+                EasyIntegrator.Customer.customerFields = savedCustomerFields;
                 // Focus changes are suppressed here because focus is set explicitly at the end of
                 // this method.
                 MessageBus.Send(new ClearCreditForm { AllowFocusChange = false });

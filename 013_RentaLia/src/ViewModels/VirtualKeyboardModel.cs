@@ -429,9 +429,9 @@ namespace RentaLia.ViewModels
         }
 
         /// <summary>
-        /// The getter keeps the index inside 0 to Count - 1 by resetting Count to 0. It only
-        /// handles an index one past the end, which is all AlphaCommand can produce. A larger value
-        /// set through the setter is not wrapped.
+        /// The getter keeps the index inside 0 to Count - 1 by resetting an index equal to Count
+        /// to 0. It only handles an index one past the end, which is all AlphaCommand can produce.
+        /// A larger value set through the setter is not wrapped.
         /// </summary>
         public int CommandSetIndex
         {

@@ -134,8 +134,7 @@ namespace RentaLia.ViewModels.Abstract
                 }, DispatcherPriority.Normal);
             });
 
-            var version = EasyIntegrator.SetupQuickInfo;
-            Version = version;
+            Version = EasyIntegrator.SetupQuickInfo;
 
             CanEditOnInputControl = true;
             CanEditOnSummaryControl = true;
@@ -399,14 +398,14 @@ namespace RentaLia.ViewModels.Abstract
         {
             // A configured timeout of zero means "use the default", so the screen closes after 60
             // seconds; any other value is taken as seconds, e.g. 15 gives a due time of 15000 ms.
-            int resultsScreenTimer = EasyIntegrator.ConfigFields.ResultsScreenTimeout == 0
+            int timeoutSeconds = EasyIntegrator.ConfigFields.ResultsScreenTimeout == 0
                 ? 60
                 : EasyIntegrator.ConfigFields.ResultsScreenTimeout;
 
             // Period 0 makes the timer fire once only. The callback runs on a thread-pool thread,
             // not the UI thread. Starting again replaces the field without disposing the previous
             // timer.
-            _resultsScreenTimer = new Timer(ResultsScreenTimeout, null, resultsScreenTimer * 1000, 0);
+            _resultsScreenTimer = new Timer(ResultsScreenTimeout, null, timeoutSeconds * 1000, 0);
         }
 
         private void ResultsScreenTimeout(object state)

@@ -257,16 +257,16 @@ namespace RentaLia.ViewModels.Abstract
                 return;
             }
 
-            var defaultToManual = (EasyIntegrator.TheDevice as IEmv);
+            var emvDevice = EasyIntegrator.TheDevice as IEmv;
             // The screen opens straight in manual mode only for an EMV device set to default to
             // manual, on a non-void transaction with a non-zero screen number.
-            var manualEntry = defaultToManual != null
-                              && defaultToManual.DefaultToManual
+            var manualEntry = emvDevice != null
+                              && emvDevice.DefaultToManual
                               && !EasyIntegrator.TransFields.TransType.isVoid()
                               && EasyIntegrator.ConfigFields.ScreenNumber != 0;
 
             var allowManualEntry = EasyIntegrator.TheSelectedPinPad != SelectedPINPad.Vx820 &&
-                                   defaultToManual != null && defaultToManual.AllowManualEntry;
+                                   emvDevice != null && emvDevice.AllowManualEntry;
 
             MessageBus.Send(!manualEntry ?
                 new UpdateProgressLabel { Text = "Connecting to Terminal", IsWaitingMessage = true }
