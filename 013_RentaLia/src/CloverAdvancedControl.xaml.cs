@@ -42,8 +42,8 @@ namespace RentaLia
             InitializeComponent();
             // Devices, Pinpads and the Clover element are resolved once. Save writes into the same
             // element held in DocParams.
-            var elem = StaticMethods.GetElement(_easyIntegrator.DocParams.DocumentElement, "Devices");
-            _pinpads = StaticMethods.GetElement(elem, "Pinpads");
+            var devicesElement = StaticMethods.GetElement(_easyIntegrator.DocParams.DocumentElement, "Devices");
+            _pinpads = StaticMethods.GetElement(devicesElement, "Pinpads");
             _elem = StaticMethods.GetElement(_pinpads, DEVICENAME);
             // GetField supplies text for the free-form fields. None of these values is validated
             // before Save writes it back.
@@ -148,7 +148,7 @@ namespace RentaLia
             Content = _easyIntegrator.TheDevice.GetUserControl();
         }
 
-        #region .2 IDeviceControl implementatiom
+        #region IDeviceControl implementation
 
         void IDeviceControl.Dispose()
         {
@@ -159,7 +159,7 @@ namespace RentaLia
 
         #endregion
 
-        #region .2 IDisposable
+        #region IDisposable
 
         /// <summary>
         /// Disposing through IDisposable does nothing, so callers that need the dispatcher stopped

@@ -162,9 +162,9 @@ namespace RentaLia
             // Devices, Pinpads and the Clover element are looked up in the shared configuration
             // document. Every later read and write goes through _elem and _pinpads, so changes
             // land in that shared document.
-            var servicesElement = StaticMethods.GetElement(_easyIntegrator.DocParams.DocumentElement, "Devices");
+            var devicesElement = StaticMethods.GetElement(_easyIntegrator.DocParams.DocumentElement, "Devices");
             
-            _pinpads = StaticMethods.GetElement(servicesElement, "Pinpads");
+            _pinpads = StaticMethods.GetElement(devicesElement, "Pinpads");
             _elem = StaticMethods.GetElement(_pinpads, DEVICENAME);
             
 
@@ -269,7 +269,7 @@ namespace RentaLia
                 _easyIntegrator.Log.log(
                     $"Exception in Loading Card Entry Method. Defaulting to Swipe, Chip and Contactless - {ex.Message}",
                             Verbosity.Info);
-                CardEntryMethod = 0x08707;
+                CardEntryMethod = CARD_ENTRY_METHOD_MAG_STRIPE | CARD_ENTRY_METHOD_ICC_CONTACT | CARD_ENTRY_METHOD_NFC_CONTACTLESS;
             }
             // This runs after CardEntryMethod is set, so the separate CardNotPresent attribute
             // replaces whatever the manual bit in CardEntry said for the CNP box.

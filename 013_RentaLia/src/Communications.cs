@@ -39,9 +39,9 @@ namespace RentaLia
 
         private readonly BackgroundWorker _bgwStop = new BackgroundWorker();
 
-        public Communications(MainWindow dlgServerx, EiManager eiManagerx) {
-            _dlgServer = dlgServerx;
-            _eiManager = eiManagerx;
+        public Communications(MainWindow dlgServer, EiManager eiManager) {
+            _dlgServer = dlgServer;
+            _eiManager = eiManager;
 
             _bgwStop.DoWork += bgwStopDoIt;
             _bgwStop.RunWorkerAsync();
@@ -222,7 +222,7 @@ namespace RentaLia
                     if (isBusy)
                         handler.Send(byteData);
                     else
-                        handler.BeginSend(byteData, 0, byteData.Length, 0,
+                        handler.BeginSend(byteData, 0, byteData.Length, SocketFlags.None,
                             SendCallback, handler);
                 }
                 catch (ObjectDisposedException)
@@ -232,7 +232,7 @@ namespace RentaLia
                 }
                 catch (SocketException ex)
                 {
-                    if (ex.ErrorCode == 10054 || ex.ErrorCode == 10053)
+                    if (ex.ErrorCode == (int)SocketError.ConnectionReset || ex.ErrorCode == (int)SocketError.ConnectionAborted)
                     {
                         MessageBus.Send(new LogMessage { Text = "----- Undelivered Response -----" + data });
                         _dlgServer.Undelivered++;
@@ -279,7 +279,7 @@ namespace RentaLia
                 var handler = (Socket) ar.AsyncState;
 
                 // Complete sending the data to the remote device.
-                var bytesSent = handler.EndSend(ar);
+                handler.EndSend(ar);
 
                 handler.Shutdown(SocketShutdown.Both);
                 handler.Close();
@@ -298,7 +298,7 @@ namespace RentaLia
                 var handler = (Socket)ar.AsyncState;
 
                 // Complete sending the data to the remote device.
-                var bytesSent = handler.EndSend(ar);
+                handler.EndSend(ar);
             }
             catch (Exception ex)
             {
@@ -451,7 +451,7 @@ namespace RentaLia
                 {
                     MessageBus.Send(new LogMessage { Text = "Socket timed out while waiting for data. Asking proxy to re-send data." });
                     state.sb.Length = 0;
-                    handler?.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0, ReadCallback, state);
+                    handler?.BeginReceive(state.buffer, 0, StateObject.BufferSize, SocketFlags.None, ReadCallback, state);
                     handler?.Send(new byte[] { Convert.ToByte(NAK) });
                 }
                 else
@@ -495,7 +495,7 @@ namespace RentaLia
 
                 var state = new StateObject{ workSocket = handler };
                 MessageBus.Send(new LogMessage { Text = "Trying to BeginReceive on socket in Communications.AcceptCallback." });
-                handler.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0, ReadCallback, state);
+                handler.BeginReceive(state.buffer, 0, StateObject.BufferSize, SocketFlags.None, ReadCallback, state);
             }
             catch (ObjectDisposedException)
             {

@@ -278,14 +278,13 @@ namespace RentaLia
                 try
                 {
                     // remove
-                    s = System.Text.RegularExpressions.Regex.Replace(s, System.Convert.ToString((char)3), "");
+                    s = System.Text.RegularExpressions.Regex.Replace(s, System.Convert.ToString(Communications.ETX), "");
                     // A null XmlResolver keeps the parser from resolving external entities or
                     // DTDs.
                     var doc = new XmlDocument {XmlResolver = null};
                     doc.LoadXml(s);
-                    var elem = doc.DocumentElement;
-                    var cmd = doc.DocumentElement.Name;
-                    if (cmd.Equals("Document") || cmd.Equals("Devices")) return s;// nothing 
+                    var rootName = doc.DocumentElement.Name;
+                    if (rootName.Equals("Document") || rootName.Equals("Devices")) return s;// nothing 
                 }
                 catch (Exception e)
                 {
@@ -353,12 +352,12 @@ namespace RentaLia
 
                     if (!isSetup && (string.IsNullOrWhiteSpace(Ei.ConfigFields.LocationId) || string.IsNullOrWhiteSpace(Ei.ConfigFields.ComputerId) || !Ei.ValidateComputerId()))
                     {
-                        // ihr prefers a freshly fetched value and falls back to the stored one.
-                        // For example, ihr("", "A") gives "A". When no computer id can be found
-                        // either way, the command is not run and an error result is returned
-                        // instead.
-                        var newLocationId = ihr(Ei.GetLocationId(false), Ei.ConfigFields.LocationId);
-                        var newComputerId = ihr(Ei.GetComputerId(newLocationId), Ei.ConfigFields.ComputerId);
+                        // FirstNonBlank prefers a freshly fetched value and falls back to the
+                        // stored one. For example, FirstNonBlank("", "A") gives "A". When no
+                        // computer id can be found either way, the command is not run and an
+                        // error result is returned instead.
+                        var newLocationId = FirstNonBlank(Ei.GetLocationId(false), Ei.ConfigFields.LocationId);
+                        var newComputerId = FirstNonBlank(Ei.GetComputerId(newLocationId), Ei.ConfigFields.ComputerId);
 
                         if (string.IsNullOrEmpty(newComputerId))
                         {
@@ -430,15 +429,13 @@ namespace RentaLia
                     case "ProcessID":
                         return processID;
                     case "Setup":
-                        var results = this.Ei.Setup(xml);
-                        return results;
+                        return this.Ei.Setup(xml);
                     case "StopEIServer":
                         MessageBus.Send(new LogMessage {Text = "Server Stopped"});
                         Communications.RequestedToStop = true;
                         return "";
                     case "SetDevices":
-                        var r = this.Ei.SetDevices(xml);
-                        return r;
+                        return this.Ei.SetDevices(xml);
                     case "ResetPinpad":
                         this.Ei.ResetPinpad();
                         break;
@@ -666,7 +663,7 @@ namespace RentaLia
             }
         }
 
-        internal static string ihr(string val1, string val2) => string.IsNullOrWhiteSpace(val1) ? val2 : val1;
+        internal static string FirstNonBlank(string preferred, string fallback) => string.IsNullOrWhiteSpace(preferred) ? fallback : preferred;
 
         /// <summary>Command names the listener tests before dispatching a request.</summary>
         public static class eStrCommand

@@ -12,11 +12,6 @@ namespace RentaLia
     /// </summary>
     public partial class EnterPassword : Window, IEnterPassword, IDisposable
     {
-        /// <summary>
-        /// Explicit interface members below forward one-to-one to the Window members of the same
-        /// name, so callers holding only an IEnterPassword drive this window exactly as if they
-        /// held the Window.
-        /// </summary>
         private readonly IEasyIntegrator _easyIntegrator;
 
         /// <summary>

@@ -207,11 +207,9 @@ namespace RentaLia
 					return;
 				}
 
-				const byte CMDSUCCESS = 0x00;
-
 				// Any nonzero operation status ends handling silently, with no retry and no
 				// display.
-				if ((byte)e.OpStatus != CMDSUCCESS)
+				if (e.OpStatus != OpStatus.OK)
 					return;
 
 				if (e.CardStatus == CardStatus.OK)

@@ -141,9 +141,7 @@ namespace RentaLia {
                 // parsing.
                 var document = new XmlDocument { XmlResolver = null };
                 document.LoadXml(xml);
-                XmlElement root = document.DocumentElement;
-                string command = root.GetAttribute("Command");
-                return command;
+                return document.DocumentElement.GetAttribute("Command");
             } catch (Exception e) {
                 MessageBus.Send(new LogMessage { Text = string.Format("Exception in MainWindow.GetCommand : {0}", e.Message) });
                 return "Unknown";

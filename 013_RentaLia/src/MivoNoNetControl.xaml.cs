@@ -75,12 +75,12 @@ namespace RentaLia
             _easyIntegrator.CommunicationFields.MultiLocationPassword = Hatzfana.hatzfen(pbMasterLocationPin.Password);
             _easyIntegrator.ConfigFields.Recurring = cbRecurringPayments.IsChecked.Value;
             _easyIntegrator.CommunicationFields.IsMultiLocation = cbUseMasterLocation.IsChecked.Value;
-            int.TryParse(tbEiServerTimeout.Text, out var to);
-            int.TryParse(tbResultsScreenTimeout.Text, out var rs);
-            int.TryParse(tbServerPort.Text, out var pt);
-            _easyIntegrator.CommunicationFields.EiTimeout = to == 0 ? 3600 : to;
-            _easyIntegrator.ConfigFields.ResultsScreenTimeout = rs == 0 ? 60 : rs;
-            _easyIntegrator.CommunicationFields.EiPort = pt == 0 ? 8000 : pt;
+            int.TryParse(tbEiServerTimeout.Text, out var timeoutSeconds);
+            int.TryParse(tbResultsScreenTimeout.Text, out var screenTimeoutSeconds);
+            int.TryParse(tbServerPort.Text, out var serverPort);
+            _easyIntegrator.CommunicationFields.EiTimeout = timeoutSeconds == 0 ? 3600 : timeoutSeconds;
+            _easyIntegrator.ConfigFields.ResultsScreenTimeout = screenTimeoutSeconds == 0 ? 60 : screenTimeoutSeconds;
+            _easyIntegrator.CommunicationFields.EiPort = serverPort == 0 ? 8000 : serverPort;
 
             _parameters.SetAttribute(MultiLocPassword, _easyIntegrator.CommunicationFields.MultiLocationPassword);
             _parameters.SetAttribute(MultiLocUserName, _easyIntegrator.CommunicationFields.MultiLocationUserName);

@@ -211,7 +211,7 @@ namespace RentaLia
 			{
 				SetDevice();
 				btnStartProcess.IsEnabled = false;
-				var startGcThread = new Thread(() => 
+				var testThread = new Thread(() => 
 				{
 					// Runs off the UI thread; the button is re-enabled through the Dispatcher
 					// because only the UI thread may touch it.
@@ -226,7 +226,7 @@ namespace RentaLia
 					}
 					Dispatcher.BeginInvoke(new Action(() => btnStartProcess.IsEnabled = true));
 				}){IsBackground = true};
-				startGcThread.Start();
+				testThread.Start();
 			}
 			catch (Exception ex)
 			{
@@ -338,12 +338,12 @@ namespace RentaLia
 			// before calling here.
 			string tempStoragePath = $"{Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)}\\GalriNex\\EIServer\\Mt30Resources\\";
 
-			var startGcThread = new Thread(() =>
+			var uploadThread = new Thread(() =>
 			{
-				var lsc = new ControlHelpers.UpdateContent(ControlHelpers.UpdateContentControl);
-				var lsv = new ControlHelpers.UpdateVisibility(ControlHelpers.UpdateControlVisibility);
-				Dispatcher.BeginInvoke(lsc, lblStatus, "Please Wait");
-				Dispatcher.BeginInvoke(lsv, btnStartProcess, Visibility.Hidden);
+				var updContent = new ControlHelpers.UpdateContent(ControlHelpers.UpdateContentControl);
+				var updVisibility = new ControlHelpers.UpdateVisibility(ControlHelpers.UpdateControlVisibility);
+				Dispatcher.BeginInvoke(updContent, lblStatus, "Please Wait");
+				Dispatcher.BeginInvoke(updVisibility, btnStartProcess, Visibility.Hidden);
 				try
 				{
 					// validate image;
@@ -397,11 +397,11 @@ namespace RentaLia
 				{
 					// clean up temp images.
 					if (Directory.Exists(tempStoragePath)) Directory.Delete(tempStoragePath, true);
-					Dispatcher.BeginInvoke(lsc, lblStatus, string.Empty);
-					Dispatcher.BeginInvoke(lsv, btnStartProcess, Visibility.Visible);
+					Dispatcher.BeginInvoke(updContent, lblStatus, string.Empty);
+					Dispatcher.BeginInvoke(updVisibility, btnStartProcess, Visibility.Visible);
 				}
 			}){IsBackground = true};
-			startGcThread.Start();
+			uploadThread.Start();
 
 		}
 
@@ -416,12 +416,12 @@ namespace RentaLia
 				return;
 			}
 
-			var startGcThread = new Thread(() => 
+			var downloadThread = new Thread(() => 
 			{
-				var lsc = new ControlHelpers.UpdateContent(ControlHelpers.UpdateContentControl);
-				var lsv = new ControlHelpers.UpdateVisibility(ControlHelpers.UpdateControlVisibility);
-				Dispatcher.BeginInvoke(lsc, lblStatus, "Please Wait");
-				Dispatcher.BeginInvoke(lsv, btnStartProcess, Visibility.Hidden);
+				var updContent = new ControlHelpers.UpdateContent(ControlHelpers.UpdateContentControl);
+				var updVisibility = new ControlHelpers.UpdateVisibility(ControlHelpers.UpdateControlVisibility);
+				Dispatcher.BeginInvoke(updContent, lblStatus, "Please Wait");
+				Dispatcher.BeginInvoke(updVisibility, btnStartProcess, Visibility.Hidden);
 				// download image to temp storage then call into upload method.
 				string tempStoragePath = $"{Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)}\\GalriNex\\EIServer\\Mt30Resources\\";
 				string imageFile = $"{tempStoragePath}mt30_ad0.bmp";
@@ -434,8 +434,8 @@ namespace RentaLia
 						if (image == null)
 						{
 							MessageBus.Send(new ShowAlertMessage { Message = "No image to download." });
-							Dispatcher.BeginInvoke(lsc, lblStatus, string.Empty);
-							Dispatcher.BeginInvoke(lsv, btnStartProcess, Visibility.Visible);
+							Dispatcher.BeginInvoke(updContent, lblStatus, string.Empty);
+							Dispatcher.BeginInvoke(updVisibility, btnStartProcess, Visibility.Visible);
 							return;
 						}
 						if(!Directory.Exists(tempStoragePath)) Directory.CreateDirectory(tempStoragePath);
@@ -445,8 +445,8 @@ namespace RentaLia
 				catch (Exception ex)
 				{
 					MessageBus.Send(new LogMessage { Text = $"Exception in MT30Control.btnDownloadImage_Click - {ex.Message}" });
-					Dispatcher.BeginInvoke(lsc, lblStatus, string.Empty);
-					Dispatcher.BeginInvoke(lsv, btnStartProcess, Visibility.Visible);
+					Dispatcher.BeginInvoke(updContent, lblStatus, string.Empty);
+					Dispatcher.BeginInvoke(updVisibility, btnStartProcess, Visibility.Visible);
 					return;
 				}
 				// Runs on the download thread, so UploadImage starts its own thread from here; the
@@ -454,7 +454,7 @@ namespace RentaLia
 				// block.
 				UploadImage(imageFile, false);
 			}){IsBackground = true};
-			startGcThread.Start();
+			downloadThread.Start();
 		}
 
 		private void btnStartProcess_Click(object sender, RoutedEventArgs e)

@@ -2143,9 +2143,9 @@ namespace RentaLia {
             }
 
             OpenFileDialog fileDialog;
-            // PNG is offered only when a subtype is known and it is either A35RC, or an Android
-            // PAX device, or S920 or PX7. Every other case, including an empty subtype, asks for a
-            // 24-bit BMP.
+            // PNG is offered only when a subtype is known, the device is an Android PAX device or
+            // S920 or PX7, and the subtype is not A35RC. Every other case, including an empty
+            // subtype, asks for a 24-bit BMP.
             if (!string.IsNullOrEmpty(PaxDeviceSubTypes.CurrentPaxDeviceSubtype) &&
                 !(!StaticMethods.IsPaxAndroidDevice() &&
                   !PaxDeviceSubTypes.CurrentPaxDeviceSubtype.ToUpper().Equals("S920") &&
@@ -2483,10 +2483,10 @@ namespace RentaLia {
             _easyIntegrator.TheDevice = (IDevice)BritetecHAL.BritetecHal.LoadAssembly<IEmv>(_easyIntegrator, "ZalraVex.Mt30S.dll", "ZalraVex.Mt30S.Mt30S");
             _easyIntegrator.TheDevice.SetPort(cbPort.Text);
 
-            var action = ((IEmv)_easyIntegrator.TheDevice).TestGetSwipe();
+            var swipeResult = ((IEmv)_easyIntegrator.TheDevice).TestGetSwipe();
 
             MessageBus.Send(new ShowAlertMessage {
-                Message = action
+                Message = swipeResult
             });
         }
 
@@ -2495,11 +2495,11 @@ namespace RentaLia {
 
             _easyIntegrator.TheDevice = (IDevice)BritetecHAL.BritetecHal.LoadAssembly<IEmv>(_easyIntegrator, "ZalraVex.Mt30S.dll", "ZalraVex.Mt30S.Mt30S");
             _easyIntegrator.TheDevice.SetPort(cbPort.Text);
-            var action = ((IEmv)_easyIntegrator.TheDevice).TestGiftGetSwipe();
+            var swipeResult = ((IEmv)_easyIntegrator.TheDevice).TestGiftGetSwipe();
 
             MessageBus.Send(new ShowAlertMessage
             {
-                Message = action
+                Message = swipeResult
             });
         }
 
@@ -2527,7 +2527,7 @@ namespace RentaLia {
 
                     // The file PaxVars.ini in the application folder lists one terminal variable
                     // name per line. Each line is queried in turn.
-                    var executable = AppDomain.CurrentDomain.BaseDirectory + "PaxVars.ini";
+                    var varsFilePath = AppDomain.CurrentDomain.BaseDirectory + "PaxVars.ini";
                     // The log file name carries a timestamp to the minute, for example
                     // PAXSettings-2024_03_05T15_07.log. A second dump within the same minute
                     // overwrites the first.
@@ -2535,7 +2535,7 @@ namespace RentaLia {
                                          DateTime.Now.ToString("yyyy_MM_ddTHH_mm") + ".log";
 
 
-                    var ps = File.ReadAllLines(executable);
+                    var variableNames = File.ReadAllLines(varsFilePath);
                     var results = "";
 
 
@@ -2551,7 +2551,7 @@ namespace RentaLia {
                     // while each variable is read.
                     settingsPanel.Show();
 
-                    foreach (var item in ps)
+                    foreach (var item in variableNames)
                     {
                         // Each output line is "name<tab>value". A blank name produces an empty
                         // value, because GetVariable returns empty without querying the device.
@@ -2614,8 +2614,8 @@ namespace RentaLia {
                 var localTime = string.Empty;
                 // Both flags start true so that a missing terminal time still colours Message2
                 // red.
-                var timeOff = true;
-                var timeOff2 = true;
+                var offByOverAnHour = true;
+                var offByOverThreeMinutes = true;
                 var dateTime = GetVariable("dateTime");
 
 
@@ -2633,15 +2633,15 @@ namespace RentaLia {
                     var myDateTime = DateTime.Now;
                     // The terminal clock counts as out of sync past one hour of drift in either
                     // direction. For example, a difference of 61 minutes gives TotalHours of about
-                    // 1.02, so timeOff is true.
-                    timeOff = Math.Abs(myDateTime.Subtract(TerminalDateTime).TotalHours) > 1;
+                    // 1.02, so offByOverAnHour is true.
+                    offByOverAnHour = Math.Abs(myDateTime.Subtract(TerminalDateTime).TotalHours) > 1;
                     // The second threshold is three minutes. Drift between 3 and 60 minutes shows
                     // the "invalid date time" text rather than the out-of-sync text, and both
                     // cases colour the line red.
-                    timeOff2 = Math.Abs(myDateTime.Subtract(TerminalDateTime).TotalMinutes) > 3;
-                    localTime = timeOff
+                    offByOverThreeMinutes = Math.Abs(myDateTime.Subtract(TerminalDateTime).TotalMinutes) > 3;
+                    localTime = offByOverAnHour
                         ? $"PAX Terminal Time {TerminalDateTime} OUT OF SYNC"
-                        : timeOff2 ? "Terminal returned invalid date time." : $"PAX Terminal Time {TerminalDateTime}";
+                        : offByOverThreeMinutes ? "Terminal returned invalid date time." : $"PAX Terminal Time {TerminalDateTime}";
                 }
 
                 result = _easyIntegrator.TheDevice.CheckConnection();
@@ -2653,9 +2653,9 @@ namespace RentaLia {
                             ? "Successfully connected to " + PaxDeviceSubTypes.CurrentPaxDeviceSubtype + " device"
                             : "Cannot connect to device",
                         Message2 = result ? localTime : "",
-                        Message2Color = timeOff || timeOff2
-                            ? new SolidColorBrush { Color = Color.FromRgb(255, 0, 0) }
-                            : new SolidColorBrush { Color = Color.FromRgb(255, 255, 255) }
+                        Message2Color = offByOverAnHour || offByOverThreeMinutes
+                            ? new SolidColorBrush { Color = System.Windows.Media.Colors.Red }
+                            : new SolidColorBrush { Color = System.Windows.Media.Colors.White }
                     });
 
                 // Re-enabling is queued through the dispatcher so it runs after the alert has been
@@ -2700,10 +2700,10 @@ namespace RentaLia {
                     _easyIntegrator.TheDevice = (IDevice)BritetecHAL.BritetecHal.LoadAssembly<IPax>(_easyIntegrator, "ZalraVex.Mt30S.dll", "ZalraVex.Mt30S.Mt30S");
                     _easyIntegrator.TheDevice.SetPort(cbPort.Text);
                     var success = false;
-                    var sti = new Thread(() =>
+                    var setTimeThread = new Thread(() =>
                     {
-                        var swVar = GetVariable("dateTime");
-                        if (string.IsNullOrWhiteSpace(swVar))
+                        var terminalDateText = GetVariable("dateTime");
+                        if (string.IsNullOrWhiteSpace(terminalDateText))
                         {
                             MessageBus.Send(new ShowAlertMessage
                             {
@@ -2715,8 +2715,8 @@ namespace RentaLia {
                         // The terminal's dateTime variable is parsed as exactly 14 digits,
                         // yyyyMMddHHmmss, with the invariant culture. Any other shape is reported
                         // as an invalid date time.
-                        DateTime Current;
-                        if (!DateTime.TryParseExact(swVar, "yyyyMMddHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out Current))
+                        DateTime terminalTime;
+                        if (!DateTime.TryParseExact(terminalDateText, "yyyyMMddHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out terminalTime))
                         {
                             MessageBus.Send(new ShowAlertMessage
                             {
@@ -2734,7 +2734,7 @@ namespace RentaLia {
                             var questionDialog = dialog.SetViewModel<IBritetecQuestionDialogViewModel>();
 
                             questionDialog.Title = "Terminal Time";
-                            questionDialog.Message = $"Current Terminal Time is: {Current}" + Environment.NewLine +
+                            questionDialog.Message = $"Current Terminal Time is: {terminalTime}" + Environment.NewLine +
                                                      Environment.NewLine + $"Set Time to: {myTime.ToString("G")}";
 
                             dialog.ShowDialog();
@@ -2752,12 +2752,12 @@ namespace RentaLia {
                     });
                     // WPF windows need a single-threaded apartment. Without this, showing the
                     // dialog from this worker thread throws.
-                    sti.SetApartmentState(ApartmentState.STA);
+                    setTimeThread.SetApartmentState(ApartmentState.STA);
 
-                    sti.Start();
+                    setTimeThread.Start();
                     // Join makes success final before it is reported. The UI thread stays blocked
                     // while the question dialog is open.
-                    sti.Join();
+                    setTimeThread.Join();
 
                     MessageBus.Send(new ShowAlertMessage
                     {

@@ -51,7 +51,7 @@ namespace RentaLia
         }
 
         /// <summary>Salva os dados na tela</summary>
-        /// <returns>True caso os dados na tela sejam válidos, senão False</returns>
+        /// <returns>Always true; nothing is validated.</returns>
         public bool Save()
         {
             // IsChecked is a nullable bool, so the stored text is "True", "False" or empty.

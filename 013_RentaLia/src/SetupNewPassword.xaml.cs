@@ -79,12 +79,12 @@ namespace RentaLia
         private void TbPassword_OnKeyDown(object sender, KeyEventArgs e)
         {
             lblPasswordStrength.Visibility = tbPassword.Password.Length > 0 ? Visibility.Visible : Visibility.Hidden;
-            var stringLength = tbPassword.Password.Length >= 6;
-            var isSimpleComplex = stringLength && tbPassword.Password.ContainsDigits();
-            var isVeryComplex = stringLength && tbPassword.Password.ContainsSpecialCharacters();
+            var isLongEnough = tbPassword.Password.Length >= 6;
+            var hasDigit = isLongEnough && tbPassword.Password.ContainsDigits();
+            var hasSpecialCharacter = isLongEnough && tbPassword.Password.ContainsSpecialCharacters();
 
-            if (isSimpleComplex & isVeryComplex) SetStrength(new SolidColorBrush(Colors.Green), "Very Strong");
-            else if (stringLength) SetStrength(new SolidColorBrush(Colors.Yellow), "Strong");
+            if (hasDigit & hasSpecialCharacter) SetStrength(new SolidColorBrush(Colors.Green), "Very Strong");
+            else if (isLongEnough) SetStrength(new SolidColorBrush(Colors.Yellow), "Strong");
             else SetStrength(_redBrush, "Weak");
 
             if (e.Key == Key.Return) tbConfirmPassword.Focus();

@@ -57,9 +57,9 @@ namespace RentaLia
         {
             var location = Assembly.GetExecutingAssembly().Location;
             FileSystemInfo fileInfo = new FileInfo(location);
-            var userSpecificString = fileInfo.Name;
+            var mutexName = fileInfo.Name;
             bool mutexIsNew;
-            mutex = new Mutex(true, userSpecificString, out mutexIsNew);
+            mutex = new Mutex(true, mutexName, out mutexIsNew);
             // The mutex is released at once when it is new, so it only marks that a copy exists
             // while the handle stays referenced.
             if (mutexIsNew) mutex.ReleaseMutex();

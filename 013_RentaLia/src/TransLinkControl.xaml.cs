@@ -80,12 +80,12 @@ namespace RentaLia {
           var ipDevices = _ipDeviceRequests.GetIpDevicesForLocation(locationId);
           var selectedDevice = _ipDeviceRequests.GetIpDeviceForComputer(computerId);
 
-          var ipDevices1 = ipDevices as ICollection<IpDevice> ?? ipDevices.ToList();
-          if (ipDevices1.Any()) {
-            cbDevice.ItemsSource = ipDevices1;
+          var deviceList = ipDevices as ICollection<IpDevice> ?? ipDevices.ToList();
+          if (deviceList.Any()) {
+            cbDevice.ItemsSource = deviceList;
             // An ID of 0 is treated as no device assigned to this computer.
             if (selectedDevice != null && selectedDevice.ID != default(long)) {
-              cbDevice.SelectedItem = ipDevices1.FirstOrDefault(x => x.ID == selectedDevice.ID);
+              cbDevice.SelectedItem = deviceList.FirstOrDefault(x => x.ID == selectedDevice.ID);
             } else {
               // Picks the first entry.
               cbDevice.SelectedIndex = 0;
@@ -171,10 +171,10 @@ namespace RentaLia {
       // Queued on the dispatcher so the cleared label can render before the possibly slow
       // connection check.
       Dispatcher.BeginInvoke((Action) (() => {
-        using (var s = BritetecHal.LoadAssembly<IIpDevice>(_easyIntegrator, "ZalraVex.TransLink.dll", "ZalraVex.TransLink.TransLinkDevice")) {
+        using (var transLinkDevice = BritetecHal.LoadAssembly<IIpDevice>(_easyIntegrator, "ZalraVex.TransLink.dll", "ZalraVex.TransLink.TransLinkDevice")) {
           var ipDevice = (IpDevice)cbDevice.SelectedItem;
-          s.SetDeviceInformation(ipDevice);
-          bool available = s.CheckConnection();
+          transLinkDevice.SetDeviceInformation(ipDevice);
+          bool available = transLinkDevice.CheckConnection();
           lblAvailable.Content = available ? "Connected!" : "Could not connect.";
         }
       }));

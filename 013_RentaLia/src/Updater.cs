@@ -32,8 +32,8 @@ namespace RentaLia
                 // Processes with the same name in other user sessions are ignored by comparing
                 // session IDs.
                 int sessionID = Process.GetCurrentProcess().SessionId;
-                var process = Process.GetProcessesByName(processName);
-                foreach (Process p in process)
+                var processes = Process.GetProcessesByName(processName);
+                foreach (Process p in processes)
                 {
 					Messaging.MessageBus.Send(new Messaging.Messages.LogMessage{Text = processName + " Process Running on Session " + p.SessionId});
                     if (p.SessionId != sessionID)

@@ -20,7 +20,7 @@ namespace RentaLia.UITools
 
         public object Data
         {
-            get { return (object)this.GetValue(DataProperty); }
+            get { return this.GetValue(DataProperty); }
             set { this.SetValue(DataProperty, value); }
         }
 

@@ -16,7 +16,7 @@ namespace RentaLia.UITools
         {
             // A null or non-bool value throws here.
             var boolValue = (bool) value;
-            Parameters invert = (Parameters) Enum.Parse(typeof (Parameters), (string) (parameter ?? (object) "Normal"));
+            Parameters invert = (Parameters) Enum.Parse(typeof (Parameters), (string) (parameter ?? "Normal"));
 
             if (invert == Parameters.Inverted)
                 return (!boolValue) ? Visibility.Visible : Visibility.Collapsed;

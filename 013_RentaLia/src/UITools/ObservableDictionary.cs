@@ -64,12 +64,12 @@ namespace RentaLia.UITools
             set
             {
                 // True when the key is new, so it raises Add, not Replace.
-                var isOldVal = !_dictionary.ContainsKey(key);
+                var isNewKey = !_dictionary.ContainsKey(key);
                 var oldItem = _dictionary.FirstOrDefault(x => x.Key.Equals(key));
                 var item = new KeyValuePair<TKey, TValue>(key, value);
                 _dictionary[key] = value;
                 // Events carry no index, which some WPF collection views reject.
-                NotifyCollectionChanged(isOldVal ?
+                NotifyCollectionChanged(isNewKey ?
                     new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item)
                 : new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, item, oldItem));
             }
