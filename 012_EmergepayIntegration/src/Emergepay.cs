@@ -555,27 +555,17 @@ namespace EmergepayIntegration
         {
             try
             {
-                var t = new Thread(() =>
+                // The dialog needs a single-threaded apartment, so RunSta shows it on an STA thread
+                // with its own scope, returns when it has closed and logs a failure of it.
+                RentaLia.Interfaces.Utilities.ThreadGuard.RunSta(() =>
                 {
-                    try
+                    using (SimpleInjector.Lifestyles.ThreadScopedLifestyle.BeginScope(IOC.Kernel.Container))
                     {
-                        using (SimpleInjector.Lifestyles.ThreadScopedLifestyle.BeginScope(IOC.Kernel.Container))
-                        {
-                            var screen = IOC.Kernel.Container.GetInstance<IBritetecScreen>();
+                        var screen = IOC.Kernel.Container.GetInstance<IBritetecScreen>();
 
-                            screen.ShowDialog();
-                        }
-                    }
-                    catch
-                    {
-                        // ignored, as the failures outside the thread are
+                        screen.ShowDialog();
                     }
                 });
-                // The dialog needs a single-threaded apartment thread, so it runs on its own
-                // thread with its own scope. Join blocks the caller until the dialog closes.
-                t.SetApartmentState(ApartmentState.STA);
-                t.Start();
-                t.Join();
             }
             catch
             {
