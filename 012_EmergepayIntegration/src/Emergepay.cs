@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web.Script.Serialization;
@@ -533,6 +534,10 @@ namespace EmergepayIntegration
                         .Remove(startIndex, digitCount)
                         .Insert(startIndex, "***");
             }
+
+            // The card number and expiry date are replaced whole: `"cardNumber":"4111111111111111"`
+            // is logged as `"cardNumber":"***"`.
+            message = Regex.Replace(message, "\"(cardNumber|cardExpirationDate)\":\"[^\"]*\"", "\"$1\":\"***\"");
 
             _easyIntegrator.Log.log($"{tempTitle}: {message}");
         }

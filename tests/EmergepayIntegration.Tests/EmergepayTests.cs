@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using EmergepayService;
 using HardwareLibrary;
@@ -68,7 +69,16 @@ namespace EmergepayIntegration.Tests
         public void Keyed_sale_sends_the_tip_apart_from_the_amount()
         {
             Keyed("CreditSale", 25.00m, 5.00m);
+            Hub.Ei.ConfigFields.LogActive = true;
+            var log = Path.Combine(Log.LogPath, "EIServer" + DateTime.Now.ToString("yyyy-MM-dd") + ".log");
+            var logged = File.Exists(log) ? new FileInfo(log).Length : 0;
             var sale = Hub.Run();
+            string request;
+            using (var reader = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite) { Position = logged }))
+                request = reader.ReadToEnd();
+            Assert.Contains("EMERGEPAY TRANSACTION REQUEST", request);
+            Assert.DoesNotContain(Visa, request);
+            Assert.DoesNotContain("12-30", request);
             Assert.True(sale.ResultStatus, sale.ResultMessage);
             Assert.Equal("Sale", sale.TransactionType);
             Assert.Equal("20.00", sale.Amount);
