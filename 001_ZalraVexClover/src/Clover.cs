@@ -640,6 +640,7 @@ namespace ZalraVex.Clover
         /// <returns>bool</returns>
         public bool RequestSignature()
         {
+            var signatureCancel = new object();
             try
             {
                 lock (_cloverTransactionLock)
@@ -663,8 +664,9 @@ namespace ZalraVex.Clover
 
                 // This registers a cancel handler for the signature screen. It resets the device,
                 // sets the flag that makes OnCustomActivityResponse ignore the late reply, asks
-                // the host to cancel, and clears the in-progress flag to end the wait below.
-                MessageBus.Receive<SoftwareCancel>(this, _ =>
+                // the host to cancel, and clears the in-progress flag to end the wait below. It is
+                // removed again once this request ends.
+                MessageBus.Receive<SoftwareCancel>(signatureCancel, _ =>
                 {
                     if (DeviceConnected)
                     {
@@ -706,6 +708,10 @@ namespace ZalraVex.Clover
                 // An exception is written to the console, and the method reports false.
                 Console.WriteLine(e);
                 return false;
+            }
+            finally
+            {
+                MessageBus.UnRegister(signatureCancel);
             }
 
             return true;
@@ -1744,12 +1750,13 @@ namespace ZalraVex.Clover
                             _retrievedPayment =
                                 RetrievePaymentFromDevice(_lastPayment.ExternalPaymentId);
                             // createdTime is milliseconds since the Unix epoch in UTC and is shown
-                            // in local time. Example: 60000 is one minute after the epoch.
-                            var convertedTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)
+                            // in local time. Example: 60000 is one minute after the epoch. A lookup
+                            // that failed or timed out gives no time, and the sentence ends without one.
+                            var convertedTime = _retrievedPayment == null ? string.Empty : " " + new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)
                                                     .AddMilliseconds(_retrievedPayment.createdTime)
                                                     .ToLocalTime();
                             duplicateMessage +=
-                                $"Possible Duplicate{Environment.NewLine}A prior transaction with the same amount and card number was run {convertedTime}. " +
+                                $"Possible Duplicate{Environment.NewLine}A prior transaction with the same amount and card number was run{convertedTime}. " +
                                 $"Would you still like to complete this transaction?";
                             MessageBus.Send(new LogMessage() { Text = "Duplicate check status - " + challenge.message });
                             break;

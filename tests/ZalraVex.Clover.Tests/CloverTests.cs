@@ -236,6 +236,24 @@ namespace ZalraVex.Clover.Tests
         }
 
         [Fact]
+        public void Signature_request_takes_the_signature_and_leaves_no_cancel_behind()
+        {
+            _pos.Ei.Clear();
+            _pos.Ei.TransFields.TransType = "RequestSignature";
+            Assert.True(_pos.Device.RequestSignature());
+            Assert.True(_pos.Device.RequestSignature());
+            Assert.StartsWith("CLOVERPNG:", _pos.Ei.ResultsFields.Signature);
+
+            // A later software cancel (of a sale, say) asks the host to cancel no more.
+            var cancels = 0;
+            var recipient = new object();
+            MessageBus.Receive<CancelTransaction>(recipient, _ => cancels++);
+            MessageBus.Send(new SoftwareCancel());
+            MessageBus.UnRegister(recipient);
+            Assert.Equal(0, cancels);
+        }
+
+        [Fact]
         public void Admin_actions_show_the_device_status_reset_and_card_read()
         {
             var alerts = _pos.Alerts(() =>
