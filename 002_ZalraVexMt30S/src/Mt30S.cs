@@ -1254,9 +1254,10 @@ namespace ZalraVex.Mt30S
                         {
                             _easyIntegrator.AllowSoftwareCancel = true;
                             _signature = GetSignature();
-                            // This loop retries every two seconds and has no exit other than
-                            // getting a valid signature.
-                            while (!StaticMethods.IsValidSignature(_signature))
+                            // This loop retries every two seconds while the device takes a
+                            // signature that is not valid. It ends when the customer declines or
+                            // the device is inactive, which give null or an empty signature.
+                            while (!string.IsNullOrEmpty(_signature) && !StaticMethods.IsValidSignature(_signature))
                             {
                                 Thread.Sleep(2000);
                                 _signature = GetSignature();
@@ -1284,6 +1285,9 @@ namespace ZalraVex.Mt30S
                     {
                         if (originalTransReport == null)
                             originalTransReport = GetOriginalTransactionWithIpAddress(transRefNum, transSerial, _ip);
+                        // A failed lookup has already answered the host with its error.
+                        if (originalTransReport == null)
+                            return;
 
                         var originalExtData = StaticMethods.ParseExtData(originalTransReport.ExtData);
 
@@ -1382,11 +1386,14 @@ namespace ZalraVex.Mt30S
                     {
                         _signature = RetrieveSignature();
                         // This loop retries every two seconds until the device returns a signature
-                        // file; it has no timeout.
-                        while (string.IsNullOrWhiteSpace(_signature))
+                        // file, for at most the signature timeout; a signature still missing then
+                        // is asked for again below.
+                        var totalTimePassed = 0;
+                        while (string.IsNullOrWhiteSpace(_signature) && totalTimePassed <= signatureTimeout * 1000)
                         {
                             MessageBus.Send(new PopAlertOnUiThread() { Message = "Please have customer remove card." });
                             Thread.Sleep(2000);
+                            totalTimePassed += 2000;
                             _signature = RetrieveSignature();
                         }
 
@@ -2911,16 +2918,14 @@ namespace ZalraVex.Mt30S
             if (extData == null)
                 return string.Empty;
 
-            // Only flat elements whose text has no '<' or '/' match; the loop removes each match
-            // from the front, so any text before or between elements that does not match ends the
-            // scan and is dropped.
-            Regex elementRegex = new Regex("<\\w+>([^</]*)</\\w+>");
+            // Only flat elements whose text has no '<' match; the loop removes each match and
+            // everything before it, so any text before or between elements that does not match is
+            // dropped.
+            Regex elementRegex = new Regex("<\\w+>([^<]*)</\\w+>");
             Match elementMatch = elementRegex.Match(extData);
             while (elementMatch.Success)
             {
-                // Removal assumes the match starts at position 0; stray text before a tag shifts
-                // the match and the wrong characters are removed.
-                extData = extData.Remove(0, elementMatch.Value.Length);
+                extData = extData.Remove(0, elementMatch.Index + elementMatch.Length);
                 if (!string.IsNullOrWhiteSpace(elementMatch.Groups[1].Value))
                     returnString += elementMatch.Value;
                 elementMatch = elementRegex.Match(extData);

@@ -98,6 +98,26 @@ namespace ZalraVex.Mt30S.Tests
         }
 
         [Fact]
+        public void Second_void_by_global_id_on_another_terminals_reference_answers_wrong_terminal()
+        {
+            var device = Load();
+            var sale = Run(device, TransTypes.CreditSale, 9.50m).Single();
+            var tslRef = Report(TransTypes.CreditSale, sale, sale.ExtData.ParseExtData().GlobalUID);
+            var voided = Run(device, TransTypes.Void, 9.50m, t => { t.UniqueTransRef = sale.RefNum; t.OriginalUniqueTransRef = tslRef; }).Single();
+            Assert.Equal("OK-PAX", voided.ResultTxt);
+
+            var again = Run(device, TransTypes.Void, 9.50m, t => { t.UniqueTransRef = "99999999 - 1"; t.OriginalUniqueTransRef = tslRef; });
+            Assert.Equal("Wrong Terminal: 99999999.", again.Single().ResultTxt);
+        }
+
+        [Fact]
+        public void Ext_data_keeps_values_with_a_slash_and_drops_empty_tags()
+        {
+            Assert.Equal("<Token>ab/cd+9=</Token><ExpDate>12/29</ExpDate>",
+                Call(Load(), "SanitizeExtData", "<Token>ab/cd+9=</Token><CardType></CardType><ExpDate>12/29</ExpDate>"));
+        }
+
+        [Fact]
         public void Tip_adjust_sets_the_new_total_on_the_sale()
         {
             var device = Load();

@@ -140,8 +140,8 @@ namespace ZalraVex.Mt30S.Tests
             return sent;
         }
 
-        /// <summary>Reports the transaction's result to TSL as the EI server does after an approval; returns its TSL reference.</summary>
-        public static string Report(string transType, PosLinkPaymentResponse response)
+        /// <summary>Reports the transaction's result (and the terminal's global id, when given) to TSL as the EI server does after an approval; returns its TSL reference.</summary>
+        public static string Report(string transType, PosLinkPaymentResponse response, string globalUid = "")
         {
             var ei = Ei;
             ei.Clear();
@@ -154,6 +154,7 @@ namespace ZalraVex.Mt30S.Tests
             ei.ResultsFields.MaskedAccount = "************" + response.BogusAccountNum;
             ei.ResultsFields.DeviceBatchNumber = response.DeviceBatchNumber;
             ei.ResultsFields.DeviceIPAddress = response.IPAddress;
+            ei.ResultsFields.PaxGlobalUID = globalUid;
             var tsl = Kernel.Container.GetInstance<ITslClass>();
             tsl.TransactionId = Guid.NewGuid();
             tsl.ExternalTransactionId = tsl.TransactionId.ToString("N").Substring(0, 10);
