@@ -208,6 +208,8 @@ namespace ZalraVex.Mp200
 
         private bool LoadDevice()
         {
+            // Without a middleware client (its construction failed) there is nothing to load.
+            if (_client == null) return false;
             // The event is created before the load call so the callback always has something to
             // signal, even if it runs at once.
             _deviceLoadComplete = new AutoResetEvent(false);

@@ -52,9 +52,9 @@ namespace ZalraVex.Mp200.Tests
 
         public void Dispose() => Tsl.Stop();
 
-        public static string Setup(string mp200Attributes) =>
+        public static string Setup(string mp200Attributes, string userName = "source-key-1") =>
             "<Document Command=\"CreditSale\"><Params Processor=\"MivoNoGateway\" LocationId=\"loc-1\" " +
-            "ReportingEndpoint=\"Localhostapi\" TestMode=\"True\" UserName=\"" + Hatzfana.hatzfen("source-key-1") +
+            "ReportingEndpoint=\"Localhostapi\" TestMode=\"True\" UserName=\"" + Hatzfana.hatzfen(userName) +
             "\" Password=\"" + Hatzfana.hatzfen("1234") + "\" />" +
             "<Devices><Pinpads SelectedDevice=\"MP200\"><MP200 " + mp200Attributes + " /></Pinpads></Devices></Document>";
 

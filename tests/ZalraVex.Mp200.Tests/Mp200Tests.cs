@@ -119,6 +119,11 @@ namespace ZalraVex.Mp200.Tests
             var failed = _f.Run(device, "CreditSale", 1m);
             Assert.False(failed.ResultStatus);
             Assert.Equal("Communication error.", failed.ResultText);
+
+            // Without a source key the middleware client cannot be made.
+            Assert.True(_f.Ei.LoadSetup(Mp200Fixture.Setup("DeviceKey=\"dk-0001\"", userName: "")));
+            device = BritetecHal.LoadAssembly<IDevice>(_f.Ei, _f.Info.FileName, _f.Info.DeviceType);
+            Assert.Equal("Communication error.", _f.Run(device, "CreditSale", 1m).ResultText);
         }
     }
 }
