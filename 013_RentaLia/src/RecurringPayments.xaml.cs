@@ -65,14 +65,14 @@ namespace RentaLia
                 _easyIntegrator.Customer.getDefaultPayment(ref paymentId, ref card_type, ref payment_info);
                 tbWarning.Text = "There are " + paymentMethodsCount + " Payment Methods Defined for this Customer." + Environment.NewLine + "If Enabled, the Default Payment: (" + card_type + ": "
                                  + payment_info + ") will be Used to Process the Scheduled Payment.";
-
-                MessageBus.Receive<Shutdown>(this, _ =>
-                {
-                    MessageBus.Send(new CancelTransaction());
-                    if (Dispatcher.CheckAccess()) Close();
-                    else Dispatcher.BeginInvoke((Action)Close);
-                });
             }
+
+            MessageBus.Receive<Shutdown>(this, _ =>
+            {
+                MessageBus.Send(new CancelTransaction());
+                if (Dispatcher.CheckAccess()) Close();
+                else Dispatcher.BeginInvoke((Action)Close);
+            });
         }
 
         private void btnSave_Click(object sender, RoutedEventArgs e)
@@ -87,12 +87,13 @@ namespace RentaLia
                     new FieldValue {Field = "Schedule", Value = cbSchedule.Text}
                 };
                 // A zero or negative amount is rejected only while recurrence is enabled, so a
-                // disabled schedule saves with any amount. Focus moves to the field before the
-                // throw; the catch below reports the error and ends the dialog with false.
+                // disabled schedule saves with any amount. The error is shown and the dialog stays
+                // open with the focus on the field.
                 if (StaticMethods.ParseAmount(tbAmount.Text) <= 0 && cbEnableRecurrence.IsChecked.Value)
                 {
                     tbAmount.Focus();
-                    throw new Exception("Invalid Amount");
+                    MessageBus.Send(new ShowException { Exception = new Exception("Invalid Amount") });
+                    return;
                 }
                 fvList.Add(new FieldValue { Field = "Amount", Value = tbAmount.Text });
                 // The gateway receives the next date as yyyy-MM-dd text.
@@ -111,7 +112,8 @@ namespace RentaLia
                     {
                         tbNumberOfPayments.Focus();
                         // ReSharper disable once LocalizableElement
-                        throw new Exception("'Limit Number of Payments Left' must be numeric");
+                        MessageBus.Send(new ShowException { Exception = new Exception("'Limit Number of Payments Left' must be numeric") });
+                        return;
                     }
                 }
                 else
@@ -134,8 +136,8 @@ namespace RentaLia
                 MessageBus.Send(new ShowException { Exception = ex });
                 DialogResult = false;
             }
-            // The dialog closes on both success and validation failure, so after an error the user
-            // must reopen it.
+            // The dialog closes on success and when the gateway refuses the update; a field that
+            // failed validation returned above with the dialog still open.
             Close();
         }
 
