@@ -52,6 +52,16 @@ namespace RentaLia
             tbInvoiceKey.Text = StaticMethods.GetField(_elem, FISCAL_INVOICE_NUMBER_KEY);
             tbInstallmentKey.Text = StaticMethods.GetField(_elem, INSTALLMENT_PLAN_KEY);
             chkCustomTipsAllowed.IsChecked = StaticMethods.GetBoolField(_elem, ISCUSTOMTIPENABLED, false);
+            // The suggestion amounts and messages are read whether or not custom tips are on, so
+            // a save keeps them. Missing amounts default to 0.
+            lbTipSuggestion1.Value = StaticMethods.GetIntField(_elem, TIPSUGGESTION1, 0);
+            lbTipSuggestion2.Value = StaticMethods.GetIntField(_elem, TIPSUGGESTION2, 0);
+            lbTipSuggestion3.Value = StaticMethods.GetIntField(_elem, TIPSUGGESTION3, 0);
+            lbTipSuggestion4.Value = StaticMethods.GetIntField(_elem, TIPSUGGESTION4, 0);
+            tbTipSuggestion1.Text = StaticMethods.GetField(_elem, TIPMESSAGE1);
+            tbTipSuggestion2.Text = StaticMethods.GetField(_elem, TIPMESSAGE2);
+            tbTipSuggestion3.Text = StaticMethods.GetField(_elem, TIPMESSAGE3);
+            tbTipSuggestion4.Text = StaticMethods.GetField(_elem, TIPMESSAGE4);
             // Setting IsChecked above already raised Checked or Unchecked, because
             // InitializeComponent wired the handlers. The enable and disable lists below repeat
             // that handler work and must be kept in step with it.
@@ -69,20 +79,12 @@ namespace RentaLia
                 tbTipSuggestion2.IsEnabled = true;
                 tbTipSuggestion3.IsEnabled = true;
                 tbTipSuggestion4.IsEnabled = true;
-                // Suggestion state is read only when custom tips are on. Missing flags default to
-                // false and missing amounts default to 0.
+                // The suggestion flags are read only when custom tips are on. Missing flags
+                // default to false.
                 chkTipSuggestion1.IsChecked = StaticMethods.GetBoolField(_elem, ISTIP1ENABLED, false);
                 chkTipSuggestion2.IsChecked = StaticMethods.GetBoolField(_elem, ISTIP2ENABLED, false);
                 chkTipSuggestion3.IsChecked = StaticMethods.GetBoolField(_elem, ISTIP3ENABLED, false);
                 chkTipSuggestion4.IsChecked = StaticMethods.GetBoolField(_elem, ISTIP4ENABLED, false);
-                lbTipSuggestion1.Value = StaticMethods.GetIntField(_elem, TIPSUGGESTION1, 0);
-                lbTipSuggestion2.Value = StaticMethods.GetIntField(_elem, TIPSUGGESTION2, 0);
-                lbTipSuggestion3.Value = StaticMethods.GetIntField(_elem, TIPSUGGESTION3, 0);
-                lbTipSuggestion4.Value = StaticMethods.GetIntField(_elem, TIPSUGGESTION4, 0);
-                tbTipSuggestion1.Text = StaticMethods.GetField(_elem, TIPMESSAGE1);
-                tbTipSuggestion2.Text = StaticMethods.GetField(_elem, TIPMESSAGE2);
-                tbTipSuggestion3.Text = StaticMethods.GetField(_elem, TIPMESSAGE3);
-                tbTipSuggestion4.Text = StaticMethods.GetField(_elem, TIPMESSAGE4);
             }
             else
             {
@@ -124,14 +126,13 @@ namespace RentaLia
             _elem.SetAttribute(ISTIP2ENABLED, chkTipSuggestion2.IsChecked.ToString());
             _elem.SetAttribute(ISTIP3ENABLED, chkTipSuggestion3.IsChecked.ToString());
             _elem.SetAttribute(ISTIP4ENABLED, chkTipSuggestion4.IsChecked.ToString());
-            // Value is an int?. A control that was never loaded, because custom tips were off at
-            // construction, still holds null and is written as an empty string.
+            // Value is an int?, loaded at construction; a box the user emptied holds null and is
+            // written as an empty string.
             _elem.SetAttribute(TIPSUGGESTION1, lbTipSuggestion1.Value.ToString());
             _elem.SetAttribute(TIPSUGGESTION2, lbTipSuggestion2.Value.ToString());
             _elem.SetAttribute(TIPSUGGESTION3, lbTipSuggestion3.Value.ToString());
             _elem.SetAttribute(TIPSUGGESTION4, lbTipSuggestion4.Value.ToString());
-            // These boxes are only filled when custom tips were on at construction. Otherwise
-            // their current text, possibly empty, replaces the stored message.
+            // These boxes were filled from the stored messages at construction.
             _elem.SetAttribute(TIPMESSAGE1, tbTipSuggestion1.Text);
             _elem.SetAttribute(TIPMESSAGE2, tbTipSuggestion2.Text);
             _elem.SetAttribute(TIPMESSAGE3, tbTipSuggestion3.Text);
@@ -152,9 +153,7 @@ namespace RentaLia
 
         void IDeviceControl.Dispose()
         {
-            // This shuts down the dispatcher for the whole UI thread, not just this control. It is
-            // the only Dispose path that does any work.
-            Dispatcher.InvokeShutdown();
+            // The dispatcher belongs to the window hosting this panel, so it is left running.
         }
 
         #endregion
@@ -162,8 +161,7 @@ namespace RentaLia
         #region IDisposable
 
         /// <summary>
-        /// Disposing through IDisposable does nothing, so callers that need the dispatcher stopped
-        /// must go through IDeviceControl.
+        /// Disposing through IDisposable does nothing either.
         /// </summary>
         void IDisposable.Dispose()
         {
