@@ -397,8 +397,7 @@ namespace RentaLia
         }
         public void Dispose()
         {
-            // This shuts down the dispatcher of the thread that owns this control.
-            this.Dispatcher.InvokeShutdown();
+            // The dispatcher belongs to the window hosting this panel, so it is left running.
         }
         private void cbSelectDevice_Checked(object sender, RoutedEventArgs e)
         {

@@ -57,7 +57,8 @@ namespace RentaLia
             return true;
         }
 
-        public void Dispose() => Dispatcher.InvokeShutdown();
+        // The dispatcher belongs to the window hosting this panel, so it is left running.
+        public void Dispose() { }
 
         private void cbSelectDevice_Checked(object sender, RoutedEventArgs e)
         {

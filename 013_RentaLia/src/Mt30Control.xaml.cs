@@ -199,7 +199,7 @@ namespace RentaLia
 
 		public void Dispose()
 		{
-			Dispatcher.InvokeShutdown();
+			// The dispatcher belongs to the window hosting this panel, so it is left running.
 		}
 
 		private void Test()

@@ -293,9 +293,7 @@ namespace RentaLia {
         }
 
         public void Dispose() {
-            // This shuts down the control's dispatcher, which is the UI thread's dispatcher when
-            // created there, not just this control's.
-            Dispatcher.InvokeShutdown();
+            // The dispatcher belongs to the window hosting this panel, so it is left running.
         }
 
         bool IMt30SControl.HasContent

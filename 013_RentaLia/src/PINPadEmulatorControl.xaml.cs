@@ -68,8 +68,9 @@ namespace RentaLia
             return true;
         }
 
+        // The dispatcher belongs to the window hosting this panel, so it is left running.
         /// <summary>Libera os recursos da tela.</summary>
-        public void Dispose() => Dispatcher.InvokeShutdown();
+        public void Dispose() { }
 
         #region Eventos controles
         /// <summary>

@@ -144,7 +144,7 @@ namespace RentaLia
 
         public void Dispose()
         {
-            Dispatcher.InvokeShutdown();
+            // The dispatcher belongs to the window hosting this panel, so it is left running.
         }
 
         private void btnTest_Click(object sender, RoutedEventArgs e)

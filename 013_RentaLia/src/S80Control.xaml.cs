@@ -113,9 +113,7 @@ namespace RentaLia
 
         public void Dispose()
         {
-            // Shuts down this control's dispatcher. Nothing queued through Dispatcher.BeginInvoke
-            // runs after this.
-            Dispatcher.InvokeShutdown();
+            // The dispatcher belongs to the window hosting this panel, so it is left running.
         }
 
         private void CbCommType_OnSelectionChanged(object sender, SelectionChangedEventArgs e)

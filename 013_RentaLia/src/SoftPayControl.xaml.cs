@@ -73,7 +73,7 @@ namespace RentaLia
         /// </summary>
         public void Dispose()
         {
-            Dispatcher.InvokeShutdown();
+            // The dispatcher belongs to the window hosting this panel, so it is left running.
         }
 
 

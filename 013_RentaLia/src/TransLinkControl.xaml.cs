@@ -126,7 +126,7 @@ namespace RentaLia {
     }
 
     public void Dispose() {
-      Dispatcher.InvokeShutdown();
+      // The dispatcher belongs to the window hosting this panel, so it is left running.
     }
 
     private void cbSelectDevice_Checked(object sender, RoutedEventArgs e) {

@@ -171,11 +171,9 @@ namespace RentaLia
         }
 
         /// <summary>
-        /// Shuts down the Dispatcher this control belongs to, which ends its whole message loop,
-        /// not only this control.
+        /// The dispatcher belongs to the window hosting this panel, so it is left running.
         /// </summary>
-        public void Dispose()
-            => Dispatcher.InvokeShutdown();
+        public void Dispose() { }
 
         private void cbSelectDevice_Checked(object sender, RoutedEventArgs e)
         {

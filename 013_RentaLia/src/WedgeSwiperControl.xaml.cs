@@ -47,6 +47,7 @@ namespace RentaLia
             cbSelectDevice.IsChecked = _readerElement.GetAttribute(SelectedDevice).Equals(_name);
         }
 
-        public void Dispose() => Dispatcher.InvokeShutdown();
+        // The dispatcher belongs to the window hosting this panel, so it is left running.
+        public void Dispose() { }
     }
 }
